@@ -1,0 +1,10 @@
+namespace Assets.Scripts.System.Islands
+{
+    /// <summary>
+    /// IslandChanged is the only event kind.
+    /// </summary>
+    public enum IslandManagerEventType
+    {
+        IslandChanged
+    }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.UI_new.InBattle.BattleEnd
+{
+    /// <summary>
+    /// Default is 0.
+    /// </summary>
+    enum StateEnum
+    {
+        Default,
+        Accelerated
+    }
+}

@@ -1,0 +1,12 @@
+namespace Assets.Scripts.UI_new.Popups.CardInfo
+{
+    /// <summary>
+    /// MaxLevel is kept apart from Disabled.
+    /// </summary>
+    enum ButtonUpgradeStateEnum
+    {
+        Enabled,
+        Disabled,
+        MaxLevel
+    }
+}

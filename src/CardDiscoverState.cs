@@ -1,0 +1,9 @@
+[System.Serializable]
+public enum CardDiscoverState
+{
+    /// <summary>
+    /// New is 0, so an unset serialized value reads as New.
+    /// </summary>
+    New,
+    Known,
+}

@@ -1,0 +1,7 @@
+namespace LorbeRen
+{
+	/// <summary>
+	/// Receives the updated charge.
+	/// </summary>
+	public delegate void ChargeUpdateDelegate(float newCharge);
+}

@@ -1,0 +1,8 @@
+public enum LoyaltyUserAction
+{
+	/// <summary>
+	/// TryAgain is 0, so a default value means TryAgain.
+	/// </summary>
+	TryAgain,
+	Exit,
+}

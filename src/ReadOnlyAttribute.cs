@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Makes property not able to be modified.
+/// </summary>
+public class ReadOnlyAttribute : PropertyAttribute
+{
+    public ReadOnlyAttribute()
+    {
+    }
+}
