@@ -5,11 +5,9 @@ using System;
 using UnityEngine;
 
 using TMPro;
-using Cards;
 
 using Assets.Scripts.Utility;
 using Assets.Scripts.UI_new.Popups;
-using Assets.Scripts.Common.Gui;
 
 /// <summary>
 /// Row in the replay chooser; FileName is hidden in the inspector and set from code.

@@ -4,15 +4,11 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 using TMPro;
-using Cards;
 using LorbeRen;
 
 using Assets.Scripts.BattleSystem;
 using Assets.Scripts.Utility;
-using Assets.Scripts.UI_new.Windows;
 using Assets.Scripts.BattleSystem.BattleResultDataObjects;
-using Assets.Scripts.BattleSystem.TestToolbox;
-using I2.Loc;
 using UnityEngine.UI;
 using BattleResultData = Assets.Scripts.BattleSystem.BattleResultDataObjects.BattleResultData;
 

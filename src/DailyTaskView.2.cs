@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.Cards;
 using Assets.Scripts.Shared;
-using Assets.Scripts.System.GameAnalytics;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.CardInfo;
 using GeneratedModel;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using LorbeRen;
 using Assets.Scripts.Logic;
-using Assets.Scripts.Core.Data;
 using Assets.Scripts.Shared;
-using Assets.Scripts.Core.Analytics;
-using Assets.Scripts.GameData;
 
 /// <summary>
 /// Maps a reward probability percentage to the localization key of its label, such as frequent,

@@ -1,7 +1,5 @@
-using Assets.Scripts.UI_new.ClickHandlers;
 using DG.Tweening;
 using DG.Tweening.Core;
-using GameServices;
 using UnityEngine;
 
 /// <summary>

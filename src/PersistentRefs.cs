@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using UnityEffects;
 
 public class PersistentRefs : MonoBehaviour
 {

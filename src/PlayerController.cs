@@ -3,13 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using ClientPersistentStorage.Data;
+using static ClientPersistentStorage.Data;
 
 using Assets.Scripts.Network;
 using Assets.Scripts.Shared;
 using Assets.Scripts.Shared.EventRaiser;
 using Assets.Scripts.UI_new.Popups;
-using Assets.Scripts.UI_new.Popups.Popups.DailyTasks;
 
 
 using GeneratedModel;

@@ -1,4 +1,3 @@
-using Assets.Scripta.Scripts.Shared.Messages.Tournament;
 using Assets.Scripts.Cards;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using GeneratedModel;
 using ZergRush;
-using ZergRush.ReactiveCore;
 
 public static class PlayerExtensions
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Core.Options;
+using static Core.Options;
 
 public static class SharedConst
 {

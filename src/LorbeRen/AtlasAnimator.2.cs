@@ -1,11 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.MainGameplay;
-using Assets.Scripts.Server;
-using Assets.Scripts.GlobalControllers;
-using Assets.Scripts.MainGameplay.Controllers;
-using Assets.Scripts.Helpers;
 using Assets.Scripts.Tutor;
 
 namespace LorbeRen

@@ -3,22 +3,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Analytics;
 using Assets.Scripts.Cards;
 using Assets.Scripts.Logic.Shared;
 using Assets.Scripts.Shared;
-using Assets.Scripts.Sound;
-using Assets.Scripts.Static.Data;
 using Assets.Scripts.System.Expeditions.ExpeditionRewards;
 using Assets.Scripts.System.Loyalty;
-using Assets.Scripts.System.Player;
 using Assets.Scripts.System.Purchases.Products;
 using Assets.Scripts.Tutor;
 using Assets.Scripts.UI_new.ChildMenus.Expeditions.TakeCards.Cards;
-using Assets.Scripts.UI_new.Common.Menu;
 using Assets.Scripts.UI_new.InBattle.SwapMenu;
 using AppsFlyerSDK;
-using Core.Connection.Data;
 using UnityEngine;
 using UnityEngine.Analytics;
 

@@ -7,7 +7,6 @@ using Assets.Scripts.BattleSystem.ObjectStorageFacilities.Groups;
 using Assets.Scripts.BattleSystem.ObjectStorageFacilities.Islands;
 using Assets.Scripts.BattleSystem.ObjectStorageFacilities.Storage;
 using Assets.Scripts.Cards;
-using Assets.Scripts.Deck;
 using Assets.Scripts.Islands;
 using Assets.Scripts.Log;
 using Assets.Scripts.Logic;

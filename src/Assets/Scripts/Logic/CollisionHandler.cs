@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Assets.Scripts.BattleSystem;
 using Assets.Scripts.BattleSystem.Map;
-using Assets.Scripts.Logic.Characters;
 using Assets.Scripts.Logic.Shared;
 using Assets.Scripts.Shared;
-using Assets.Scripts.Utils;
 using Mathfp;
 
 namespace Assets.Scripts.Logic

@@ -1,7 +1,5 @@
-using Assets.Scripts.App.Atlas;
 using Assets.Scripts.Logic.Component;
 using Assets.Scripts.Logic.Data;
-using Assets.Scripts.Logic.Utility;
 using Assets.Scripts.Shared;
 using Mathfp;
 using System;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Mathfp;
 using Assets.Scripts.Shared;
-using SharedDependency;
 
 namespace Assets.Scripts.Logic
 {

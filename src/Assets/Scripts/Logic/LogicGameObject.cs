@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.GameLogic.DataStoreScripts;
 using Assets.Scripts.Logic.Component;
 using Assets.Scripts.Logic.Data;
 using Assets.Scripts.Logic.Shared;

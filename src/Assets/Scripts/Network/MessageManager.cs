@@ -5,10 +5,8 @@ using System.Linq;
 using Assets.Scripts.Boot;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
-using Assets.Scripts.Network.Messages.Requests;
 using Assets.Scripts.Shared;
 using Eppy;
-using SimpleTools.CommandModel;
 using UnityEngine;
 using ZergRush;
 
@@ -897,7 +895,7 @@ namespace Assets.Scripts.Network
         /// </summary>
         private void SendMessageUpdateUserName() {
             var lengthSizePart = (ushort)2;
-            var stringBytes = System.Text.Encoding.UTF8.GetBytes(GameCore.Instance.UserStorage.UserName);
+            var stringBytes = global::System.Text.Encoding.UTF8.GetBytes(GameCore.Instance.UserStorage.UserName);
             var stringLength = (ushort)stringBytes.Length;
             List<byte> byteStream = new List<byte>();
             Header msgHeader = new Header(Header.MsgMagic, OpcodeTypeEnum.BackendUpdateUserNameFe2Be, (ushort)(lengthSizePart + stringLength));
@@ -1011,7 +1009,7 @@ namespace Assets.Scripts.Network
 		/// body.
 		/// </summary>
 		private void SendMessagePurchaseStart(SendingMessageData data) {
-			var productIdLength = System.Text.Encoding.UTF8.GetBytes(data.ExternalProductId);
+			var productIdLength = global::System.Text.Encoding.UTF8.GetBytes(data.ExternalProductId);
 			var bodySize = (ushort)(2 + productIdLength.Length);
 			List<byte> byteStream = new List<byte>();
 			Header msgHeader = new Header(Header.MsgMagic, OpcodeTypeEnum.BackendPurchaseStartFe2Be, bodySize);
@@ -1027,7 +1025,7 @@ namespace Assets.Scripts.Network
 		/// + 2 + 100 = 119.
 		/// </summary>
 		private void SendMessagePurchaseDone(SendingMessageData data) {
-			var productIdLength = System.Text.Encoding.UTF8.GetBytes(data.ExternalProductId);
+			var productIdLength = global::System.Text.Encoding.UTF8.GetBytes(data.ExternalProductId);
 			var bodySize = (ushort)(2 + productIdLength.Length + 4 + 1 + 2 + data.PurchaseData.Length);
 			List<byte> byteStream = new List<byte>();
 			Header msgHeader = new Header(Header.MsgMagic, OpcodeTypeEnum.BackendPurchaseDoneFe2Be, bodySize);
@@ -1107,7 +1105,7 @@ namespace Assets.Scripts.Network
 		/// gives 23.
 		/// </summary>
 		private void SendMessageNegativeReview(SendingMessageData data) {
-			var reviewLength = System.Text.Encoding.UTF8.GetBytes(data.NegativeReview);
+			var reviewLength = global::System.Text.Encoding.UTF8.GetBytes(data.NegativeReview);
 			var bodySize = (ushort)(1 + 2 + reviewLength.Length);
 			List<byte> byteStream = new List<byte>();
 			Header msgHeader = new Header(Header.MsgMagic, OpcodeTypeEnum.BackendNegativeReviewFe2Be, bodySize);

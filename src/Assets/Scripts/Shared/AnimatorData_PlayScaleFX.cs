@@ -1,4 +1,4 @@
-using static LorbeRen;
+using LorbeRen;
 
 namespace Assets.Scripts.Shared
 {

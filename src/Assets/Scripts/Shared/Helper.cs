@@ -379,7 +379,7 @@ public static LogicPlayerType GetOpponentPlayerType(LogicPlayerType player)
 		public static long GetTimeStampInSeconds()
         {
             // Unix time in whole seconds, counted from 1970-01-01 UTC.
-            return (long)(System.DateTime.UtcNow.Subtract(new System.DateTime(1970, 1, 1)).TotalSeconds);
+            return (long)(global::System.DateTime.UtcNow.Subtract(new global::System.DateTime(1970, 1, 1)).TotalSeconds);
         }
 
 

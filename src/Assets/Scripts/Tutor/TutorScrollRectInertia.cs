@@ -10,7 +10,7 @@ namespace Assets.Scripts.Tutor
 		[Header("Specify ScrollRect markers and inertia state:")]
 		public ScrollRectParams[] Settings;
 
-		[System.Serializable]
+		[global::System.Serializable]
 		public class ScrollRectParams
 		{
 			public string ScrollRectMarker;

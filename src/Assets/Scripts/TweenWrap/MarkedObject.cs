@@ -70,7 +70,7 @@ namespace Assets.Scripts.TweenWrap
 
 
 
-    [System.Serializable]
+    [global::System.Serializable]
     public class Marker
     {
         public string Name;
@@ -95,15 +95,15 @@ namespace Assets.Scripts.TweenWrap
         /// Set once at construction and used as the second registry key, so a marker keeps its
         /// identity across renames.
         /// </summary>
-        [System.NonSerialized]
+        [global::System.NonSerialized]
         public readonly uint RegId;
         /// <summary>
         /// Kept apart from Name so the registry can still remove the entry after Name has been
         /// changed.
         /// </summary>
-        [System.NonSerialized]
+        [global::System.NonSerialized]
         public string RegName;   // a name that was used in registration
-        [System.NonSerialized]
+        [global::System.NonSerialized]
         public bool IsOrphan;
 
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Assets.Scripts.TweenWrap
 {
-	[System.Serializable]
+	[global::System.Serializable]
 	public class TweenData
 	{
 		// === Serialized fields ===

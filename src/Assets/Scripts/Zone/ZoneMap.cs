@@ -1,8 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using DG.Tweening.Core;
-using DG.Tweening.Core.Enums;
-using DG.Tweening.Plugins.Options;
 
 namespace Assets.Scripts.Zone
 {

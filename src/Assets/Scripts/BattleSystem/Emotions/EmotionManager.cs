@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.Logic.GameLogic.CommandsImplementation;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Shared;

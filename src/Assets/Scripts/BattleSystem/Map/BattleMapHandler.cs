@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using Mathfp;
 using UnityEngine;
 using Assets.Scripts.Logic;
-using Assets.Scripts.Logic.GameLogic;
-using Assets.Scripts.Logic.GameLogic.Commands;
-using Assets.Scripts.Logic.GameLogic.MapBonus;
-using Assets.Scripts.Logic.GameLogic.SpellCommand;
 using Assets.Scripts.Logic.PathFinder;
 using Assets.Scripts.Shared;
-using Assets.Scripts.Shared.Tools;
 
 namespace Assets.Scripts.BattleSystem.Map
 {

@@ -1,4 +1,3 @@
-using SharedDependency;
 using Mathfp;
 using Assets.Scripts.Cards;
 using Assets.Scripts.Shared;

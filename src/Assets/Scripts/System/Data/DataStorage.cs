@@ -4,7 +4,6 @@ using Assets.Scripts.Logic.Data;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
-using Assets.Scripts.Utils;
 using UnityEngine;
 
 namespace Assets.Scripts.System.Data

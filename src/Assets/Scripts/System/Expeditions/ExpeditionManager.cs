@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Common;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
@@ -9,7 +8,6 @@ using Assets.Scripts.Shared;
 using Assets.Scripts.Shared.EventRaiser;
 using Assets.Scripts.System.Data;
 using Assets.Scripts.System.Expeditions.ExpeditionRewards;
-using Assets.Scripts.System.Storage;
 using Assets.Scripts.Tutor;
 using Assets.Scripts.UI_new.ChildMenus.Expeditions.UiData;
 using Assets.Scripts.UI_new.Popups.ExpeditionIsLaunched;

@@ -4,7 +4,6 @@ using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
-using Assets.Scripts.Shared.NetworkData;
 using Assets.Scripts.System.PreparedActions;
 using Assets.Scripts.System.Rating;
 using Assets.Scripts.System.RewardingSystem;

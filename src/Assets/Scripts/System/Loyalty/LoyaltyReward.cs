@@ -1,5 +1,4 @@
 using Assets.Scripts.Shared;
-using Assets.Scripts.Shared.Factories;
 using Assets.Scripts.System.RewardingSystem;
 
 namespace Assets.Scripts.System.Loyalty

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Shared;
-using Assets.Scripts.UI.Common.Popups;
 using Assets.Scripts.UI_new.MenuMain;
 
 namespace Assets.Scripts.System.PushNotifications

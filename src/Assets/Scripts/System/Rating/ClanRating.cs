@@ -1,4 +1,3 @@
-using Assets.Scripts.Clans.Data;
 
 namespace Assets.Scripts.System.Rating
 {

@@ -1,4 +1,3 @@
-using Assets.Scripts.Users.Leagues;
 
 namespace Assets.Scripts.System.Rating
 {

@@ -19,11 +19,11 @@ namespace Assets.Scripts.Tutor.Addons
     [Serializable]
     internal class TrainingCombatSettings
     {
-        [Header("Tutor steps period")]
+        [UnityEngine.Header("Tutor steps period")]
         [SerializeField] private int _stepFrom;
         [SerializeField] private int _stepTo;
 
-        [Header("Battle manager data")]
+        [UnityEngine.Header("Battle manager data")]
         [SerializeField] private BattleManagerInitData _battleManagerInitData;
         [SerializeField] private BattleManagerPrepareData _battleManagerPrepareData;
         [Space(5)]
@@ -31,7 +31,7 @@ namespace Assets.Scripts.Tutor.Addons
         [Space(5)]
         [SerializeField] private PopupWinData _popupWinData;
 
-        [Header("Combat settings")]
+        [UnityEngine.Header("Combat settings")]
         public bool _useCardsFromUserDeck;
         public PlayerCard[] PlayerCards;
         [Space(10)]
@@ -126,7 +126,7 @@ namespace Assets.Scripts.Tutor.Addons
         [SerializeField] private ushort _resourcesIncreaseValue;
         [SerializeField] private ushort _resourcesstartTick;
         
-        [Header("Custom addition resources")]
+        [UnityEngine.Header("Custom addition resources")]
         [SerializeField] CustomAdditionResources[] _additions;
 
         public ushort ResourcesInitialValue => _resourcesInitialValue;
@@ -164,7 +164,7 @@ namespace Assets.Scripts.Tutor.Addons
     [Serializable]
     internal class PlayerCard
     {
-        [Header("Drop parameters")]
+        [UnityEngine.Header("Drop parameters")]
         [SerializeField] private CardIdEnum _cardId;
         [SerializeField] private bool _checkDropPosition;
         [SerializeField] private Vector2 _leftBottomDropPoint;
@@ -199,7 +199,7 @@ namespace Assets.Scripts.Tutor.Addons
     [Serializable]
     internal class EnemyDropData
     {
-        [Header("Drop parameters")]
+        [UnityEngine.Header("Drop parameters")]
         [SerializeField] private CardIdEnum _cardId;
         [SerializeField] private Vector2 _dropPosition;
         [SerializeField] private ushort _tick;
@@ -265,7 +265,7 @@ namespace Assets.Scripts.Tutor.Addons
     [Serializable]
     internal class Wave
     {
-        [Header("Wave parameters")]
+        [UnityEngine.Header("Wave parameters")]
         [SerializeField] private LogicPlayerType _player;
         [SerializeField] private CardIdEnum _cardId;
         [SerializeField] private int _count;

@@ -1,6 +1,5 @@
 using Assets.Scripts.Shared;
 using Assets.Scripts.Tutor;
-using Assets.Scripts.UI.Popups;
 using Assets.Scripts.UI.Screens.Battle.Emotions;
 using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
 using Assets.Scripts.UI_new.InBattle.BattleEnd;

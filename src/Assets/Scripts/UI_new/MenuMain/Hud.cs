@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.GeneratedModel;
 using Assets.Scripts.Shared;
 using LorbeRen;
 using TMPro;

@@ -12,14 +12,11 @@ using Assets.Scripts.UI_new.Popups.NewLeague;
 using Assets.Scripts.UI_new.Popups.RateUs;
 using Assets.Scripts.UI_new.Popups.SelectIsland;
 using Assets.Scripts.UI_new.Popups.Loyalty;
-using Assets.Scripts.UI_new.Popups.SocialNetworkControl;
 using Assets.Scripts.UI_new.Popups.SingleShop;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using ZergRush;
-using ZergRush.Alive;
 
 namespace Assets.Scripts.UI_new.MenuMain
 {

@@ -1,9 +1,7 @@
 using Assets.Scripts.Shared;
 using Assets.Scripts.System.UserData;
-using Assets.Scripts.UI_new.Popups.Purchase;
 using Assets.Scripts.UI_new.Popups.ResourceHint;
 using Assets.Scripts.UI_new.Popups.SingleShop;
-using Assets.Scripts.UI_new.Popups.SocialNetworkControl;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

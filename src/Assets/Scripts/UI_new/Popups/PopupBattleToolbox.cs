@@ -1,11 +1,8 @@
 using System;
-using AssemblyCSharp;
 using Assets.Scripts.BattleSystem;
 using Assets.Scripts.Utility;
 using LorbeRen;
-using LorbeRen.MovementSystem;
 using DG.Tweening;
-using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,7 +1,5 @@
 using Assets.Scripts.System.Data;
 using Assets.Scripts.System.Expeditions;
-using Assets.Scripts.Tasks;
-using Assets.Scripts.UI.ButtonExtensions;
 using GeneratedModel;
 using TMPro;
 using UnityEngine;

@@ -31,7 +31,7 @@ namespace Assets.Scripts.UI_new.Popups
 
         private List<PopupBase> _popups;
 
-        private Dictionary<System.Type, string> _popupPrefabPaths;
+        private Dictionary<global::System.Type, string> _popupPrefabPaths;
 
         private RectTransform _menuRoot;
         private CanvasGroup _menuRootCanvasGroup;
@@ -41,7 +41,7 @@ namespace Assets.Scripts.UI_new.Popups
 
         public Cell<PopupBase> topPopup = new Cell<PopupBase>();
 
-        private Dictionary<System.Type, PopupBase> _singletonPopups;
+        private Dictionary<global::System.Type, PopupBase> _singletonPopups;
 
         private LayerMask _popupsRootBlockingMask;
         private int _popupsRootSortingLayerID;
@@ -59,7 +59,7 @@ namespace Assets.Scripts.UI_new.Popups
             // The static instance always points at the most recently constructed manager.
             instance = this;
         	_popups = new List<PopupBase>(8);
-        	_singletonPopups = new Dictionary<System.Type, PopupBase>();
+        	_singletonPopups = new Dictionary<global::System.Type, PopupBase>();
             InitPopupsDictionary();
         }
 
@@ -162,7 +162,7 @@ namespace Assets.Scripts.UI_new.Popups
             return popup;
         }
 
-		public PopupBase GetSingletonPopup(System.Type T)
+		public PopupBase GetSingletonPopup(global::System.Type T)
 		{
 			PopupBase result = null;
 			// Unity's overloaded bool test treats a destroyed popup as false, so a stale entry is
@@ -293,7 +293,7 @@ namespace Assets.Scripts.UI_new.Popups
 
 		private void InitPopupsDictionary()
 		{
-			_popupPrefabPaths = new Dictionary<System.Type, string>()
+			_popupPrefabPaths = new Dictionary<global::System.Type, string>()
             {
                 {typeof(WinLose.PopupWinLose), "PopupWinLose"},
                 {typeof(PopupRatings), "Ratings/PopupRatings"},
@@ -775,7 +775,7 @@ namespace Assets.Scripts.UI_new.Popups.RateUs
         }
     }
 
-    [System.Serializable]
+    [global::System.Serializable]
     public class Star : MonoBehaviour
     {
         private static readonly float afterScaleDelay = 0.1f;
@@ -821,6 +821,6 @@ namespace Assets.Scripts.UI_new.Popups.RateUs
         }
     }
 
-    [System.Serializable]
+    [global::System.Serializable]
     internal class StarEvent : UnityEngine.Events.UnityEvent<int> { }
 }

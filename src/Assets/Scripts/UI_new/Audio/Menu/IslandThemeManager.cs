@@ -1,6 +1,5 @@
 using System;
 using LorbeRen;
-using LorbeRen.Playlist.Core;
 using Assets.Scripts.System.Islands;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using Assets.Scripts.Shared;
 using Assets.Scripts.System.Islands;
 using Assets.Scripts.Tutor.Addons;
 using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
-using Assets.Scripts.UI_new.CreateDeckMenu;
 using Assets.Scripts.UI_new.Extensions.Scroll;
 using Assets.Scripts.UI_new.Extensions.Scroll.ScrollableObjects;
 using Assets.Scripts.UI_new.MenuMain;
@@ -32,30 +31,30 @@ namespace Assets.Scripts.UI_new.ChildMenus.Battle {
         [SerializeField] private CancellableScrollRect rootScrollRect;
         private ScrollToChild rootScrollRectScrollToChildComponent;
 
-        [Header("Inner objects")]
+        [UnityEngine.Header("Inner objects")]
         [SerializeField]
         private GameObject _dropDownMenu;
 
         [SerializeField]
         private PopupLeagues _leagueInfo;
 
-        [Header("Miniland")]
+        [UnityEngine.Header("Miniland")]
         [SerializeField]
         private Transform _minilandAnchor;
 
-        [Header("Combat searching")]
+        [UnityEngine.Header("Combat searching")]
         [SerializeField]
         private TextMeshProUGUI _waitingTime;
 
-        [Header("Animations")]
+        [UnityEngine.Header("Animations")]
         [SerializeField]
         private Animator _battleAnimator;
 
-        [Header("Scrolling")]
+        [UnityEngine.Header("Scrolling")]
         [SerializeField]
         private MenuChild _menuCards;
 
-        [Header("Audio")]
+        [UnityEngine.Header("Audio")]
         [SerializeField]
         private AudioClip _audioClipSettingsOpen;
 
@@ -68,18 +67,18 @@ namespace Assets.Scripts.UI_new.ChildMenus.Battle {
         [SerializeField]
         private AudioClip _audioClipSwipeDown;
 
-        [Header("Hud")]
+        [UnityEngine.Header("Hud")]
         [SerializeField]
         private Hud _hud;
 
-        [Header("Audio")]
+        [UnityEngine.Header("Audio")]
         [SerializeField] 
         private IslandThemeManager _islandThemeManager;
 
         [SerializeField] 
         private RectTransform buttonBattle;
         
-        [Header("Haloween")]
+        [UnityEngine.Header("Haloween")]
         [SerializeField] private ParticleSystem halloweenButtonOverlay;
 
         private GameObject _miniland;

@@ -45,7 +45,7 @@ namespace Assets.Scripts.UI_new.Extensions.Buttons
             SetPointerEventListener(EventTriggerType.PointerUp, OnPointerUp);
         }
 
-        private void SetPointerEventListener(EventTriggerType eventType, System.Action action)
+        private void SetPointerEventListener(EventTriggerType eventType, global::System.Action action)
         {
             // Reuses an existing entry for this event type so other listeners on it keep working.
             var entry = _eventTrigger.triggers.Find(t => t.eventID == eventType);

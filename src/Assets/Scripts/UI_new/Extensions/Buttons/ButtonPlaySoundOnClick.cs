@@ -31,7 +31,7 @@ namespace Assets.Scripts.UI_new.Extensions.Buttons
             SetPointerEventListener(EventTriggerType.PointerClick, OnPointerClick);
         }
 
-        void SetPointerEventListener(EventTriggerType eventType, System.Action action)
+        void SetPointerEventListener(EventTriggerType eventType, global::System.Action action)
         {
             var entry = new EventTrigger.Entry { eventID = eventType };
             entry.callback.AddListener(delegate { action(); });

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Assets.Scripts.Network;
 using Assets.Scripts.Shared;
 using DG.Tweening;
-using Assets.Scripts.System.DataManager;
 using Assets.Scripts.System.UserData;
-using Assets.Scripts.UI.Screens.BattleEnd;
 using Assets.Scripts.UI.Screens.Battle.Emotions;
 using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
 using Eppy;
@@ -21,7 +19,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
     /// </summary>
     public class BattleEndMenu : MonoBehaviour
     {
-        [Header("General")]
+        [UnityEngine.Header("General")]
 
         [SerializeField]
         private GameObject _frontButton;
@@ -29,7 +27,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private Color _lowHpBackColor;
 
-        [Header("Enemy")]
+        [UnityEngine.Header("Enemy")]
 
         [SerializeField]
         private Image _imageEnemyLeague;
@@ -43,7 +41,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private TextMeshProUGUI _textEnemyClanName;
 
-        [Header("Player")]
+        [UnityEngine.Header("Player")]
 
         [SerializeField]
         private Image _imagePlayerOldLeague;
@@ -75,7 +73,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private TextMeshProUGUI _textPlayerRankDelta;
 
-        [Header("Rewards")]
+        [UnityEngine.Header("Rewards")]
 	
         [SerializeField]
         private TextMeshProUGUI _textRewardCoinsCount;
@@ -83,7 +81,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private TextMeshProUGUI _textRewardOilCount;
 
-        [Header("BarrelAnimations")]
+        [UnityEngine.Header("BarrelAnimations")]
 
         [SerializeField]
         private GameObject _barrelFromOpponent;
@@ -91,12 +89,12 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private GameObject _barrelToOpponent;
 
-        [Header("Animations")]
+        [UnityEngine.Header("Animations")]
 
         [SerializeField]
         private Animator _animator;
 
-        [Header("Sounds")]
+        [UnityEngine.Header("Sounds")]
 
         [SerializeField]
         private AudioSource _audioSource;
@@ -107,7 +105,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private AudioClip _audioClipLose;
 
-        [Header("Health bars")]
+        [UnityEngine.Header("Health bars")]
 
         [SerializeField]
         private HealthController _healthControllerEnemy;
@@ -115,7 +113,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private HealthController _healthControllerPlayer;
 
-        [Header("Content objects")]
+        [UnityEngine.Header("Content objects")]
 
         [SerializeField]
         private Image _background;
@@ -155,7 +153,7 @@ namespace Assets.Scripts.UI_new.InBattle.BattleEnd
         [SerializeField]
         private RectTransform _buttonOk;
 
-        [Header("Data")]
+        [UnityEngine.Header("Data")]
 
         [SerializeField]
         private LeagueIconStorage _leagueIconStorage;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
-using Assets.Scripts.Setting.Event;
 using Assets.Scripts.Shared;
 using Assets.Scripts.UI_new.InBattle.Cards;
 using DG.Tweening;
@@ -22,11 +21,11 @@ namespace Assets.Scripts.UI_new.InBattle.SwapMenu
     {
         #region Editor
 
-        [Header("General")]
+        [UnityEngine.Header("General")]
         [SerializeField]
         private float _timeToSwap;
 
-        [Header("UI")]
+        [UnityEngine.Header("UI")]
         [SerializeField]
         private CardsExchangeTimer _timer;
 
@@ -42,7 +41,7 @@ namespace Assets.Scripts.UI_new.InBattle.SwapMenu
         [SerializeField]
         private TMPro.TextMeshProUGUI _titleText;
 
-        [Header("Swapping")]
+        [UnityEngine.Header("Swapping")]
         [SerializeField]
         private CardSwapData[] _swapData;
 

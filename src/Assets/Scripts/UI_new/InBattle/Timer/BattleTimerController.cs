@@ -17,7 +17,7 @@ namespace Assets.Scripts.UI_new.InBattle.Timer
         /// Shows the combat clock from server ticks: 1800 main ticks, then 600 extra ticks. Ten
         /// ticks are shown as one second.
         /// </summary>
-        [Header("UI")]
+        [UnityEngine.Header("UI")]
         [SerializeField]
         private Text _labelTimer;
 

@@ -8,7 +8,7 @@ namespace Assets.Scripts.UI_new.Localization.LocalizationObjects
     /// <summary>
     /// The localization text.
     /// </summary>
-    [System.Serializable]
+    [global::System.Serializable]
     [RequireComponent(typeof(Text))]
     public class LocalizationTextMeshProUgui : LocalizationtObject
     {

@@ -2,7 +2,6 @@ using System;
 using Assets.Scripts.System.Cards;
 using Assets.Scripts.Tutor;
 using Assets.Scripts.UI_new.ChildMenus;
-using Assets.Scripts.UI_new.ChildMenus.Deck;
 using Assets.Scripts.UI_new.ChildMenus.Expeditions;
 using Assets.Scripts.UI_new.Extensions.Scroll.ScrollableObjects;
 using Assets.Scripts.UI_new.MenuMain;

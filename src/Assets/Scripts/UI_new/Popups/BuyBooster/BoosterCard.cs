@@ -1,5 +1,4 @@
 using Assets.Scripts.System.Purchases.Products.ProductParts;
-using Assets.Scripts.System.User;
 using Assets.Scripts.Shared;
 using TMPro;
 using UnityEngine;

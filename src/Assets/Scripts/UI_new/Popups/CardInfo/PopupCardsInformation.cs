@@ -1,9 +1,4 @@
-using Assets.ClientApiObjects;
-using Assets.Core.Modifications;
 using Assets.Scripts.Cards;
-using Assets.Scripts.Cards.Mods;
-using Assets.Scripts.Cards.Tooltips;
-using Assets.Scripts.Game.UI;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Shared;
@@ -29,26 +24,26 @@ namespace Assets.Scripts.UI_new.Popups.CardInfo
     /// </summary>
     public class PopupCardsInformation : PopupBase
     {
-        [Header("Main information")]
+        [UnityEngine.Header("Main information")]
         [SerializeField] private TextMeshProUGUI _txtCardName;
         [SerializeField] private TextMeshProUGUI _txtCardRarity;
         [SerializeField] private TextMeshProUGUI _txtCardType;
         [SerializeField] private TextMeshProUGUI _txtCardInfo;
 
-        [Header("Card icon")]
+        [UnityEngine.Header("Card icon")]
         [SerializeField] private Image _imgCardIcon;
         [SerializeField] private Image _imgCardBackground;
         [SerializeField] private TextMeshProUGUI _txtCardCost;
         [SerializeField] private GameObject _fuelNode;
         
-        [Header("ProgressBar")]
+        [UnityEngine.Header("ProgressBar")]
         [SerializeField] private TextMeshProUGUI _txtCardQuantity;
         [SerializeField] private TextMeshProUGUI _txtCardLevel;
         [SerializeField] private Slider _sliderCardProgress;
         [SerializeField] private Image _sliderLeftPart;
         [SerializeField] private Image _sliderMainPart;
 
-        [Header("Card data fields")]
+        [UnityEngine.Header("Card data fields")]
         [SerializeField] private GameObject _fieldPrefab;
         [SerializeField] private GameObject _leftFieldsParent;
         [SerializeField] private GameObject _rightFieldsParent;
@@ -56,13 +51,13 @@ namespace Assets.Scripts.UI_new.Popups.CardInfo
         private Field[] _leftColumn;
         private Field[] _rightColumn;
 
-        [Header("Sprites")]
+        [UnityEngine.Header("Sprites")]
         [SerializeField] private Sprite _sprtSliderLeftPartDefault;
         [SerializeField] private Sprite _sprtSliderMainPartDefault;
         [SerializeField] private Sprite _sprtSliderLeftPartUpgrade;
         [SerializeField] private Sprite _sprtSliderMainPartUpgrade;
 
-        [Header("Buttons")]
+        [UnityEngine.Header("Buttons")]
         [SerializeField] private GameObject _buttonDrop;
         [SerializeField] private GameObject _buttonPick;
         [SerializeField] private GameObject _buttonSwap;

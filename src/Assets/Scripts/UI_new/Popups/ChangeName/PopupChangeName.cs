@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Scripts.Localization;
 using Assets.Scripts.UI_new.Popups.Message;
 using TMPro;
 using Assets.Scripts.Tutor;

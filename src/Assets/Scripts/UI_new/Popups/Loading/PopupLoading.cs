@@ -17,7 +17,7 @@ namespace Assets.Scripts.UI_new.Popups.Loading
     /// </summary>
     public class PopupLoading : PopupBase
     {
-        [Header("UI")]
+        [UnityEngine.Header("UI")]
         [SerializeField]
         private Slider _slider;
 

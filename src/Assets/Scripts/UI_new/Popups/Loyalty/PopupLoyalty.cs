@@ -12,7 +12,6 @@ using ZergRush;
 using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.Cards;
-using Assets.Scripts.Controllers.Cards;
 using Assets.Scripts.Shared;
 using Random = UnityEngine.Random;
 

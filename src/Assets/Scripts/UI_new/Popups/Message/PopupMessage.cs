@@ -14,13 +14,13 @@ namespace Assets.Scripts.UI_new.Popups.Message
 	public class PopupMessage : PopupBase
 	{
 
-		[Header("Text")]
+		[UnityEngine.Header("Text")]
 		[SerializeField]
 		private TextMeshProUGUI _textMessage;
 		[SerializeField]
 		private TextMeshProUGUI _textButton;
 
-		[Header("Buttons")]
+		[UnityEngine.Header("Buttons")]
 		[SerializeField]
 		private Button _btnClose;
 		[SerializeField]

@@ -8,7 +8,6 @@ using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
 using Assets.Scripts.UI_new.Popups.Ratings;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using ZergRush.ReactiveUI;
 
@@ -25,7 +24,7 @@ namespace Assets.Scripts.UI_new.Popups.Message
 
         // Top panel
 
-        [Header("Top panel")]
+        [UnityEngine.Header("Top panel")]
         [SerializeField]
         private TextMeshProUGUI _textRatingTotal;
         [SerializeField]
@@ -47,7 +46,7 @@ namespace Assets.Scripts.UI_new.Popups.Message
 
         // Bottom panel
 
-        [Header("Bottom panel")]
+        [UnityEngine.Header("Bottom panel")]
         [SerializeField]
         private RectTransform _rectTransformFrontPivot;
         [SerializeField]
@@ -67,7 +66,7 @@ namespace Assets.Scripts.UI_new.Popups.Message
 
         // Dynamic content
 
-        [Header("Dynamic part")]
+        [UnityEngine.Header("Dynamic part")]
         [SerializeField]
         private RectTransform _content;
         [SerializeField]
@@ -75,7 +74,7 @@ namespace Assets.Scripts.UI_new.Popups.Message
 
         // Data
 
-        [Header("Data")]
+        [UnityEngine.Header("Data")]
         [SerializeField]
         private Sprite _spriteRatingIncrease;
         [SerializeField]

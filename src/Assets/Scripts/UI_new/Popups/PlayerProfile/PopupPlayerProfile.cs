@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Scripts.Islands;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.System.Data;
-using Assets.Scripts.System.Factory;
 using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
 using Assets.Scripts.UI_new.Popups.PlayerProfile.DataGetters;
 using Assets.Scripts.UI_new.MenuMain;

@@ -11,7 +11,7 @@ namespace Assets.Scripts.UI_new.Popups.SearchCombat
         /*****************************************************************/
 
         // Miniland
-        [Header("Miniland")]
+        [UnityEngine.Header("Miniland")]
         [SerializeField]
         private Transform _minilandAnchor;
 

@@ -11,10 +11,8 @@ using Assets.Scripts.UI_new.Popups.CardInfo;
 using Assets.Scripts.Logic.Data;
 using Assets.Scripts.Logic;
 using Assets.Scripts.Tutor;
-using Assets.Scripts.Utils.UI_new;
 using SmartLocalization;
 using Assets.Scripts.UI_new.Popups.SelectIsland.Views;
-using Extensions.Scroll.ScrollableObjects;
 
 namespace Assets.Scripts.UI_new.Popups.SelectIsland
 {
@@ -153,7 +151,7 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland
     /// Opens the card details popup and waits until it is closed; the coroutine stops early if this
     /// object is disabled or destroyed.
     /// </summary>
-    private System.Collections.IEnumerator ShowPopupForCardCoro(CardIdEnum cardId, byte level)
+    private global::System.Collections.IEnumerator ShowPopupForCardCoro(CardIdEnum cardId, byte level)
     {
         var popupManager = GameCore.Instance.PopupManager;
         var cardData = GameCore.Instance.CardManager.GetCardDataById(cardId);

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using Assets.Scripts.Controller;
 using Assets.Scripts.UI_new.Extensions.Scroll.ScrollableObjects;
 using Assets.Scripts.Islands;
 using Assets.Scripts.Logic;
 using Assets.Scripts.Logic.Data;
-using Extensions.Scroll.ScrollableObjects;
 using UnityEngine.UI;
 using Assets.Scripts.UI_new.Popups.CardInfo;
 

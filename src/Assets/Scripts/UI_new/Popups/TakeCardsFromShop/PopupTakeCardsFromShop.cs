@@ -18,14 +18,14 @@ namespace Assets.Scripts.UI_new.Popups.TakeCardsFromShop
     /// </summary>
     public class PopupTakeCardsFromShop : PopupBase
     {
-        [Header("UI")]
+        [UnityEngine.Header("UI")]
         [SerializeField] private Image _darkAlpha;
         
-        [Header("Cards")]
+        [UnityEngine.Header("Cards")]
         [SerializeField] private RectTransform _grid;
         [SerializeField] private GameObject _purchasedCardPrefab;
         
-        [Header("Cards movement")]
+        [UnityEngine.Header("Cards movement")]
         [SerializeField] private RectTransform _collectPivot;
         [SerializeField] private RectTransform _coinsCollectPivot;
 

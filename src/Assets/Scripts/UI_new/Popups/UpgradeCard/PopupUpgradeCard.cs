@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 
 using Assets.Scripts.Cards;
-using Assets.Scripts.Game;
 using Assets.Scripts.System.Data;
 using Assets.Scripts.UI_new.Popups.CardInfo;
 using Assets.Scripts.Tutor;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Game;
 
 namespace Assets.Scripts.UI_new.Popups.UpgradeCard
 {

@@ -8,7 +8,6 @@ using DG.Tweening;
 namespace Assets.Scripts.UI_new.Popups.UpgradeCard
 {
     using Cards;
-    using Game;
 
     /// <summary>
     /// Drives the card-count slider during a level-up: it drains the cost of the level, raises the

@@ -2,10 +2,8 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Assets.Scripts.Game;
 using Assets.Scripts.Shared;
 using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
-using Assets.Scripts.UI_new.Popups.WinLose.Rewards;
 
 namespace Assets.Scripts.UI_new.Popups.WinLose
 {

@@ -1,5 +1,3 @@
-using Assets.Scripts.System.Attributes;
-using Assets.Scripts.System.Audio;
 using Assets.Scripts.Tutor;
 using Assets.Scripts.UI_new.ChildMenus.Cards.CardButtons;
 using System;

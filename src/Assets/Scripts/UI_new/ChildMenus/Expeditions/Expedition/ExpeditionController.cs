@@ -4,7 +4,6 @@ using Assets.Scripts.System.Data;
 using Assets.Scripts.System.Expeditions;
 using Assets.Scripts.Tutor;
 using Assets.Scripts.UI_new.ChildMenus.Expeditions.UiData;
-using Assets.Scripts.UI_new.ChildMenus.MenuPowers.RandomButton;
 using Assets.Scripts.UI_new.Popups;
 using TMPro;
 using SmartLocalization;

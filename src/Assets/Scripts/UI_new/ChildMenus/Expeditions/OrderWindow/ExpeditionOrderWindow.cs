@@ -41,13 +41,13 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.OrderWindow
 
         /// UI General
 
-        [Header("UI General")]
+        [UnityEngine.Header("UI General")]
         [SerializeField] private ExpeditionTv _expeditionTvController;
 
 
         /// UI Resources
 
-        [Header("UI Resources")]
+        [UnityEngine.Header("UI Resources")]
         [SerializeField] private GameObject _goPanelResources;
         [SerializeField] private TextMeshProUGUI _textResourcesTitle;
         [SerializeField] private TextMeshProUGUI _textTime;
@@ -57,14 +57,14 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.OrderWindow
 
         /// UI Reward
 
-        [Header("UI Reward")]
+        [UnityEngine.Header("UI Reward")]
         [SerializeField] private TextMeshProUGUI _textCoinsAmount;
         [SerializeField] private TextMeshProUGUI _textCardAmount;
 
 
         /// UI Multi expeditions
         /// 
-        [Header("UI Multi expeditions")]
+        [UnityEngine.Header("UI Multi expeditions")]
         [SerializeField] private GameObject _goPanelMultiExpeditions;
         [SerializeField] private TextMeshProUGUI _textExpeditionsMin;
         [SerializeField] private TextMeshProUGUI _textExpeditionsMax;
@@ -77,7 +77,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.OrderWindow
 
         /// UI Button Start
         /// 
-        [Header("UI Button Start")]
+        [UnityEngine.Header("UI Button Start")]
         [SerializeField] private TextMeshProUGUI _buttonText;
         [SerializeField] private TextMeshProUGUI _buttonFuelCost;
         [SerializeField] private Image _buttonBackground;
@@ -86,18 +86,18 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.OrderWindow
 
         /// UI Cards
 
-        [Header("UI Cards")]
+        [UnityEngine.Header("UI Cards")]
         [SerializeField] private ExpeditionCardsPack _cardsPack;
 
 
         /// Button states
 
-        [Header("Button states")]
+        [UnityEngine.Header("Button states")]
         [SerializeField] private GameObject _goCost;
 
         /// Storage
 
-        [Header("Storage")]
+        [UnityEngine.Header("Storage")]
         [SerializeField] private Sprite _spriteButtonStart;
         [SerializeField] private Sprite _spriteButtonComplete;
         [SerializeField] private Sprite _spriteFuel;
@@ -106,7 +106,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.OrderWindow
 
         /// Audio
 
-        [Header("Audio")]
+        [UnityEngine.Header("Audio")]
         [SerializeField] private AudioClip _audioClipButtonStart;
         [SerializeField] private AudioClip _audioClipButtonComplete;
         [SerializeField] private AudioSource _audioSourceTimer;

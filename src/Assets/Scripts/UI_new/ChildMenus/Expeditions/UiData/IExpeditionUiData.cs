@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Assets.Scripts.UI_new.Resources;
 
 namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.UiData
 {

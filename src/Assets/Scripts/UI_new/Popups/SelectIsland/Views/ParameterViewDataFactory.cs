@@ -81,7 +81,7 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland.Views
           break;
         default:
           // Any new ParameterType needs its own case here, or building the list throws.
-          throw new System.Exception("Uknown parameter type: " + type);
+          throw new global::System.Exception("Uknown parameter type: " + type);
       }
       return new ParameterViewData
       {

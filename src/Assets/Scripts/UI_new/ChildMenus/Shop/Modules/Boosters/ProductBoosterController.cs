@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.UI_new.Popups.BuyBooster;
 using Assets.Scripts.Shared;
-using Assets.Scripts.Utils;
 using Assets.Scripts.System.Purchases;
 using Assets.Scripts.System.Purchases.Products.Internal;
 using Assets.Scripts.System.Purchases.Products.ProductParts;

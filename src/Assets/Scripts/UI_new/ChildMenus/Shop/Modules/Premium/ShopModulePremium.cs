@@ -3,8 +3,6 @@ using System.Linq;
 using Assets.Scripts.Shared;
 using Assets.Scripts.System.Purchases.Products.External;
 using Assets.Scripts.UI_new.Extensions.Buttons;
-using Assets.Scripts.Ya_analytics;
-using DeltaDNA;
 using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.System.Purchases;
@@ -46,7 +44,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Premium
         private const float AlphaDefault = 0.5f;
         private const float AlphaSingleShop = 1f;
 
-        private System.IDisposable purchasingConnection;
+        private global::System.IDisposable purchasingConnection;
 
         private void OnDestroy()
         {
@@ -153,7 +151,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Premium
             StartCoroutine(UpdateTopPanelSize());
         }
 
-        private System.Collections.IEnumerator UpdateTopPanelSize()
+        private global::System.Collections.IEnumerator UpdateTopPanelSize()
         {
             // After this wait the content layout has its final height for this frame.
             yield return new WaitForEndOfFrame();
