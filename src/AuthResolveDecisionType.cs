@@ -6,6 +6,7 @@ public enum AuthResolveDecisionType
     Unknown = -1,
     
     TakeLocalUserAndIgnoreGc,
+    UpdateGcAccWithCurrentUser = TakeLocalUserAndIgnoreGc,
     TakeUserFromGcAuth,
     Cancel,
 }

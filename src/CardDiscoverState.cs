@@ -5,5 +5,6 @@ public enum CardDiscoverState
     /// New is 0, so an unset serialized value reads as New.
     /// </summary>
     New,
+    Undiscovered = New,
     Known,
 }

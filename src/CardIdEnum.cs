@@ -4,6 +4,8 @@ public enum CardIdEnum : uint
     /// Unknown is 0, the value of an unset card id.
     /// </summary>
     Unknown = 0,
+    None = Unknown,
+    NoCard = Unknown,
     Troop_01_Baby = 1,
     Troop_02_Raider = 2,
     Troop_03_Reaper = 3,

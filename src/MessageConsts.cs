@@ -57,4 +57,5 @@ public enum MessageConsts
     Button_Cancel,
     Button_Update,
     Button_Reboot,
+    DebugMessageText,
 }

@@ -30,6 +30,7 @@ namespace GeneratedModel
         BoosterPurchaseByOptionalId = 15,
         InnAppPurchaseByOptionalId = 16,
 
-        TasksDone = 17
+        TasksDone = 17,
+        CollectingTask = TasksDone
     }
 }

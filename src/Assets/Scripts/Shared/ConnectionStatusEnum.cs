@@ -8,6 +8,7 @@ namespace Assets.Scripts.Shared
         Disconnected,
         Connecting,
         Connected,
-        Ill
+        Ill,
+        Lost
     }
 }

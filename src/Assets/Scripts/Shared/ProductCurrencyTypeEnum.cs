@@ -6,6 +6,7 @@ namespace Assets.Scripts.Shared
     public enum ProductCurrencyTypeEnum
     {
         Unknown = 0,
+        None = Unknown,
         Premium = 1,
         Coins = 2,
         External = 3

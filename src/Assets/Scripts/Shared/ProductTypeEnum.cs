@@ -6,6 +6,7 @@ namespace Assets.Scripts.Shared
     public enum ProductTypeEnum
     {
         Unknown = 0,
+        None = Unknown,
         Coins,
         Booster,
         Oil,

@@ -6,8 +6,10 @@ namespace Assets.Scripts.Shared
     public enum ResourceTypeEnum
     {
         Unknown = 0,
+        None = Unknown,
         Oil,
         Coins,
-        Premium
+        Premium,
+        Card
     }
 }

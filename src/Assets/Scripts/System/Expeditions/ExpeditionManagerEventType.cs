@@ -6,6 +6,7 @@ namespace Assets.Scripts.System.Expeditions
     public enum ExpeditionManagerEventType
     {
         CompleteTimeUpdated,
+        TimeUpdated = CompleteTimeUpdated,
         PeriodTimeUpdated,
         ActiveExpeditionStarted,
         ActiveExpeditionFinished,

@@ -5,6 +5,7 @@ namespace Assets.Scripts.System.Islands
     /// </summary>
     public enum IslandManagerEventType
     {
-        IslandChanged
+        IslandChanged,
+        Selected = IslandChanged
     }
 }

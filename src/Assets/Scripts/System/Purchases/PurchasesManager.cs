@@ -670,7 +670,7 @@ namespace Assets.Scripts.System.Purchases
             Payload = payload;
         }
 
-        public PurchaseValidationData(Product product)
+        public PurchaseValidationData(UnityEngine.Purchasing.Product product)
         {
             TransactionId = product.transactionID;
             Id = product.definition.id;
@@ -727,7 +727,7 @@ namespace Assets.Scripts.System.Purchases
             return "TransactionId: " + TransactionId + "; Id: " + Id + "; Platform: " + Platform + "; Payload: " + Payload;
         }
 
-        string GetPayload(Product product)
+        string GetPayload(UnityEngine.Purchasing.Product product)
         {
             string payload = string.Empty;
             payload = product.receipt;

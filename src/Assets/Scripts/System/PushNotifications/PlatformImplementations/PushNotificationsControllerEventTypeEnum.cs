@@ -5,6 +5,7 @@ namespace Assets.Scripts.System.PushNotifications.PlatformImplementations
         /// <summary>
         /// TokenReceived is the only event kind.
         /// </summary>
-        TokenReceived
+        TokenReceived,
+        PushNotificationsControllerChangedTokenEvent = TokenReceived
     }
 }

@@ -50,7 +50,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards
 
         Decks.BattleDeckController _battleDeckController;
         Decks.DeckController _collectionDeckController;
-        global::System.Cards.CardManager _cardManager;
+        System.Cards.CardManager _cardManager;
         MenuCardManager _menuCardManager;
 
         SwapPanel _swapPanel;

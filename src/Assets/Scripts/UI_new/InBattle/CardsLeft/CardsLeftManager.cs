@@ -24,7 +24,7 @@ namespace Assets.Scripts.UI_new.InBattle.CardsLeft
             _battleCardManager.Changed += OnBattleCardManagerChanged;
         }
 
-        public void InitCardLeftControllers(Cards.CardData topCard)
+        public void InitCardLeftControllers(Assets.Scripts.Cards.CardData topCard)
         {
             foreach (var controller in _cardLeftControllers) controller.Init(topCard);
         }
@@ -34,7 +34,7 @@ namespace Assets.Scripts.UI_new.InBattle.CardsLeft
             _textPlayerCardsLeft.text = cardsleftCount.ToString();
         }
 
-        private void MoveCardLeftControllers(Cards.CardData topCard)
+        private void MoveCardLeftControllers(Assets.Scripts.Cards.CardData topCard)
         {
             foreach (var controller in _cardLeftControllers) controller.Move(topCard);
         }

@@ -14,6 +14,7 @@ using UnityEngine.UI;
 using Assets.Scripts.Cards;
 using Assets.Scripts.Shared;
 using Random = UnityEngine.Random;
+using LoyaltyType = Assets.Scripts.Shared.RewardType;
 
 namespace Assets.Scripts.UI_new.Popups.Loyalty
 {

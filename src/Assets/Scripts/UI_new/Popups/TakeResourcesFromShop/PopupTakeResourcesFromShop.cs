@@ -24,7 +24,7 @@ namespace Assets.Scripts.UI_new.Popups.TakeResourcesFromShop
         private uint _resourcesStep;
         private int _errorValue;
         
-        private global::System.UserData.UserStorage _userStorage;
+        private System.UserData.UserStorage _userStorage;
         private ResourceParticleData _currentParticleData;
         
         private uint _updatesDelay;

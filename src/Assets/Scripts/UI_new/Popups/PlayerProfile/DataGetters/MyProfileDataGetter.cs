@@ -17,7 +17,7 @@ namespace Assets.Scripts.UI_new.Popups.PlayerProfile.DataGetters
         /// </summary>
         public override void GetPlayerProfileData()
         {
-            UserData.UserStorage userStorage = GameCore.Instance.UserStorage;
+            System.UserData.UserStorage userStorage = GameCore.Instance.UserStorage;
             var prefereces = GameCore.Instance.playerController.player.counters.current;
             var playerProfile = new PlayerProfileData(prefereces);
             // Id 0 stands for the local player's own profile.
