@@ -8,9 +8,7 @@ using LorbeRen;
 
 using Assets.Scripts.BattleSystem;
 using Assets.Scripts.Utility;
-using Assets.Scripts.BattleSystem.BattleResultDataObjects;
 using UnityEngine.UI;
-using BattleResultData = Assets.Scripts.BattleSystem.BattleResultDataObjects.BattleResultData;
 
 /// <summary>
 /// This class manages visualition of profile results in both battle results related UI components,

@@ -12,6 +12,7 @@ using Assets.Scripts.UI_new.Popups;
 
 
 using GeneratedModel;
+using RewardType = GeneratedModel.RewardType;
 using ModelTools;
 using ZergRush;
 

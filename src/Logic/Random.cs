@@ -35,7 +35,9 @@ namespace Logic
         public int GetRandom(int minValue, int maxValue)
         {
             _seed = 8253737 * _seed + 2395403;
-            return (_seed % (maxValue - minValue)) + minValue;
+            // The seed is taken as unsigned, so a negative seed still gives a value in
+            // [minValue, maxValue).
+            return (int) ((uint) _seed % (uint) (maxValue - minValue)) + minValue;
         }
     }
 }

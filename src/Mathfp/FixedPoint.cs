@@ -481,7 +481,7 @@ namespace Mathfp
             return new FixedPoint(value << Shift);
         }
 
-        public static explicit operator FixedPoint(int value)
+        public static implicit operator FixedPoint(int value)
         {
             return new FixedPoint(value << Shift);
         }

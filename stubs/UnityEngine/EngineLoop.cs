@@ -17,6 +17,8 @@ namespace UnityEngine
     {
         /// <summary>Simulated seconds per frame (Time.deltaTime at timeScale 1).</summary>
         public static float FrameStep = 1f / 60f;
+        /// <summary>When set, each frame also lasts FrameStep on the wall clock (for the start program and live sockets).</summary>
+        public static bool RealTime;
         /// <summary>True once Application.Quit has run its frame out and OnApplicationQuit was sent.</summary>
         public static bool QuitRequested { get; private set; }
         /// <summary>Exceptions that scripts threw inside messages and coroutines (the engine logs them and goes on).</summary>
@@ -68,7 +70,15 @@ namespace UnityEngine
             foreach (var d in pendingDestroy.Where(d => d.at <= time).ToList()) { pendingDestroy.Remove(d); DestroyNow(d.obj); }
             inFrame = false;
             if (quitPending) Quit();
+            if (RealTime)
+            {
+                var ahead = unscaledTime - paceOrigin - wall.Elapsed.TotalSeconds;
+                if (Math.Abs(ahead) > 0.5) { paceOrigin = unscaledTime; wall.Restart(); }
+                else if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+            }
         }
+        static readonly System.Diagnostics.Stopwatch wall = System.Diagnostics.Stopwatch.StartNew();
+        static double paceOrigin = double.NegativeInfinity;
 
         public static void Run(int frames) { for (int i = 0; i < frames && !QuitRequested; i++) Step(); }
 
@@ -86,20 +96,11 @@ namespace UnityEngine
             while (unscaledTime < end && !QuitRequested) Step();
         }
 
-        /// <summary>Steps until Application.Quit (or maxFrames); with realTime, each frame lasts FrameStep on the wall clock too.</summary>
-        public static int RunUntilQuit(int maxFrames = int.MaxValue, bool realTime = false)
+        /// <summary>Steps until Application.Quit or maxFrames; returns the frames run.</summary>
+        public static int RunUntilQuit(int maxFrames = int.MaxValue)
         {
-            var watch = System.Diagnostics.Stopwatch.StartNew();
             int n = 0;
-            while (!QuitRequested && n < maxFrames)
-            {
-                Step(); n++;
-                if (realTime)
-                {
-                    var ahead = n * FrameStep - watch.Elapsed.TotalSeconds;
-                    if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
-                }
-            }
+            while (!QuitRequested && n < maxFrames) { Step(); n++; }
             return n;
         }
 
@@ -115,7 +116,8 @@ namespace UnityEngine
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
             frame = 0; time = unscaledTime = 0; deltaTime = unscaledDeltaTime = 0; timeScale = 1f;
             FrameStep = 1f / 60f; fixedDeltaTime = FrameStep;
-            QuitRequested = quitPending = false; inFrame = false; suspend = 0;
+            QuitRequested = quitPending = false; inFrame = false; suspend = 0; RealTime = false;
+            paceOrigin = double.NegativeInfinity;
             Exceptions.Clear();
             ResourceFolders.Clear();
             ResourceFolders.Add(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources"));

@@ -46,7 +46,6 @@ namespace UnityEngine
         {
             return EngineLoop.objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
         }
-        public static GameObject Find(string name) { return EngineLoop.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy); }
 
         // ---- components ----
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -100,7 +99,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
-        public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
         public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
@@ -122,15 +120,7 @@ namespace UnityEngine
                 if (t.gameObject.activeInHierarchy) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
-        public void SendMessage(string methodName) { foreach (var mb in components.OfType<MonoBehaviour>().ToList()) EngineLoop.Send(mb, methodName); }
     }
 
     public class Component : Object
@@ -152,8 +142,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return go.GetComponentsInParent<T>(includeInactive); }
-        public void SendMessage(string methodName) { go.SendMessage(methodName); }
     }
 
     public class Behaviour : Component
@@ -169,6 +157,5 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb && go != null && go.activeInHierarchy) EngineLoop.Activate(mb, value);
             }
         }
-        public bool isActiveAndEnabled { get { return m_enabled && go != null && go.activeInHierarchy; } }
     }
 }

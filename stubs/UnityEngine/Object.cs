@@ -57,7 +57,6 @@ namespace UnityEngine
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
-        public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
         public static Object[] FindObjectsOfType(Type type)
         {
             var found = new List<Object>();
@@ -129,7 +128,7 @@ namespace UnityEngine
                 bool standIn = t.Assembly == typeof(Object).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(standIn || f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(standIn || f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
                     if (CopyValue(f.GetValue(src), f.FieldType, map, depth, out var v)) f.SetValue(dst, v);
                 }
             }
@@ -158,7 +157,7 @@ namespace UnityEngine
                 foreach (var x in (IList)value) { if (!CopyValue(x, et, map, depth + 1, out var e)) return false; n.Add(e); }
                 result = n; return true;
             }
-            if (vt.IsSerializable && !vt.IsGenericType && vt.Namespace != "System" && !typeof(IEnumerable).IsAssignableFrom(vt))
+            if (vt.IsDefined(typeof(SerializableAttribute), false) && !vt.IsGenericType && vt.Namespace != "System" && !typeof(IEnumerable).IsAssignableFrom(vt))
             {
                 var n = vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                     ? Activator.CreateInstance(vt, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);

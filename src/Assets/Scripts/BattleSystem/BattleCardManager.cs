@@ -155,7 +155,7 @@ namespace Assets.Scripts.BattleSystem
         /// Each key is a hand slot index that is swapped with the deck position in the value, and
         /// the slot is then repainted. Animation is skipped when a saved battle is being restored.
         /// </summary>
-        public void CombatStart(Dictionary<int, int> transpositions, bool isRestored = false)
+        public void CombatStart(Dictionary<int, int> transpositions = null, bool isRestored = false)
         {
             if (transpositions != null)
             {

@@ -400,7 +400,7 @@ namespace Assets.Scripts.BattleSystem
         private void CreateIslands(IslandIdEnum playerIslandId, IslandIdEnum enemyIslandId)
         {
             IslandConstructor.CreateIsland(enemyIslandId, _upperIslandPivot, false);
-            IslandConstructor.CreateIsland(playerIslandId, _lowerIslandPivot);
+            IslandConstructor.CreateIsland(playerIslandId, _lowerIslandPivot, true);
         }
 
         private bool CanDoTick()

@@ -29,7 +29,16 @@ namespace Assets.Scripts.Logic {
             Fear,
             Stasis,
             Death,
-            GameOver
+            GameOver,
+
+            /// <summary>
+            /// Before the object is placed: it is not yet in the collision grid.
+            /// </summary>
+            Start = Unknown,
+            /// <summary>
+            /// The state a spawned object enters when it is not summoned: it deploys.
+            /// </summary>
+            Active = Prepare
         }
 
         private LogicGameObjectData _data;

@@ -57,7 +57,7 @@ namespace Assets.Scripts.Logic
 
                                 case CardIdEnum.Troop_34_Cosmonaut_HIDDEN:
                                 {
-                                    obj.Animator.PlayDeployFX(true, 4.0f, 1.0f, trajectoryType: JumpFXTrajectoryTypes.JumpFromGroundToAltitudeAndBack);
+                                    obj.Animator.PlayDeployFX(true, 4.0f, 1.0f, jumpType: JumpFXTrajectoryTypes.JumpFromGroundToAltitudeAndBack);
                                     break;
                                 }
 
@@ -73,7 +73,7 @@ namespace Assets.Scripts.Logic
                                     if (options.DeployJumpAltitude <= 0.0f)
                                         return;
 
-                                    obj.Animator.PlayDeployFX(false, options.DeployJumpAltitude, options.DeployJumpDurationInSeconds, trajectoryType: options.DeployJumpTrajectory);
+                                    obj.Animator.PlayDeployFX(false, options.DeployJumpAltitude, options.DeployJumpDurationInSeconds, jumpType: options.DeployJumpTrajectory);
                                 }
                                 else
                                 {

@@ -26,6 +26,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using FixedPoint = Mathfp.FixedPoint;
 using Message = Assets.Scripts.Network.Messages.Message;
+using Reward = Assets.Scripts.System.RewardingSystem.Reward;
 
 
 namespace Assets.Scripts.Network

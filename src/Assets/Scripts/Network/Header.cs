@@ -8,6 +8,8 @@ namespace Assets.Scripts.Network
     /// </summary>
     public sealed class Header
     {
+        public const uint MsgMagic = Network.MAGIC;
+
         /// <summary>
         /// Sequential layout with Pack = 1 keeps the declared order with no padding, so reordering
         /// or retyping a field changes the bytes.

@@ -36,6 +36,11 @@ namespace Assets.Scripts.Network
         PreparedActionData = 0x4000,
 
         LoyaltyTryCost = 0x8000,
-        ExpeditionLaunchesPerPeriod = 0x10000
+        ExpeditionLaunchesPerPeriod = 0x10000,
+
+        /// <summary>
+        /// Every bit above set: the mask NetworkManager waits for.
+        /// </summary>
+        InitializationDone = 0x1FFFF
     }
 }

@@ -6,6 +6,7 @@ using Assets.Scripts.Boot;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
+using EventRaiser = Assets.Scripts.Shared.EventRaiser;
 using Eppy;
 using UnityEngine;
 using ZergRush;
@@ -461,7 +462,7 @@ namespace Assets.Scripts.Network
 		/// Packs and queues one outgoing action. MessageTypeEnum values not listed here send
 		/// nothing.
 		/// </summary>
-		public void SendMessage(MessageTypeEnum message, SendingMessageData data) {
+		public void SendMessage(MessageTypeEnum message, SendingMessageData data = null) {
 			Debug.Log("sending message: " + message);
 
 			switch (message) {
@@ -769,7 +770,7 @@ namespace Assets.Scripts.Network
             // header is then put in front of it.
             int bytesLength = byteStream.Count;
 
-            Header msgHeader = new Header(Header.MsgMagic, OpcodeTypeEnum.BackendGCAuthDiscrepancyResolveFe2Be, (ushort)bytesLength);
+            Header msgHeader = new Header(Header.MsgMagic, OpcodeTypeEnum.BackendGCAuthDataFe2Be, (ushort)bytesLength);
             byteStream.InsertRange(0, msgHeader.GetBytes());
 
             _networkManager.AddMessageToSendingQueue(new SendingData(byteStream.ToArray()));

@@ -9,7 +9,7 @@ namespace Assets.Scripts.Network
     /// </summary>
     public class MessageReceivedEventArgs : EventArgs
     {
-        public MessageReceivedEventArgs(ReceivedMessageTypeEnum messageType, Message message)
+        public MessageReceivedEventArgs(ReceivedMessageTypeEnum messageType, Message message = null)
         {
             MessageType = messageType;
             Message = message;

@@ -7,6 +7,10 @@ namespace Assets.Scripts.Network
     public enum ReceivedMessageTypeEnum
     {
         BackendUserData,
+        /// <summary>
+        /// Another name for BackendUserData; the next member still counts on from 0, so it is 1.
+        /// </summary>
+        UserData = BackendUserData,
         BackendUserNotActive,
 
         UpdateUserName,

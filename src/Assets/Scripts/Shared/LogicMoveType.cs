@@ -11,6 +11,11 @@ namespace Assets.Scripts.Shared
         None = 0,
 
         Ground = 1,
-        Flying = 2
+        Flying = 2,
+
+        /// <summary>
+        /// Shown as the target type of units that attack only buildings.
+        /// </summary>
+        Building = 4
     }
 }

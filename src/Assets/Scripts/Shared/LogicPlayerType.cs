@@ -10,6 +10,13 @@ namespace Assets.Scripts.Shared
         White = 0,
         Black = 1,
 
+        // Other names the battle code uses for the two sides: White is player A, the user, and
+        // the enemy of Black (Red); Black is the opponent.
+        A = White,
+        User = White,
+        Red = White,
+        Opponent = Black,
+
         Any = 2,
 
         Nobody = 255

@@ -6,6 +6,10 @@ namespace Assets.Scripts.Shared
     public enum MapCellType
     {
         Wall = 0,
+        /// <summary>
+        /// The collision code's name for a wall: a blocked tile.
+        /// </summary>
+        Block = Wall,
         Water = 1,
         Ground = 2
     }

@@ -39,6 +39,7 @@ namespace Assets.Scripts.Shared
         BackendGCAuthDataFe2Be = 0x27D1,
         BackendGCAuthDiscrepancyBe2Fe = 0x27D2,
         BackendGCAuthResolveDiscrepancyFe2Be = 0x27D3,
+        BackendGCAuthDiscrepancyResolveFe2Be = BackendGCAuthResolveDiscrepancyFe2Be,
         BackendGCAuthDiscrepancyResolvedBe2Fe = 0x27D4,
         BackendGCAuthResetBe2Fe = 0x27D5,
 
@@ -51,6 +52,11 @@ namespace Assets.Scripts.Shared
 
         BackendCombatStartFe2Be = 0x2777,
         BackendCombatCancelFe2Be = 0x2778,
+        /// <summary>
+        /// Matchmaking goes to the backend, so these two name the backend's opcodes.
+        /// </summary>
+        BattleCombatStartFe2Ba = BackendCombatStartFe2Be,
+        BattleCombatCancelFe2Ba = BackendCombatCancelFe2Be,
         BackendCombatSearchingBe2Fe = 0x2779,
         BackendCombatFoundBe2Fe = 0x277A,
 
@@ -64,12 +70,14 @@ namespace Assets.Scripts.Shared
 
         BackendUpdateUserNameFe2Be = 0x2792,
         BackendTestCombatStartFe2Be = 0x2793,
+        TestBattleCombatStartFe2Ba = BackendTestCombatStartFe2Be,
 
         BackendUpgradeCardFe2Be = 0x2794,
         BackendCardUpgradedBe2Fe = 0x2795,
 
         BackendActiveExpeditionsDataBe2Fe = 0x2796,
         BackendPickFactoryProcessRewardFe2Be = 0x2797,
+        BackendPickExpeditionRewardFe2Be = BackendPickFactoryProcessRewardFe2Be,
         BackendPickExpeditionRewardBe2Fe = 0x2798,
         BackendCardUpgradeDataBe2Fe = 0x2799,
         BackendLaunchExpeditionFe2Be = 0x279A,
@@ -162,13 +170,16 @@ namespace Assets.Scripts.Shared
         BattleCombatPrepareBa2Fe = 0x4E21,
         BattleCombatNotFoundBa2Fe = 0x4E22,
         BattleCombatReadyFe2Ba = 0x4E23,
+        BattleCombatLoadedFe2Ba = BattleCombatReadyFe2Ba,
 
         BattleCombatStartBa2Fe = 0x4E24,
 
         BattleDropCardEventFe2Ba = 0x4E25,
         BattleDropCardEventBa2Fe = 0x4E26,
+        BattleDropCard = BattleDropCardEventBa2Fe,
 
         BattleEndCombatFe2Ba = 0x4E27,
+        BattleCombatEndedFe2Ba = BattleEndCombatFe2Ba,
 
         BattleCombatEndedBa2Fe = 0x4E28,
 
@@ -183,6 +194,7 @@ namespace Assets.Scripts.Shared
         BattleCombatRestoreBa2Fe = 0x4E2F,
 
         BattleEchangeCardsFe2Ba = 0x4E30,
+        BackendExchangeCardsFe2Be = BattleEchangeCardsFe2Ba,
 
         BattleBothPlayersReadyForFightBa2Fe = 0x4E31,
 

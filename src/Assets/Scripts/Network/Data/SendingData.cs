@@ -8,7 +8,7 @@ namespace Assets.Scripts.Network.Data
         public byte[] Message;
         public bool WaitForAnswer;
 
-        public SendingData(byte[] message, bool waitForAnswer)
+        public SendingData(byte[] message, bool waitForAnswer = false)
         {
             Message = message;
             WaitForAnswer = waitForAnswer;

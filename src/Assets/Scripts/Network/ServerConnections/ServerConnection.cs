@@ -5,6 +5,7 @@ using Assets.Scripts.Boot;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
+using EventRaiser = Assets.Scripts.Shared.EventRaiser;
 using UnityEngine;
 
 namespace Assets.Scripts.Network.ServerConnections

@@ -69,7 +69,7 @@ namespace Assets.Scripts.System.Data
         /// <param name="cardId"></param>
         /// <param name="cardLevel"></param>
         /// <returns></returns>
-        public T GetGameObjectDataByCardId<T> (CardIdEnum cardId, byte cardLevel) where T : LogicGameObjectData
+        public T GetGameObjectDataByCardId<T> (CardIdEnum cardId, byte cardLevel = 1) where T : LogicGameObjectData
         {
             // Returns null, and logs the reason, when the card or level is missing or the stored
             // data is not a T.

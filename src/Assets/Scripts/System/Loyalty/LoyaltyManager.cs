@@ -4,6 +4,7 @@ using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
+using EventRaiser = Assets.Scripts.Shared.EventRaiser;
 using Assets.Scripts.System.PreparedActions;
 using Assets.Scripts.System.Rating;
 using Assets.Scripts.System.RewardingSystem;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using Assets.Scripts.UI_new.Extensions.Scroll;
 using Assets.Scripts.UI_new.Extensions.Scroll.ScrollableObjects;
 using Assets.Scripts.Islands;
 using Assets.Scripts.Logic;
