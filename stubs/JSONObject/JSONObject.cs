@@ -11,16 +11,16 @@ public class JSONObject
 
 	public delegate void FieldNotFound(string name);
 
-	public Type type = Type.NULL;
+	Type type = Type.NULL;
 	/// <summary>Values of an object or an array; for an object keys holds the names in the same order.</summary>
 	public List<JSONObject> list;
-	public List<string> keys;
-	public string str;
+	List<string> keys;
+	string str;
 	public float n;
 	/// <summary>Numbers written without a fraction are kept whole here too, so ints and longs round-trip.</summary>
-	public long i;
-	public bool useInt;
-	public bool b;
+	long i;
+	bool useInt;
+	bool b;
 
 	public JSONObject() { }
 

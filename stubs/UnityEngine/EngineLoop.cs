@@ -37,7 +37,7 @@ namespace UnityEngine
 
         internal static int frame;
         internal static double time, unscaledTime;
-        internal static float deltaTime, unscaledDeltaTime, timeScale = 1f, fixedDeltaTime = FrameStep;
+        internal static float deltaTime, unscaledDeltaTime, timeScale = 1f;
 
         internal class Invocation { public MonoBehaviour owner; public string method; public float at; }
 
@@ -48,7 +48,7 @@ namespace UnityEngine
         {
             inFrame = true;
             frame++;
-            unscaledDeltaTime = FrameStep; deltaTime = FrameStep * timeScale; fixedDeltaTime = FrameStep;
+            unscaledDeltaTime = FrameStep; deltaTime = FrameStep * timeScale;
             time += deltaTime; unscaledTime += FrameStep;
             SceneManager.LoadPending();
             foreach (var mb in behaviours.ToArray())
@@ -115,7 +115,7 @@ namespace UnityEngine
             foreach (var g in objects.ToArray()) if (g.transform.parent == null) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
             frame = 0; time = unscaledTime = 0; deltaTime = unscaledDeltaTime = 0; timeScale = 1f;
-            FrameStep = 1f / 60f; fixedDeltaTime = FrameStep;
+            FrameStep = 1f / 60f;
             QuitRequested = quitPending = false; inFrame = false; suspend = 0; RealTime = false;
             paceOrigin = double.NegativeInfinity;
             Exceptions.Clear();

@@ -12,7 +12,8 @@ namespace UnityEngine
         public static float time { get { return (float)EngineLoop.time; } }
         public static float deltaTime { get { return EngineLoop.deltaTime; } }
         public static float unscaledDeltaTime { get { return EngineLoop.unscaledDeltaTime; } }
-        public static float fixedDeltaTime { get { return EngineLoop.fixedDeltaTime; } set { EngineLoop.fixedDeltaTime = value; } }
+        /// <summary>FixedUpdate runs once per frame, so its step is the frame step.</summary>
+        public static float fixedDeltaTime { get { return EngineLoop.FrameStep; } }
         public static float realtimeSinceStartup { get { return (float)EngineLoop.unscaledTime; } }
         public static int frameCount { get { return EngineLoop.frame; } }
         public static float timeScale { get { return EngineLoop.timeScale; } set { EngineLoop.timeScale = value; } }

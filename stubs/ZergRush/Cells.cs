@@ -45,7 +45,7 @@ namespace ZergRush
 	}
 
 	/// <summary>A cell read through a function and listened to through another.</summary>
-	public class AnonymousCell<T> : ICell<T>
+	class AnonymousCell<T> : ICell<T>
 	{
 		readonly Func<Action<T>, IDisposable> listen;
 		readonly Func<T> current;

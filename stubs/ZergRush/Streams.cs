@@ -103,7 +103,7 @@ namespace ZergRush
 		}
 	}
 
-	public class AnonymousEventStream<T> : IEventStream<T>
+	class AnonymousEventStream<T> : IEventStream<T>
 	{
 		readonly Func<Action<T>, IDisposable> listen;
 
