@@ -2,6 +2,7 @@
 
 using System.Diagnostics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Singleton that loads its prefab from Resources. The static fields exist separately for each T.

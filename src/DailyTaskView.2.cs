@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using ZergRush;
 using ZergRush.ReactiveUI;
+using RewardType = GeneratedModel.RewardType;
 
 /// <summary>
 /// One row of the daily task list; every node toggle is driven by the single state cell, so callers

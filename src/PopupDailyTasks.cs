@@ -11,6 +11,7 @@ using TMPro;
 using UnityEngine;
 using ZergRush;
 using ZergRush.ReactiveUI;
+using RewardType = GeneratedModel.RewardType;
 
 /// <summary>
 /// Lists the current daily tasks and logs a show event for analytics.

@@ -8,13 +8,13 @@ using System.Text.Json.Nodes;
 
 namespace StandInServer
 {
-    public readonly record struct Msg(ushort Op, byte[] Data);
+    readonly record struct Msg(ushort Op, byte[] Data);
 
     /// <summary>
     /// The player's state and the backend's rules. Payloads follow the client's readers: DataParser.cs,
     /// PlayerController.cs with src/GeneratedModel (counters, daily tasks). Not thread-safe: the caller locks.
     /// </summary>
-    public sealed class PlayerState
+    sealed class PlayerState
     {
         // Rank from which each league 1..13 starts, and coins for a win by league (PlayerRankConst, RewardHelper).
         static readonly ushort[] LeagueRanks = { 1, 5, 9, 14, 21, 28, 35, 44, 53, 62, 73, 84, 100 };
@@ -772,7 +772,7 @@ namespace StandInServer
     }
 
     #region Seed (seed.json)
-    public sealed class Seed
+    sealed class Seed
     {
         public PlayerSeed Player;
         public List<IslandSeed> Islands;
@@ -791,7 +791,7 @@ namespace StandInServer
         public List<RivalSeed> Rivals;
     }
 
-    public sealed class PlayerSeed
+    sealed class PlayerSeed
     {
         public string Name;
         public byte ActiveDeck, Oil, MaxOil;
@@ -800,10 +800,10 @@ namespace StandInServer
         public ulong RegionalRating, GlobalRating, LeaderboardId;
     }
 
-    public sealed class IslandSeed { public uint Id; public string Name; public byte MinLeague; }
+    sealed class IslandSeed { public uint Id; public string Name; public byte MinLeague; }
 
     /// <summary>A card as CardData holds it; Levels are the character stats per level that DataStorage parses.</summary>
-    public sealed class CardSeed
+    sealed class CardSeed
     {
         public uint Id, Type;
         public byte Rarity, MinLeague;
@@ -812,13 +812,13 @@ namespace StandInServer
         public List<JsonElement> Levels;
     }
 
-    public sealed class UserCardSeed { public uint Id, Count; public byte Level; }
-    public sealed class DeckSeed { public byte Id; public uint Island; public uint[] Cards; }
-    public sealed class UpgradeStep { public uint Coins; public ushort Count; }
-    public sealed class RarityLimit { public byte Rarity, Limit; public uint Cost; }
-    public sealed class ExpeditionsSeed { public int Period; public List<LineSeed> Lines; }
+    sealed class UserCardSeed { public uint Id, Count; public byte Level; }
+    sealed class DeckSeed { public byte Id; public uint Island; public uint[] Cards; }
+    sealed class UpgradeStep { public uint Coins; public ushort Count; }
+    sealed class RarityLimit { public byte Rarity, Limit; public uint Cost; }
+    sealed class ExpeditionsSeed { public int Period; public List<LineSeed> Lines; }
 
-    public sealed class LineSeed
+    sealed class LineSeed
     {
         public uint Line, Duration, MaxMultiplier;
         public ushort Cost, Priority;
@@ -828,11 +828,11 @@ namespace StandInServer
         public float[] Probabilities;
     }
 
-    public sealed class LoyaltySeed { public int Period; public List<LoyaltyItem> Items; public List<TryCost> TryCosts; }
-    public sealed class LoyaltyItem { public uint Id; public JsonElement Reward; public bool Available; }
-    public sealed class TryCost { public ushort Try; public string Currency; public uint Cost; }
+    sealed class LoyaltySeed { public int Period; public List<LoyaltyItem> Items; public List<TryCost> TryCosts; }
+    sealed class LoyaltyItem { public uint Id; public JsonElement Reward; public bool Available; }
+    sealed class TryCost { public ushort Try; public string Currency; public uint Cost; }
 
-    public sealed class ShopSeed
+    sealed class ShopSeed
     {
         public int MaxSame, CostIncreaseMax, Period;
         public long TimeLeft;
@@ -840,11 +840,11 @@ namespace StandInServer
         public List<int> Order;
     }
 
-    public sealed class ProductSeed { public uint Id, Cost; public JsonElement Description; }
-    public sealed class CounterSeed { public byte Type; public uint Aux; public int Value; }
-    public sealed class TasksSeed { public int Period; public List<TaskSeed> Pool; }
+    sealed class ProductSeed { public uint Id, Cost; public JsonElement Description; }
+    sealed class CounterSeed { public byte Type; public uint Aux; public int Value; }
+    sealed class TasksSeed { public int Period; public List<TaskSeed> Pool; }
 
-    public sealed class TaskSeed
+    sealed class TaskSeed
     {
         public byte Group, Type, CounterType;
         public uint CounterAux;
@@ -852,9 +852,9 @@ namespace StandInServer
         public List<RewardSeed> Rewards;
     }
 
-    public sealed class RewardSeed { public byte Type, Rarity; public uint Aux, Count; }
+    sealed class RewardSeed { public byte Type, Rarity; public uint Aux, Count; }
 
-    public sealed class BattleSeed
+    sealed class BattleSeed
     {
         public string EnemyName;
         public uint EnemyIsland, SearchSeconds;
@@ -862,7 +862,7 @@ namespace StandInServer
         public JsonElement Scenario;
     }
 
-    public sealed class RivalSeed
+    sealed class RivalSeed
     {
         public ulong Id, Rating;
         public string Name;

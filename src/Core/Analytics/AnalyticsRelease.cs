@@ -1010,7 +1010,7 @@ namespace Core.Analytics
             _json.AddField("type", reward.Type.ToString());
             // Card rewards report the first card's id and CardsForAdd. First() throws if the
             // reward has no cards.
-            if (reward.Type == ResourceTypeEnum.Card)
+            if (reward.Type == RewardType.Card)
             {
                 _json.AddField("card_id: ", (int) reward.Reward.Cards.First().Id);
                 _json.AddField("count", (float) reward.CardsForAdd);

@@ -256,7 +256,7 @@ namespace Assets.Scripts.Cards
         /// Always walks DeckCapacity slots; with 28 cards and padding on, the result holds 28 ids
         /// followed by 2 Unknown entries.
         /// </summary>
-        public List<CardIdEnum> GetCardsId(bool withEmptyCards)
+        public List<CardIdEnum> GetCardsId(bool withEmptyCards = false)
         {
             List<CardIdEnum> cardIds = new List<CardIdEnum>();
 

@@ -9,7 +9,6 @@ namespace Assets.Scripts.Shared
         None = Unknown,
         Oil,
         Coins,
-        Premium,
-        Card
+        Premium
     }
 }

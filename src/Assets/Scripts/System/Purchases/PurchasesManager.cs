@@ -7,6 +7,7 @@ using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
+using EventRaiser = Assets.Scripts.Shared.EventRaiser;
 using Assets.Scripts.System.Purchases.IAP;
 using Assets.Scripts.System.Purchases.Products;
 using Assets.Scripts.System.Purchases.Products.External;

@@ -7,6 +7,7 @@ using Assets.Scripts.BattleSystem;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
+using EventRaiser = Assets.Scripts.Shared.EventRaiser;
 using Assets.Scripts.Tutor;
 using Assets.Scripts.UI_new.Popups;
 using JetBrains.Annotations;
