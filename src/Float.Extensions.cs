@@ -34,4 +34,12 @@ public static class FloatExtensions
 
         return value.ToString(afterDotFormat);
     }
+
+    /// <summary>
+    /// A color channel from 0..255 to 0..1, as Helper.Color255ToColor1 computes it.
+    /// </summary>
+    public static float Color255ToColor1(this float color255)
+    {
+        return Assets.Scripts.Shared.Helper.Color255ToColor1(color255);
+    }
 } 

@@ -146,7 +146,7 @@ namespace LorbeRen
             logicalPosition = ProjectileTrajectory.GetPosition(Time);
 
 			//пересчет ориентации снаряда (только для движущихся по прямой)
-			if (ProjectileTrajectory.Trajectory != AAEnums.Trajectory.Parabola)
+			if (ProjectileTrajectory.Trajectory != TrajectoryTypes.PARABOLIC)
 			{
 				//если только что был в начале полёта (т.е. не перемещался), то угол тоже не устанавливаем
 

@@ -50,7 +50,7 @@ namespace LorbeRen
 		/// A soft pause of the animator counts as stopped, so sounds and effects tied to the
 		/// spawner treat it the same as a real stop.
 		/// </summary>
-		public bool isSpawnerStopped { get { return State == AAEnums.State.Stopped || Animator.isSoftPaused; } }
+		public bool isSpawnerStopped { get { return State == PlayStates.STOPPED || Animator.isSoftPaused; } }
 
 		/// <summary>
 		/// Angle is measured with 0 pointing up, while Unity's 0 degrees points right, so 90 is

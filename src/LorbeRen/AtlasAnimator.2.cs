@@ -736,7 +736,7 @@ namespace LorbeRen
 			// стопим все дочерние компоненты.
 			foreach (AABase comp in GlobalComponents)
 			{
-				if (comp.State != AAStateIDs.Stopped)
+				if (comp.State != PlayStates.STOPPED)
 					comp.Stop();
 			}
 
@@ -1235,7 +1235,7 @@ namespace LorbeRen
 
 		private bool GetComponentsFromTree(List<AABase> mainList, GameObject go)
 		{
-			if (!GetAnimationComponents(go, mainList, string.Empty))
+			if (!GetAnimationComponents(go, mainList, string.Empty, false))
 				return false;
 
 			foreach (Transform ch in go.transform)

@@ -8,6 +8,8 @@ namespace LorbeRen
         NoAction   = 0,
         Reposition = 1,
 
-        Respawn = 2
+        Respawn = 2,
+
+        DoNothing = NoAction
     }
 }

@@ -7,5 +7,8 @@ namespace LorbeRen
     {
         PLAYER = 0,
         ENEMY  = 1,
+        GameObject = 2,
+
+        Player = PLAYER,
     }
 }

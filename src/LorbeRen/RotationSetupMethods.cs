@@ -14,5 +14,7 @@ namespace LorbeRen
         RelativeToSpawnerAngle   = 3,
 
         CalculatedByObject = 200,
+
+        Disabled = none,
     }
 }

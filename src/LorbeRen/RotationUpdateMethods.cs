@@ -16,5 +16,7 @@ namespace LorbeRen
         SineWave       = 5,
 
         CalculatedByObject = 200,
+
+        Disabled = none,
     }
 }

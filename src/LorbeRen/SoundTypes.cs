@@ -16,6 +16,11 @@ namespace LorbeRen
         DeathSFX  = 11,
         MoveSFX   = 12,
         AttackSFX = 13,
-        DamageSFX = 14
+        DamageSFX = 14,
+
+        /// <summary>
+        /// The deck menu's swipe sounds, played with the UI sound settings.
+        /// </summary>
+        BattleDeck = UI
     }
 }

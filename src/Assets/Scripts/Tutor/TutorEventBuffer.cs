@@ -131,7 +131,7 @@ namespace Assets.Scripts.Tutor
             AddEvent(eventType, marker != null ? marker.RegName : null, marker, eventData);
         }
 
-        public static void Dispatch(TutorEventTypes eventType, string eventName)
+        public static void Dispatch(TutorEventTypes eventType, string eventName = null)
         {
             if (!Tutor.isTutorActive) {
                 return;

@@ -6,6 +6,7 @@ namespace Assets.Scripts.Tutor
     public enum TutorEventTypes : uint
     {
         None = 0,
+        Undefined = None,
         Auto = 1,
         /// <summary>
         /// The group is the value with its low 16 bits cleared, e.g. 0x0B0002 becomes 0x0B0000.

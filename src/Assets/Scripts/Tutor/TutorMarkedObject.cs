@@ -40,6 +40,7 @@ namespace Assets.Scripts.Tutor
             Inactive = 6,
             VisibleByGUI = 10,
             FullyVisibleByGUI = 11,
+            Auto,
         };
 
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using Assets.Scripts.UI_new.Extensions.Scroll.ScrollableObjects;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -56,6 +58,21 @@ namespace Assets.Scripts.UI_new.ChildMenus
                 }
                 currVisibilityCoro = null;
             });            
+        }
+
+        /// <summary>
+        /// Runs the action after the delay on this object's coroutines; with no delay it runs at
+        /// once, inside this call.
+        /// </summary>
+        private Coroutine ExecuteWithDelay(float delay, Action action)
+        {
+            return StartCoroutine(ExecuteWithDelayCoro(delay, action));
+        }
+
+        private IEnumerator ExecuteWithDelayCoro(float delay, Action action)
+        {
+            if (delay > 0f) yield return new WaitForSeconds(delay);
+            action();
         }
 
         public GraphicRaycaster raycaster
