@@ -154,8 +154,8 @@ public class DailyTaskView : DailyTaskBaseView
     {
         GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(
             new PopupCardInformationInitArgs(GameCore.Instance.CardManager.GetCardDataById((CardIdEnum)cardId_)
-                , isFake: true
-                , isFrom: 3));
+                , interactable: false
+                , actionButtonIndex: 3));
     }
 }
 

@@ -94,7 +94,7 @@ class PopupDailyTaskCardReward : PopupBase
 	{
 		switch (e.EventType)
 		{
-			case PopupCardsInformationEventTypeEnum.UpgradeCard:
+			case PopupCardsInformationEventTypeEnum.Upgrade:
 				UpdateCardState();
 				break;
 		}

@@ -32,7 +32,7 @@ public class PopupDailyTasks : PopupBase
         SoundManager.PlaySound(SoundTypes.UI, UIConstants.instance.dailyTaskMenuAppearSound);
         
         pc.DiscoverCurrentTasks();
-        collect = pc.player.GetCounterWithId(CounterType.CollectingTask)
+        collect = pc.player.GetCounterWithId(CounterType.CollectingTask, 0)
             .value.Bind(value => goalsAchieved.text = value.ToString());
         
         // Fires on every timer tick, so the tick sound plays once per update.
@@ -58,7 +58,7 @@ public class PopupDailyTasks : PopupBase
 
                 view.collect = data.progress.Bind(val =>
                 {
-                    view.SetProgress(data.task, val);
+                    view.SetProgress(data.task, val, false);
                 });
                 view.collect = pc.player.canSwapTask.Bind(view.SetCanReplace);
                 view.collect = view.replaceTask.ClickStream().Listen(() =>
@@ -142,8 +142,9 @@ public class PopupDailyTasks : PopupBase
                     break;
             }
             
+            // At most 20 icons fly; a smaller reward flies one icon per unit.
             GameCore.Instance.PopupManager.CreatePopup<PopupTakeResourcesFromShop>(
-                new PopupTakeResourcesFromShopInitArgs(rewardPos, res, reward.count));
+                new PopupTakeResourcesFromShopInitArgs(rewardPos, res, reward.count, 20));
         }
     }
 

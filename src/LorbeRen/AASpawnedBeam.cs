@@ -81,7 +81,7 @@ namespace LorbeRen
       _goLifeTime = _steadyStateDuration + 2 * _resizeStateDuration;
       AnimationUpdate_subscription += AnimationUpdate;
       AnimationUpdate(0);
-      ManagedComponents.EnableSpriteRenderers();
+      ManagedComponents.EnableSpriteRenderers(true);
       // Sorting uses only AltitudeOffset, so the beam draws over anything lower regardless of its
       // map position.
       ManagedComponents.SetSortingOrder(AASettings.LogicalPositionToSortingOrder(new Vector3(0.0f, 0.0f, AltitudeOffset)));

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: sprites, textures, materials, renderers, cameras, canvases, particles and fonts; they hold their values and draw nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -302,9 +303,56 @@ namespace UnityEngine
             public float startRotationZMultiplier { get { return ps.m_StartRotationZMultiplier; } set { ps.m_StartRotationZMultiplier = value; } }
             public float simulationSpeed { get { return ps.m_SimulationSpeed; } set { ps.m_SimulationSpeed = value; } }
             public int maxParticles { get { return ps.m_MaxParticles; } set { ps.m_MaxParticles = value; } }
+            public float gravityModifierMultiplier { get { return ps.Get(Gravity); } set { ps.Set(Gravity, value); } }
+            public float startSizeMultiplier { get { return ps.Get(StartSize); } set { ps.Set(StartSize, value); } }
+            public float startSpeedMultiplier { get { return ps.Get(StartSpeed); } set { ps.Set(StartSpeed, value); } }
         }
 
         public MainModule main { get { return new MainModule(this); } }
+
+        // The module values that src/ scales, kept by index; each starts at 1.
+        const int Gravity = 0, StartSize = 1, StartSpeed = 2, Rate = 3, Radius = 4, VelocityX = 5, VelocityY = 6, VelocityZ = 7, Limit = 8,
+            Inherit = 9, ForceX = 10, ForceY = 11, ForceZ = 12, SizeOverLife = 13, SizeBySpeedValue = 14, CollisionRadius = 15, TrailWidth = 16;
+        [SerializeField] float[] m_ModuleValues = Enumerable.Repeat(1f, 17).ToArray();
+        float Get(int i) { return m_ModuleValues[i]; }
+        void Set(int i, float v) { m_ModuleValues[i] = v; }
+
+        /// <summary>Handles onto the other modules' values: writes go through to the system.</summary>
+        public struct EmissionModule { readonly ParticleSystem ps; internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
+            public float rateOverTimeMultiplier { get { return ps.Get(Rate); } set { ps.Set(Rate, value); } } }
+        public struct ShapeModule { readonly ParticleSystem ps; internal ShapeModule(ParticleSystem ps) { this.ps = ps; }
+            public float radius { get { return ps.Get(Radius); } set { ps.Set(Radius, value); } } }
+        public struct VelocityOverLifetimeModule { readonly ParticleSystem ps; internal VelocityOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
+            public float xMultiplier { get { return ps.Get(VelocityX); } set { ps.Set(VelocityX, value); } }
+            public float yMultiplier { get { return ps.Get(VelocityY); } set { ps.Set(VelocityY, value); } }
+            public float zMultiplier { get { return ps.Get(VelocityZ); } set { ps.Set(VelocityZ, value); } } }
+        public struct LimitVelocityOverLifetimeModule { readonly ParticleSystem ps; internal LimitVelocityOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
+            public float limitMultiplier { get { return ps.Get(Limit); } set { ps.Set(Limit, value); } } }
+        public struct InheritVelocityModule { readonly ParticleSystem ps; internal InheritVelocityModule(ParticleSystem ps) { this.ps = ps; }
+            public float curveMultiplier { get { return ps.Get(Inherit); } set { ps.Set(Inherit, value); } } }
+        public struct ForceOverLifetimeModule { readonly ParticleSystem ps; internal ForceOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
+            public float xMultiplier { get { return ps.Get(ForceX); } set { ps.Set(ForceX, value); } }
+            public float yMultiplier { get { return ps.Get(ForceY); } set { ps.Set(ForceY, value); } }
+            public float zMultiplier { get { return ps.Get(ForceZ); } set { ps.Set(ForceZ, value); } } }
+        public struct SizeOverLifetimeModule { readonly ParticleSystem ps; internal SizeOverLifetimeModule(ParticleSystem ps) { this.ps = ps; }
+            public float sizeMultiplier { get { return ps.Get(SizeOverLife); } set { ps.Set(SizeOverLife, value); } } }
+        public struct SizeBySpeedModule { readonly ParticleSystem ps; internal SizeBySpeedModule(ParticleSystem ps) { this.ps = ps; }
+            public float sizeMultiplier { get { return ps.Get(SizeBySpeedValue); } set { ps.Set(SizeBySpeedValue, value); } } }
+        public struct CollisionModule { readonly ParticleSystem ps; internal CollisionModule(ParticleSystem ps) { this.ps = ps; }
+            public float radiusScale { get { return ps.Get(CollisionRadius); } set { ps.Set(CollisionRadius, value); } } }
+        public struct TrailModule { readonly ParticleSystem ps; internal TrailModule(ParticleSystem ps) { this.ps = ps; }
+            public float widthOverTrailMultiplier { get { return ps.Get(TrailWidth); } set { ps.Set(TrailWidth, value); } } }
+
+        public EmissionModule emission { get { return new EmissionModule(this); } }
+        public ShapeModule shape { get { return new ShapeModule(this); } }
+        public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
+        public LimitVelocityOverLifetimeModule limitVelocityOverLifetime { get { return new LimitVelocityOverLifetimeModule(this); } }
+        public InheritVelocityModule inheritVelocity { get { return new InheritVelocityModule(this); } }
+        public ForceOverLifetimeModule forceOverLifetime { get { return new ForceOverLifetimeModule(this); } }
+        public SizeOverLifetimeModule sizeOverLifetime { get { return new SizeOverLifetimeModule(this); } }
+        public SizeBySpeedModule sizeBySpeed { get { return new SizeBySpeedModule(this); } }
+        public CollisionModule collision { get { return new CollisionModule(this); } }
+        public TrailModule trails { get { return new TrailModule(this); } }
         public float time { get; set; }
 
         /// <summary>No particles are emitted.</summary>

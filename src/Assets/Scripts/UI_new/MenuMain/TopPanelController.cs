@@ -89,7 +89,7 @@ namespace Assets.Scripts.UI_new.MenuMain
             }
 
             GameCore.Instance.Analytics.AddCallPlace("TopPanel");
-            GameCore.Instance.PopupManager.CreatePopup<PopupSingleShop>(new PopupSingleShopInitArgs(productTypeEnum));
+            GameCore.Instance.PopupManager.CreatePopup<PopupSingleShop>(new PopupSingleShopInitArgs(productTypeEnum, false, 0));
         }
         public void OnIconResourceClick(int resourceTypeId)
         {

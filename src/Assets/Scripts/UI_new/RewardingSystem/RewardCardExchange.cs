@@ -319,18 +319,14 @@ namespace Assets.Scripts.UI_new.RewardingSystem
                 PopupCardInformationInitArgs popupCardInformationInitArgs = new PopupCardInformationInitArgs(
 
                     cardData: _userCard.CardData,
-                    turnedOn: !_rewardCardController.IsAvailable,
-                    parentSorting: 3,
-                    sortData: null,
-                    level: _userCard.Level,
-                    cardsCount: (ushort)(_userCard.Quantity + (long)GameCore.Instance.RewardCardsExchangeManager.GetAvailableCardsForAdd(_userCard.CardId)),
-                    isRewardExchange: true,
-                    isFullUpgraded: false,
-                    navigationIsDisabled: false
+                    interactable: !_rewardCardController.IsAvailable,
+                    actionButtonIndex: 3,
+                    cardLevel: _userCard.Level,
+                    cardQuantity: (ushort)(_userCard.Quantity + (long)GameCore.Instance.RewardCardsExchangeManager.GetAvailableCardsForAdd(_userCard.CardId))
                     );
 
                 PopupCardsInformation popupCardsInformation = GameCore.Instance.PopupManager
-                    .CreatePopup<PopupCardsInformation>(popupCardInformationInitArgs, destroyOnClose: false);
+                    .CreatePopup<PopupCardsInformation>(popupCardInformationInitArgs);
                 popupCardsInformation.Changed += OnPopupCardsInfoChanged;
                 popupCardsInformation.Closed += OnPopupCardsInfoClosed;
             }
@@ -571,7 +567,7 @@ namespace Assets.Scripts.UI_new.RewardingSystem
 
         private void OnPopupCardsInfoClosed(object sender, EventArgs e)
         {
-            // Unsubscribes to avoid duplicate handlers, because the popup outlives its close.
+            // Unsubscribes, so that the closed popup keeps no handler of this card.
             PopupCardsInformation popupCardsInformation = sender as PopupCardsInformation;
             if (popupCardsInformation != null)
             {

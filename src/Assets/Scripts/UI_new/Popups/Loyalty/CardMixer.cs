@@ -22,7 +22,7 @@ namespace Assets.Scripts.UI_new.Popups.Loyalty
         /// <summary>
         /// Calling again before the animation ends replaces callbacks that have not run yet.
         /// </summary>
-        public void MixCards(Action intermediateCallBack, Action completeCallback)
+        public void MixCards(Action intermediateCallBack, Action completeCallback = null)
         {
             _intermediateCallBack = intermediateCallBack;
             _completeCallBack = completeCallback;

@@ -198,9 +198,9 @@ namespace Assets.Scripts.UI_new.Popups.Loyalty
 
 		IEnumerator StateCoro() {
 			var userAction = new WaitResult<LoyaltyUserAction>();
-			// Only Try and Exit end the wait between tries; TryAgain, sent by
-			// StartPickLoyaltyItem, passes neither filter.
-			var tryOrCloseUserAction = actionPerformed.Filter(act => act == LoyaltyUserAction.Try || act == LoyaltyUserAction.Exit);
+			// Only TryAgain, sent by StartPickLoyaltyItem once a try is paid, and Exit end the wait
+			// between tries.
+			var tryOrCloseUserAction = actionPerformed.Filter(act => act == LoyaltyUserAction.TryAgain || act == LoyaltyUserAction.Exit);
 			var closeUserAction = actionPerformed.Filter(act => act == LoyaltyUserAction.Exit);
 
 			var somethingIsClicked = StreamAPI.MergeWith(backPressed, cardViewClicked);

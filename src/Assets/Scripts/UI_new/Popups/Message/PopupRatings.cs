@@ -151,8 +151,7 @@ namespace Assets.Scripts.UI_new.Popups.Message
         public void OpenPlayerProfile()
         {
             GameCore.Instance.PopupManager.CreatePopup<PlayerProfile.PopupPlayerProfile>(
-                new PlayerProfile.PopupPlayerProfileInitArgs(),
-                hideCurrent: false
+                new PlayerProfile.PopupPlayerProfileInitArgs()
             );
         }
 

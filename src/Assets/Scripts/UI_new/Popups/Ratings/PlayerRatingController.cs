@@ -117,8 +117,7 @@ namespace Assets.Scripts.UI_new.Popups.Ratings
             // Opens on top of the ratings popup without hiding it, passing this row's id, name and
             // rank.
             GameCore.Instance.PopupManager.CreatePopup<PopupPlayerProfile>(
-                new PopupPlayerProfileInitArgs(_userRating.Id, _userRating.Name, _userRating.Rank),
-                hideCurrent: false
+                new PopupPlayerProfileInitArgs(_userRating.Id, _userRating.Name, _userRating.Rank)
                 );
         }
 

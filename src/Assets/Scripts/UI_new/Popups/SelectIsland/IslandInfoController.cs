@@ -155,7 +155,7 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland
     {
         var popupManager = GameCore.Instance.PopupManager;
         var cardData = GameCore.Instance.CardManager.GetCardDataById(cardId);
-        var popup = popupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(cardData: cardData, mayDelete: false, deckIndex: -1, deck: null, specifiedLevel: level, islandId: 0, isInShop: true, isInventorized: true, manualInventory: false), inventory: false);
+        var popup = popupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(cardData: cardData, interactable: false, actionButtonIndex: -1, cardLevel: level));
 
         var isClosed = false;
         popup.Closed += (sender, args) => isClosed = true;

@@ -60,7 +60,7 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland
 
       var childMenus = _islandControllers.ConvertAll(x => x as ScrollableObject);
 
-      _extensions.Init(isNestedScrolView: false, scrollableObjects: childMenus);
+      _extensions.Init(jumpToNearestChildOnNextFrame: false, scrollableObjects: childMenus);
     }
 
     protected override void SelfClose()

@@ -175,7 +175,7 @@ namespace Assets.Scripts.UI_new.Popups.TakeCardsFromShop
 
             // The quantity shown is the owned count plus the surplus, so the info popup sees every
             // copy from this purchase.
-            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(_userCard.CardData, true, 3, level: _userCard.Level, cardQuantity: (ushort)(_userCard.Quantity + _extraCards), shortCardInfo: true));
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(_userCard.CardData, true, 3, cardLevel: _userCard.Level, cardQuantity: (ushort)(_userCard.Quantity + _extraCards)));
             popup.Changed += OnPopupCardsInfoChanged;
             popup.Closed += OnPopupCardsInfoClosed;
         }

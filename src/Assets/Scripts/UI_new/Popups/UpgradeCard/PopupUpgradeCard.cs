@@ -80,7 +80,7 @@ namespace Assets.Scripts.UI_new.Popups.UpgradeCard
                 _cardUpgradingDataNext =
                     GameCore.Instance.DataStorage.GetCardUpgradingData((byte)(_userCard.Level + 1), _userCard.CardData.Rarity);
                 _cardInfoData = CardInfoDataStorage.GetCardInfoData(_userCard.CardId, _userCard.Level, 
-                    limitValuesUpgradable: true);
+                    isUpgradeMode: true);
                 _currentFieldUpgradeTime = FieldUpgradeTime;
                 _currentAnimatorMultiplier = AnimatorMultiplier;
                 _animator = GetComponent<Animator>();

@@ -148,7 +148,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo
             // league info view.
             GameCore.Instance.Analytics.SetCallPlace("LeagueInfo");
 
-            var args = new PopupCardInformationInitArgs(_cardData);
+            var args = new PopupCardInformationInitArgs(_cardData, false, -1);
             GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(args);
         }
     }

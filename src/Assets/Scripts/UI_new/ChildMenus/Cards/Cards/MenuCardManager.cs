@@ -636,7 +636,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
         private void ShowCardInfoPopup(CardData data)
         {
             GameCore.Instance.Analytics.SetCallPlace("MenuCards");
-            var args = new PopupCardInformationInitArgs(data, showCardActions: false);
+            var args = new PopupCardInformationInitArgs(data, interactable: false, actionButtonIndex: -1);
 
             var cardsInformation = GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(args);
 
@@ -774,7 +774,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
         private void OnSelectedCardUpgradeOrInfoClick(MenuCardControllerFlat card)
         {
             GameCore.Instance.Analytics.SetCallPlace("MenuCards");
-            var args = new PopupCardInformationInitArgs(card.CardData, showCardActions: true, newActionButtonIndex: MenuCardButtons.GetActionButtonIndex(MenuCardButtons.ExtractAttributes(card)), menuCardControllerShort: card);
+            var args = new PopupCardInformationInitArgs(card.CardData, interactable: true, actionButtonIndex: MenuCardButtons.GetActionButtonIndex(MenuCardButtons.ExtractAttributes(card)), MenuCardControllerFlat: card);
 
             var cardsInformation = GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(args);
             cardsInformation.Closed += OnPopupCardinfoClosed;

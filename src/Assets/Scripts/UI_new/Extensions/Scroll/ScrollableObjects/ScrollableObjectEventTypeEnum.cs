@@ -1,10 +1,13 @@
 namespace Assets.Scripts.UI_new.Extensions.Scroll.ScrollableObjects
 {
     /// <summary>
-    /// ActivityStateChanged is the only event kind.
+    /// ActivityStateChanged is the only event kind; VisibilityChanged and ActivityChanged are
+    /// other names for it.
     /// </summary>
     public enum ScrollableObjectEventTypeEnum
     {
-        ActivityStateChanged
+        ActivityStateChanged,
+        VisibilityChanged = ActivityStateChanged,
+        ActivityChanged = ActivityStateChanged
     }
 }

@@ -34,7 +34,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Boosters
             _boosters = products as List<InternalProductBooster>;
             // Sorts the caller's list in place, so the caller sees the new order too; for Index
             // values 3, 1, 2 the packs appear as 1, 2, 3.
-            _boosters.Sort((booster1, booster2) => booster1.Index - booster2.Index);
+            _boosters.Sort((booster1, booster2) => (int) booster1.Index - (int) booster2.Index);
             _boosterControllers = new List<ProductBoosterController>();
 
             InitBoosterControllers();
