@@ -62,6 +62,8 @@ namespace UnityEngine.SceneManagement
             {
                 pending.Remove(p);
                 var scene = new Scene { name = p.name, handle = ++lastHandle };
+                // The engine's own line: scenes have no content here, so the log shows where the game is.
+                Console.WriteLine("[Engine] Scene loaded: " + p.name);
                 if (p.mode == LoadSceneMode.Single)
                 {
                     foreach (var g in EngineLoop.objects.ToList())

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using Assets.Scripts.Boot;
+using Assets.Scripts.UI_new.Popups.Loading;
+using StandInServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>
+    /// The game as the program runs it, once for the whole "Game" collection: the in-process stand-in server, the
+    /// override file that points the game at it, the boot through the Bootstrapper, then the login through the
+    /// loading popup as the Menu scene opens it (the test plays the scene's PopupsRoot).
+    /// </summary>
+    public sealed class GameSession : IDisposable
+    {
+        public const string OverrideFile = "33387a65-af52-4a56-8fe5-3d91c4706fe8.txt";
+        public readonly GameServer Server;
+        public readonly string DataPath;
+        public bool LoggedIn;
+
+        public GameSession()
+        {
+            EngineLoop.Reset();
+            // Live sockets: each frame lasts its simulated time on the wall clock too.
+            EngineLoop.RealTime = true;
+            DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataPath);
+            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, DataPath);
+            Server = new GameServer(0).Start();
+            File.WriteAllText(Path.Combine(DataPath, OverrideFile), "127.0.0.1:" + Server.Port + "\n");
+
+            new GameObject("Bootstrapper").AddComponent<Bootstrapper>();
+            if (!EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 600))
+                throw new InvalidOperationException("the boot did not reach the Menu scene");
+            LogIn();
+        }
+
+        /// <summary>Opens the loading popup as MenuController does and steps frames until it reports the init data in.</summary>
+        public void LogIn()
+        {
+            if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
+                new GameObject("PopupsRoot") { tag = "PopupsRoot" }.AddComponent<RectTransform>();
+            LoggedIn = false;
+            GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
+            if (!EngineLoop.RunUntil(() => LoggedIn, 1200))
+                throw new InvalidOperationException("the login did not complete");
+        }
+
+        /// <summary>Steps frames until the condition holds; fails the test after the given simulated seconds.</summary>
+        public static void Until(Func<bool> condition, float seconds = 10)
+        {
+            Assert.True(EngineLoop.RunUntil(condition, (int)(seconds * 60)), "timed out waiting");
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            EngineLoop.Reset();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameSession> { }
+}
