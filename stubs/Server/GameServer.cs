@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace StandInServer
 {
@@ -28,8 +29,18 @@ namespace StandInServer
         Role _next = Role.Gateway;
         DateTime _nextUntil;
         Guid _nextCombat;
+        bool _nextTraining;
 
         public int Port { get; private set; }
+
+        /// <summary>
+        /// An opcode (empty body) that answers each login in place of its next step: Op.Maintenance or
+        /// Op.VersionUpdateRequired at the gateway, Op.UserNotActive or Op.Disconnect at the backend. 0 lets logins through.
+        /// </summary>
+        public ushort RefuseLogin;
+
+        /// <summary>How long the battle server takes to echo a card drop, as over a slow network.</summary>
+        public TimeSpan DropLag;
 
         /// <param name="port">0 takes a free port; Port tells which once started.</param>
         /// <param name="seedPath">The seed file; seed.json beside the program by default.</param>
@@ -51,6 +62,12 @@ namespace StandInServer
         public void Stop()
         {
             _listener.Stop();
+            DropConnections();
+        }
+
+        /// <summary>Closes every open connection, as a server that went down does; new connections are still accepted.</summary>
+        public void DropConnections()
+        {
             lock (_clients)
             {
                 _clients.ForEach(c => c.Close());
@@ -74,26 +91,29 @@ namespace StandInServer
                     _clients.Add(client);
                 Role role;
                 Guid combat;
+                bool training;
                 lock (_state)
                 {
                     role = DateTime.UtcNow <= _nextUntil ? _next : Role.Gateway;
                     combat = _nextCombat;
+                    training = _nextTraining;
                     _next = Role.Gateway;
                 }
-                new Thread(() => Serve(client, role, combat)) { IsBackground = true, Name = "server " + role }.Start();
+                new Thread(() => Serve(client, role, combat, training)) { IsBackground = true, Name = "server " + role }.Start();
             }
         }
 
-        void Point(Role role, Guid combat)
+        void Point(Role role, Guid combat, bool training = false)
         {
             _next = role;
             _nextCombat = combat;
+            _nextTraining = training;
             _nextUntil = DateTime.UtcNow.AddSeconds(5);
         }
 
-        void Serve(TcpClient client, Role role, Guid combat)
+        void Serve(TcpClient client, Role role, Guid combat, bool training)
         {
-            var s = new Session { Stream = client.GetStream(), Role = role, Challenge = Guid.NewGuid().ToString("N"), Combat = combat };
+            var s = new Session { Stream = client.GetStream(), Role = role, Challenge = Guid.NewGuid().ToString("N"), Combat = combat, Training = training };
             Log(role + " connected");
             try
             {
@@ -132,12 +152,22 @@ namespace StandInServer
                     return;
                 case Op.GatewayHandshakeReply when s.Role == Role.Gateway:
                     Check(s, data, "client version " + BitConverter.ToInt64(data, 16));
+                    if (RefuseLogin == Op.Maintenance || RefuseLogin == Op.VersionUpdateRequired)
+                    {
+                        s.Send(RefuseLogin, Array.Empty<byte>());
+                        return;
+                    }
                     lock (_state)
                         Point(Role.Backend, Guid.Empty);
                     s.Send(Op.BackendAddress, new Payload().Str(Host).U16(Port).ToArray());
                     return;
                 case Op.BackendHandshakeReply when backend:
                     Check(s, data, "user " + new Guid(data.AsSpan(16, 16)));
+                    if (RefuseLogin == Op.UserNotActive || RefuseLogin == Op.Disconnect)
+                    {
+                        s.Send(RefuseLogin, Array.Empty<byte>());
+                        return;
+                    }
                     List<Msg> init;
                     lock (_state)
                         init = _state.Login();
@@ -151,10 +181,20 @@ namespace StandInServer
                     {
                         searching = _state.CombatSearching();
                         found = _state.CombatFound(id, Host, Port);
-                        Point(Role.Battle, id);
                     }
                     s.Send(Op.CombatSearching, searching);
-                    s.Send(Op.CombatFound, found);
+                    // The opponent turns up after the announced wait, unless the client cancels first.
+                    var search = s.Search = new CancellationTokenSource();
+                    bool training = op == Op.TestCombatStart;
+                    Task.Delay(TimeSpan.FromSeconds(BitConverter.ToUInt32(searching)), search.Token).ContinueWith(_ =>
+                    {
+                        lock (_state)
+                            Point(Role.Battle, id, training);
+                        s.Send(Op.CombatFound, found);
+                    }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                    return;
+                case Op.CombatCancel when backend:
+                    s.Search?.Cancel();
                     return;
                 case Op.BattleHandshakeReply when battle:
                     var combat = new Guid(data.AsSpan(32, 16));
@@ -172,6 +212,7 @@ namespace StandInServer
                     byte[] drop;
                     lock (_state)
                         drop = _state.DropCard(data);
+                    Thread.Sleep(DropLag);
                     s.Send(Op.CardDropped, drop);
                     return;
                 case Op.ShowSmile when battle:
@@ -179,7 +220,8 @@ namespace StandInServer
                     return;
                 case Op.EndCombat when battle:
                     lock (_state)
-                        _state.EndCombat(data[0] != 0, data[1]);
+                        if (!s.Training)
+                            _state.EndCombat(data[0] != 0, data[1]);
                     return;
             }
             if (backend)
@@ -209,10 +251,15 @@ namespace StandInServer
             public Role Role;
             public string Challenge;
             public Guid Combat;
+            /// <summary>A training combat (TestCombatStart): its end changes nothing in the player's state.</summary>
+            public bool Training;
+            /// <summary>The pending search, answered with a found combat unless cancelled.</summary>
+            public CancellationTokenSource Search;
 
             public void Send(ushort op, byte[] payload)
             {
-                Stream.Write(Wire.Frame(op, payload));
+                lock (this)
+                    Stream.Write(Wire.Frame(op, payload));
                 Log(Role + " -> 0x" + op.ToString("X4") + " (" + payload.Length + " B)");
             }
         }

@@ -29,6 +29,9 @@ namespace StandInServer
         readonly Dictionary<byte, int> _taskCursor = new Dictionary<byte, int>();
         readonly HashSet<CounterSeed> _changedCounters = new HashSet<CounterSeed>();
         ushort _nextExpeditionId = 1;
+        // Cards of a purchase that the client has not finalized yet, and that purchase as a prepared action.
+        Dictionary<uint, uint> _pendingCards;
+        string _preparedAction;
         bool _canSwapTask;
         DateTime _loyaltyReset, _launchesReset, _boostersReset, _tasksReset;
 
@@ -163,22 +166,25 @@ namespace StandInServer
             foreach (var p in shop.Products)
                 w.U32(p.Id).Str(p.Description.GetRawText()).U32(p.Cost).I64(shop.TimeLeft);
             list.Add(new Msg(Op.InternalProducts, w.ToArray()));
-            list.Add(new Msg(Op.ExternalProducts, new Payload().U16(0).ToArray()));
+            w = new Payload().U16(shop.External.Count);
+            foreach (var p in shop.External)
+                w.Str(p.Id).U32(p.Consumable).Str(p.Description.GetRawText()).I64(shop.TimeLeft);
+            list.Add(new Msg(Op.ExternalProducts, w.ToArray()));
             list.Add(new Msg(Op.ProductsPresentation,
                 new Payload().Str(new JsonObject { ["order"] = new JsonArray(shop.Order.Select(o => (JsonNode)o).ToArray()) }.ToJsonString()).ToArray()));
 
             list.Add(new Msg(Op.Counters, CounterList(_s.Counters)));
             _changedCounters.Clear();
             list.Add(new Msg(Op.DailyTasks, DailyTasks()));
-            // Purchases, picks and rewards are settled when they happen, so no action is left prepared.
-            list.Add(new Msg(Op.PreparedAction, new Payload().Str("{}").ToArray()));
+            // Picks and rewards are settled when they happen; only a purchase's cards wait for the client's finalize.
+            list.Add(new Msg(Op.PreparedAction, new Payload().Str(_preparedAction ?? "{}").ToArray()));
             return list;
         }
 
         byte[] UserData()
         {
             var w = new Payload().Str(P.Name).U8(P.ActiveDeck).U16(P.Rank).U8(League).U32(P.Coins).U8(P.Oil).U32(P.Premium)
-                .U8(0).I32(0).U64(0).U8(P.MaxOil).U32(P.Region).U64(P.RegionalRating).U64(P.GlobalRating)
+                .U8(0).I32(0).U64(0).U8(P.MaxOil).U32(P.Region).U64(Place(true)).U64(Place(false))
                 .I64(0).I64(0).I64(0).I64(0).U16(P.MaxRank).U32(P.Wins).U32(P.FavoriteCard).U32(P.FavoriteIsland)
                 .U16(_boostersBought.Count);
             foreach (var kv in _boostersBought)
@@ -254,10 +260,19 @@ namespace StandInServer
                     replies.Add(new Msg(Op.InternalProductFetched, new Payload().U32(product).U32(request).Str(delta).U8(result).ToArray()));
                     break;
                 case Op.PurchaseStart:
-                    // No external products are offered: any store purchase is refused (PurchaseIsNotAvailable).
-                    replies.Add(new Msg(Op.PurchaseStarted, new Payload().Str(r.ReadStr()).U8(25).ToArray()));
+                    // A listed store product may be bought (0); any other is not available (25).
+                    string external = r.ReadStr();
+                    replies.Add(new Msg(Op.PurchaseStarted, new Payload().Str(external).U8(_s.Shop.External.Exists(p => p.Id == external) ? 0 : 25).ToArray()));
+                    break;
+                case Op.PurchaseDone:
+                    // The stand-in cannot check a store's receipt, so it grants nothing (PurchaseExternalError).
+                    string paid = r.ReadStr();
+                    replies.Add(new Msg(Op.PurchaseValidated, new Payload().Str(paid).U32(r.ReadUInt32()).U8(24).Str("").Str("{}").ToArray()));
                     break;
                 case Op.FinalizePreparedAction:
+                    TakeCards(_pendingCards ?? new Dictionary<uint, uint>());
+                    _pendingCards = null;
+                    _preparedAction = null;
                     foreach (var kv in ReadUpgrades(r))
                         for (uint i = 0; i < kv.Value; i++)
                             Upgrade(kv.Key);
@@ -344,6 +359,26 @@ namespace StandInServer
             P.Coins -= step.Coins;
             Bump(10, 0, 1);
             return 0;
+        }
+
+        /// <summary>
+        /// Bought cards as the client takes them (PurchasedCard): copies up to what the card's next upgrade needs join the
+        /// collection, the rest are exchanged for coins at the rarity's return cost.
+        /// </summary>
+        void TakeCards(Dictionary<uint, uint> cards)
+        {
+            foreach (var kv in cards)
+            {
+                var card = Card(kv.Key);
+                var owned = UserCard(kv.Key);
+                var table = _s.Upgrades[card.Rarity];
+                int level = owned?.Level ?? 1;
+                uint wanted = level <= table.Count ? (uint)Math.Max(0, table[level - 1].Count - (long)(owned?.Count ?? 0)) : 0;
+                uint received = Math.Min(kv.Value, wanted);
+                if (received > 0)
+                    AddCards(kv.Key, received);
+                Gain("coins", (kv.Value - received) * (_s.RarityLimits.Find(l => l.Rarity == card.Rarity)?.Cost ?? 0));
+            }
         }
 
         static Dictionary<uint, uint> ReadUpgrades(BinaryReader r)
@@ -493,7 +528,7 @@ namespace StandInServer
 
         /// <summary>
         /// Buys an internal product for coins or premium (its "For"), at the client's booster price, and grants its
-        /// parts at once. The delta JSON is what DataParser.ParsePurchasedProduct reads.
+        /// currencies at once, its cards at the client's finalize. The delta JSON is what DataParser.ParsePurchasedProduct reads.
         /// </summary>
         byte Buy(uint id, out string delta)
         {
@@ -545,19 +580,27 @@ namespace StandInServer
             Gain("coins", coins);
             Gain("oil", oil);
             Gain("premium", premium);
-            foreach (var kv in cards)
-                AddCards(kv.Key, kv.Value);
             if (booster != 0)
                 _boostersBought[booster] = bought + 1;
             if (currency == "coins")
                 coins -= cost;
             else
                 premium -= cost;
-            delta = new JsonObject
+            JsonArray CardList() => new JsonArray(cards.Select(kv => (JsonNode)new JsonObject { ["id"] = kv.Key, ["quantity"] = kv.Value }).ToArray());
+            delta = new JsonObject { ["coins"] = coins, ["oil"] = oil, ["premium"] = premium, ["cards"] = CardList() }.ToJsonString();
+            if (cards.Count > 0)
             {
-                ["coins"] = coins, ["oil"] = oil, ["premium"] = premium,
-                ["cards"] = new JsonArray(cards.Select(kv => (JsonNode)new JsonObject { ["id"] = kv.Key, ["quantity"] = kv.Value }).ToArray()),
-            }.ToJsonString();
+                // The cards are granted by the finalize; until then each login offers them again (PreparedActionInternal).
+                _pendingCards = cards;
+                var none = new JsonObject { ["coins"] = 0, ["oil"] = 0, ["premium"] = 0 };
+                _preparedAction = new JsonObject
+                {
+                    ["type"] = 2, ["withdrawn"] = none.DeepClone(), ["internal"] = new JsonObject
+                    {
+                        ["productId"] = id, ["product"] = new JsonObject { ["reward"] = new JsonObject { ["added"] = new JsonObject { ["currency"] = none, ["cards"] = CardList() } } },
+                    },
+                }.ToJsonString();
+            }
             return 0;
         }
 
@@ -584,15 +627,23 @@ namespace StandInServer
         #endregion
 
         #region Rating and profile
-        byte[] LeaderBoard(bool regional)
+        /// <summary>Everyone by rating, best first. The client reads a row's rating, and the player's own, as the 1-based place.</summary>
+        List<(ulong Id, string Name, ulong Rating, uint Region, ushort Rank)> Ladder(bool regional)
         {
             var rows = _s.Rivals.Select(x => (x.Id, x.Name, x.Rating, x.Region, x.Rank)).ToList();
             rows.Add((P.LeaderboardId, P.Name, regional ? P.RegionalRating : P.GlobalRating, P.Region, P.Rank));
-            rows = rows.Where(x => !regional || x.Region == P.Region).OrderByDescending(x => x.Rating).ToList();
+            return rows.Where(x => !regional || x.Region == P.Region).OrderByDescending(x => x.Rating).ToList();
+        }
+
+        ulong Place(bool regional) => (ulong)Ladder(regional).FindIndex(x => x.Id == P.LeaderboardId) + 1;
+
+        byte[] LeaderBoard(bool regional)
+        {
+            var rows = Ladder(regional);
             var w = new Payload().U16(rows.Count);
             // MinValue + 1 is the client's "no change" marker for both deltas.
-            foreach (var x in rows)
-                w.U64(x.Rating).I64(long.MinValue + 1).U32(x.Region).U64(x.Id).Str(x.Name).U32(x.Rank).I32(int.MinValue + 1);
+            for (int i = 0; i < rows.Count; i++)
+                w.U64((ulong)i + 1).I64(long.MinValue + 1).U32(rows[i].Region).U64(rows[i].Id).Str(rows[i].Name).U32(rows[i].Rank).I32(int.MinValue + 1);
             return w.ToArray();
         }
 
@@ -837,10 +888,12 @@ namespace StandInServer
         public int MaxSame, CostIncreaseMax, Period;
         public long TimeLeft;
         public List<ProductSeed> Products;
+        public List<ExternalSeed> External;
         public List<int> Order;
     }
 
     sealed class ProductSeed { public uint Id, Cost; public JsonElement Description; }
+    sealed class ExternalSeed { public string Id; public uint Consumable; public JsonElement Description; }
     sealed class CounterSeed { public byte Type; public uint Aux; public int Value; }
     sealed class TasksSeed { public int Period; public List<TaskSeed> Pool; }
 

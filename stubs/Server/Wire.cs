@@ -100,7 +100,7 @@ namespace StandInServer
             UpgradeCard = 0x2794, CardUpgraded = 0x2795, ActiveExpeditions = 0x2796, PickExpeditionReward = 0x2797,
             ExpeditionRewardPicked = 0x2798, CardUpgradeData = 0x2799, LaunchExpedition = 0x279A, ExpeditionLaunched = 0x279B,
             ExpeditionLaunchFailed = 0x279C, LoyaltyTries = 0x279D, PickLoyaltyItem = 0x279E, PickLoyaltyItemFailed = 0x279F,
-            PickLoyaltyItemSucceeded = 0x27A0, ExpeditionLines = 0x27A1, PurchaseStart = 0x27A2, ActiveDeckSet = 0x27A8,
+            PickLoyaltyItemSucceeded = 0x27A0, ExpeditionLines = 0x27A1, PurchaseStart = 0x27A2, PurchaseDone = 0x27A3, PurchaseValidated = 0x27A4, ActiveDeckSet = 0x27A8,
             RarityLimits = 0x27A9, UserNameUpdated = 0x27AA, GetLeaderBoard = 0x27B5, LeaderBoard = 0x27B6,
             ExternalProducts = 0x27B7, PurchaseStarted = 0x27B9, InternalProducts = 0x27BA, FetchInternalProduct = 0x27BB,
             InternalProductFetched = 0x27BC, GetUserProfile = 0x27C3, UserProfile = 0x27C4, UserIslands = 0x27C5,
@@ -113,6 +113,7 @@ namespace StandInServer
             BattleHandshake = 0x4E1F, BattleHandshakeReply = 0x4E20, CombatPrepare = 0x4E21, CombatReady = 0x4E23,
             BattleStart = 0x4E24, DropCard = 0x4E25, CardDropped = 0x4E26, EndCombat = 0x4E27, ShowSmile = 0x4E2B,
             SmileShown = 0x4E2C, ExchangeCards = 0x4E30, BothReady = 0x4E31,
+            Maintenance = 0x2713, VersionUpdateRequired = 0x2714, Disconnect = 0x27D6, UserNotActive = 0x27D9,
             Ping = 0xEA60, Pong = 0xEA61;
     }
 }

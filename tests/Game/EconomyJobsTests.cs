@@ -1,0 +1,412 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Network;
+using Assets.Scripts.Network.Data;
+using Assets.Scripts.Shared;
+using Assets.Scripts.Shared.EventRaiser;
+using Assets.Scripts.System.Expeditions;
+using Assets.Scripts.System.Loyalty;
+using Assets.Scripts.System.Purchases;
+using Assets.Scripts.System.Purchases.Products;
+using Assets.Scripts.System.Purchases.Products.External;
+using Assets.Scripts.System.Purchases.Products.Internal;
+using Assets.Scripts.System.Purchases.PurchasedProducts;
+using Assets.Scripts.UI_new.Popups;
+using Assets.Scripts.UI_new.Popups.ExpeditionIsLaunched;
+using Assets.Scripts.UI_new.Popups.Message;
+using Assets.Scripts.UI_new.Popups.NoConnection;
+using Assets.Scripts.UI_new.Popups.TakeCardsFromShop;
+using Assets.Scripts.UI_new.Popups.TakeResourcesFromShop;
+using GeneratedModel;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Tests.Game
+{
+    static class Economy
+    {
+        /// <summary>Runs the action and steps frames until the next message of the given type arrives.</summary>
+        public static void After(ReceivedMessageTypeEnum type, Action action, float seconds = 10)
+        {
+            bool received = false;
+            EventHandler<MessageReceivedEventArgs> handler = (s, e) => received |= e.MessageType == type;
+            MessageManager.Instance.MessageReceived += handler;
+            try
+            {
+                action();
+                GameSession.Until(() => received, seconds);
+            }
+            finally { MessageManager.Instance.MessageReceived -= handler; }
+        }
+
+        /// <summary>The open popup of a type, as the player sees it; null when none is open.</summary>
+        public static T Popup<T>() where T : PopupBase => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => !p.IsClosed);
+
+        /// <summary>Starts a purchase as the shop module's buy button does and steps frames until the manager reports it done.</summary>
+        public static PurchasesManagerEventArgs Buy(ProductId id, PurchaseTypeEnum type)
+        {
+            var shop = GameCore.Instance.PurchasesManager;
+            PurchasesManagerEventArgs done = null;
+            EventHandler<PurchasesManagerEventArgs> handler = (s, e) => { if (e.EventType == PurchasesManagerEventType.ProductPurchaseDone) done = e; };
+            shop.Changed += handler;
+            try
+            {
+                Assert.NotEqual(0u, shop.BuyProduct(id, type));
+                GameSession.Until(() => done != null || !shop.purchasingInProgress.value);
+            }
+            finally { shop.Changed -= handler; }
+            return done;
+        }
+
+        /// <summary>
+        /// The player's taps on the bought cards' popup: once every card is shown, the tap finalizes them with the server.
+        /// The Menu scene's popup canvas, over which surplus copies fly as coins, is played as the fixture plays PopupsRoot.
+        /// </summary>
+        public static void TakeCards(PopupTakeCardsFromShop popup)
+        {
+            Assert.NotNull(popup);
+            if (GameObject.FindWithTag("CanvasRootPopup") == null)
+                new GameObject("CanvasRootPopup") { tag = "CanvasRootPopup" }.AddComponent<RectTransform>();
+            GameSession.Until(() => UnityEngine.Object.FindObjectsOfType<PurchasedCard>() is { Length: > 0 } shown
+                && shown.All(c => c.State == PurchasedCardStateEnum.StayingOnPresentationPivot));
+            popup.OnClick();
+            GameSession.Until(() => popup.IsClosed);
+        }
+
+        public static Dictionary<uint, int> Owned() => GameCore.Instance.CardManager.GetUserCards().ToDictionary(c => (uint)c.CardId, c => c.Quantity);
+
+        /// <summary>
+        /// Checks that each taken card went to the collection, or, past what its next upgrade needs, to coins; returns those coins.
+        /// The cards are a copy: the popup empties the purchase's list when it closes.
+        /// </summary>
+        public static long SurplusCoins(List<PurchasedCardData> cards, Dictionary<uint, int> owned)
+        {
+            long coins = 0;
+            foreach (var card in cards)
+            {
+                var now = GameCore.Instance.CardManager.GetUserCardDataById((CardIdEnum)card.CardId);
+                int received = now.Quantity - owned.GetValueOrDefault(card.CardId);
+                Assert.InRange(received, 0, card.CardsCount);
+                coins += (card.CardsCount - received) * GameCore.Instance.DataStorage.GetCardReturnCostByRarity(now.CardData.Rarity);
+            }
+            return coins;
+        }
+
+        /// <summary>Closes the open message popup with its button and returns the message it showed.</summary>
+        public static string CloseMessage()
+        {
+            var popup = Popup<PopupMessage>();
+            Assert.NotNull(popup);
+            string text = popup.GetComponentInChildren<TextMeshProUGUI>().text;
+            popup.CloseWithCallback();
+            return text;
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyShopTests
+    {
+        readonly GameSession _session;
+        public EconomyShopTests(GameSession session) { _session = session; }
+
+        static InternalProductBooster Booster => GameCore.Instance.PurchasesManager
+            .GetProducts<InternalProductBooster>(PurchaseTypeEnum.Internal, ProductTypeEnum.Booster, ProductTypeEnum.Booster).First();
+
+        [Fact]
+        public void ABoostersCardsAreShownAndTheTapFinalizesThemIntoTheCollectionOrCoins()
+        {
+            var user = GameCore.Instance.UserStorage;
+            var shop = GameCore.Instance.PurchasesManager;
+            var booster = Booster;
+            uint coins = user.Coins, price = booster.GetProductCost();
+            var owned = Economy.Owned();
+            var done = Economy.Buy(booster.Id, PurchaseTypeEnum.Internal);
+            Assert.True(done.Successful);
+            Assert.NotEmpty(done.PurchasedProduct.Cards);
+            Assert.Equal(coins - price, user.Coins);
+            Assert.True(price < booster.GetProductCost());
+            Assert.True(shop.purchasingInProgress.value);
+
+            var cards = done.PurchasedProduct.Cards.ToList();
+            Economy.TakeCards(Economy.Popup<PopupTakeCardsFromShop>());
+            Assert.False(shop.purchasingInProgress.value);
+            Assert.Equal(coins - price + Economy.SurplusCoins(cards, owned), user.Coins);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void BoosterCardsLeftUntakenComeBackAsAPreparedActionAtTheNextLogin()
+        {
+            var prepared = GameCore.Instance.PreparedActionsManager;
+            _session.LogIn();
+            var owned = Economy.Owned();
+            var done = Economy.Buy(Booster.Id, PurchaseTypeEnum.Internal);
+            Assert.True(done.Successful);
+            var cards = done.PurchasedProduct.Cards.ToList();
+            // The game goes down before the player's tap.
+            Economy.Popup<PopupTakeCardsFromShop>().Close();
+            _session.LogIn();
+            Assert.Equal(owned, Economy.Owned());
+            uint coins = GameCore.Instance.UserStorage.Coins;
+
+            // MenuController's first look at the menu start.
+            Assert.True(prepared.CheckPreparedAction());
+            Economy.TakeCards(Economy.Popup<PopupTakeCardsFromShop>());
+            Assert.Equal(coins + Economy.SurplusCoins(cards, owned), GameCore.Instance.UserStorage.Coins);
+            Assert.False(prepared.CheckPreparedAction());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void OilBoughtForPremiumIsCreditedByTheResourcePopupAndRefusedWhenTheTankWouldOverflow()
+        {
+            var user = GameCore.Instance.UserStorage;
+            var oil = GameCore.Instance.PurchasesManager.GetProducts<InternalProduct>(PurchaseTypeEnum.Internal, ProductTypeEnum.Oil, ProductTypeEnum.Oil).Single();
+            int bought = 0;
+            for (PurchasesManagerEventArgs done; ; bought++)
+            {
+                byte before = user.Oil;
+                uint premium = user.Premium;
+                done = Economy.Buy(oil.Id, PurchaseTypeEnum.Internal);
+                if (!done.Successful)
+                {
+                    Assert.True(before + 10 > user.OilMaxValue);
+                    Assert.Equal((before, premium), (user.Oil, user.Premium));
+                    Assert.Equal("PopupMessage_" + MessageConsts.TooMuchOil, Economy.CloseMessage());
+                    break;
+                }
+                var delta = done.PurchasedProduct.CurrencyDelta;
+                Assert.Equal(premium - oil.GetProductCost(), user.Premium);
+                var popup = Economy.Popup<PopupTakeResourcesFromShop>();
+                Assert.NotNull(popup);
+                GameSession.Until(() => popup.IsClosed);
+                Assert.Equal(before + delta.Oil, user.Oil);
+            }
+            Assert.True(bought > 0);
+            Assert.False(GameCore.Instance.PurchasesManager.purchasingInProgress.value);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyStoreTests
+    {
+        public EconomyStoreTests(GameSession session) { }
+
+        static ExternalProduct Premium => GameCore.Instance.PurchasesManager
+            .GetProducts<ExternalProduct>(PurchaseTypeEnum.External, ProductTypeEnum.Premium, ProductTypeEnum.Premium).Single();
+
+        [Fact]
+        public void AStorePurchaseThatTheStoreLeavesUnpaidFailsAndGrantsNothing()
+        {
+            var shop = GameCore.Instance.PurchasesManager;
+            Assert.True(shop.InAppPurchaserIsReady);
+            uint premium = GameCore.Instance.UserStorage.Premium;
+            Assert.Null(Economy.Buy(Premium.Id, PurchaseTypeEnum.External));
+            Assert.False(shop.purchasingInProgress.value);
+            Assert.Equal(premium, GameCore.Instance.UserStorage.Premium);
+            Assert.Null(Economy.Popup<PopupMessage>());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AStorePurchaseThatIsPaidGoesToTheServersReceiptCheckWhoseRefusalIsShownAndGrantsNothing()
+        {
+            uint premium = GameCore.Instance.UserStorage.Premium;
+            UnityPurchasing.TestPayNextPurchase();
+            var done = Economy.Buy(Premium.Id, PurchaseTypeEnum.External);
+            Assert.False(done.Successful);
+            Assert.Equal(PurchaseTypeEnum.External, done.PurchasedProduct.PurchaseType);
+            Assert.False(GameCore.Instance.PurchasesManager.purchasingInProgress.value);
+            Assert.Equal(premium, GameCore.Instance.UserStorage.Premium);
+            Assert.Equal("PopupMessage_" + MessageConsts.SomePurchaseError, Economy.CloseMessage());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyExpeditionTests
+    {
+        public EconomyExpeditionTests(GameSession session) { }
+
+        [Fact]
+        public void AnExpeditionLaunchesTicksIsSpedUpForPremiumWhenASecondLaunchIsRefusedAndItsRewardIsPicked()
+        {
+            var core = GameCore.Instance;
+            var manager = core.ExpeditionManager;
+            var user = core.UserStorage;
+            Assert.False(manager.HasExpeditionLaunched());
+            var line = core.DataStorage.GetExpeditionLineDataByLeagueAndLine(user.League, 2);
+            byte oil = user.Oil;
+            uint premium = user.Premium;
+            var events = new List<ExpeditionManagerEventArgs>();
+            EventHandler<ExpeditionManagerEventArgs> listen = (s, e) => events.Add(e);
+            manager.Changed += listen;
+            // ExpeditionOrderWindow's start button.
+            Action launch = () => MessageManager.Instance.SendMessage(MessageTypeEnum.LaunchExpedition, SendingMessageData.CreateLaunchExpeditionData(2, 1));
+            try
+            {
+                launch();
+                GameSession.Until(manager.HasExpeditionLaunched);
+                var expedition = manager.CurrentExpedition();
+                Assert.Equal(oil - line.Cost, user.Oil);
+                GameSession.Until(() => events.Count(e => e.EventType == ExpeditionManagerEventType.CompleteTimeUpdated) >= 3);
+                var left = events.Where(e => e.EventType == ExpeditionManagerEventType.CompleteTimeUpdated).Select(e => e.TotalSecondsLeft).ToList();
+                Assert.True(left.Last() < left.First() && left.First() <= line.Duration);
+
+                // One expedition at a time: the server refuses, and the client shows the running one with its speed-up.
+                launch();
+                GameSession.Until(() => Economy.Popup<PopupExpeditionIsLaunched>() != null);
+                var popup = Economy.Popup<PopupExpeditionIsLaunched>();
+                uint cost = manager.CalculatePremiumCost(expedition);
+                Assert.True(cost > 0);
+                Assert.Equal(cost.ToString(), popup.GetComponentsInChildren<TextMeshProUGUI>()[1].text);
+                popup.FinishExpedition();
+                GameSession.Until(() => manager.hasFinishedExpedition.value);
+                Assert.True(popup.IsClosed);
+                Assert.Equal(premium - cost, user.Premium);
+                Assert.Equal(oil - line.Cost, user.Oil);
+
+                // PanelTakeCards: the take button, then the tap once every card is taken.
+                manager.StartPickExpeditionReward(expedition.InternalId, true);
+                manager.FinishPickExpeditionReward(expedition);
+                GameSession.Until(() => events.Any(e => e.EventType == ExpeditionManagerEventType.RewardPicked));
+                Assert.Empty(manager.GetActiveExpeditionDataSet());
+                Assert.False(manager.hasFinishedExpedition.value);
+                Assert.Equal(premium - cost, user.Premium);
+            }
+            finally { manager.Changed -= listen; }
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyLoyaltyTests
+    {
+        public EconomyLoyaltyTests(GameSession session) { }
+
+        [Fact]
+        public void ALoyaltyPickDisablesTheServersRewardAndIsFinalized()
+        {
+            var manager = GameCore.Instance.LoyaltyManager;
+            var tryCost = manager.GetCurrentTryCost();
+            Assert.NotNull(tryCost);
+            int available = manager.GetAvailableLoyaltyRewards().Count;
+            LoyaltyReward picked = null;
+            bool finalized = false;
+            using (manager.LoyaltyManagerEvents.loyaltyPicked.Listen(r => picked = r))
+            using (manager.LoyaltyManagerEvents.rewardFinalized.Listen(() => finalized = true))
+            {
+                // PopupLoyalty: the card the player touched, then the exit once the reward is shown.
+                manager.PickLoyalty();
+                GameSession.Until(() => picked != null);
+                Assert.False(picked.IsAvailable);
+                Assert.Equal(available - 1, manager.GetAvailableLoyaltyRewards().Count);
+                Assert.Equal(tryCost.TryNumber + 1, manager.GetCurrentTryCost().TryNumber);
+
+                manager.FinalizeLoyaltyPicking();
+                GameSession.Until(() => finalized);
+            }
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyDailyTaskTests
+    {
+        public EconomyDailyTaskTests(GameSession session) { }
+
+        [Fact]
+        public void ADailyTaskIsSwappedCompletedOnItsCounterAndKeptByTheRefresh()
+        {
+            var pc = GameCore.Instance.playerController;
+            var tasks = pc.dailyTasks;
+            Assert.Equal(3, tasks.current.Count);
+            Assert.True(pc.player.canSwapTask.value);
+            var first = tasks.First(t => t.task.taskGroup == 0).task;
+            Assert.Equal(DailyTaskState.InProgress, first.state.value);
+
+            pc.SwapTask(first.taskIdx);
+            GameSession.Until(() => !pc.player.canSwapTask.value);
+            var swapped = tasks.First(t => t.task.taskGroup == 0);
+            Assert.NotSame(first, swapped.task);
+            Assert.Equal(CounterType.CardUpgraded, swapped.task.counterId.type);
+            Assert.Equal(0, swapped.progress.value);
+
+            var data = GameCore.Instance.DataStorage;
+            var card = GameCore.Instance.CardManager.GetUserCards().First(c =>
+                data.GetCardUpgradingData(c.Level, c.CardData.Rarity) is { } u && c.Quantity >= u.CardsCount && GameCore.Instance.UserStorage.Coins >= u.UpgradingCost);
+            // PopupCardsInformation's upgrade button.
+            MessageManager.Instance.SendMessage(MessageTypeEnum.UpgradeCard, new SendingMessageData((ushort)card.CardId));
+            GameSession.Until(() => swapped.task.state.value == DailyTaskState.Ready);
+            Assert.Equal(swapped.goal, swapped.progress.value);
+
+            pc.CompleteTask(swapped.task.taskIdx);
+            GameSession.Until(() => swapped.task.state.value == DailyTaskState.Completed);
+
+            // The refresh that the countdown's end sends from the menu (PlayerController.TryRefresh).
+            var kept = tasks.Where(t => t.task.state.value != DailyTaskState.Completed).Select(t => t.task).ToList();
+            Economy.After(ReceivedMessageTypeEnum.DailyTaskData,
+                () => MessageManager.Instance.SendRawMessage(OpcodeTypeEnum.DailyTasks_RefreshDailyTasksFe2Ba, new byte[0]));
+            Assert.Equal(3, tasks.current.Count);
+            Assert.Equal(DailyTaskState.Completed, tasks.First(t => t.task.taskGroup == 0).task.state.value);
+            Assert.All(kept, t => Assert.Contains(t, tasks.Select(w => w.task)));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyConnectionTests
+    {
+        readonly GameSession _session;
+        public EconomyConnectionTests(GameSession session) { _session = session; }
+
+        [Fact]
+        public void PingsAnsweredByPongsKeepTheConnectionAndADeadServerLeadsToTheNoConnectionPopup()
+        {
+            var statuses = new List<ConnectionStatusEnum>();
+            int pongs = 0;
+            using (ApplicationEvents.connectionStatusChanged.Listen(s => statuses.Add(s.Status)))
+            using (MessageManager.Instance.PingPongEventStream.Listen(() => pongs++))
+            {
+                // Longer than the 10 s without a pong after which the client drops the connection.
+                EngineLoop.RunFor(12);
+                Assert.True(pongs >= 2);
+                Assert.True(MessageManager.Instance.IsConnected);
+                Assert.Empty(statuses);
+
+                _session.Server.DropConnections();
+                GameSession.Until(() => statuses.Contains(ConnectionStatusEnum.Disconnected), 20);
+                Assert.False(MessageManager.Instance.IsConnected);
+                var popup = Economy.Popup<PopupNoConnection>();
+                Assert.NotNull(popup);
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<PopupNoConnection>());
+                popup.Close();
+            }
+            _session.LogIn();
+            Assert.True(MessageManager.Instance.IsConnected);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyPushNotificationTests
+    {
+        public EconomyPushNotificationTests(GameSession session) { }
+
+        [Fact]
+        public void TheMenuStartRegistersForNotificationsAndThePauseSavesIt()
+        {
+            var core = GameCore.Instance;
+            core.PushNotificationsManager.CheckRegistration();
+            Assert.True(core.UserStorage.DoesUserKnowAboutPushNotifications);
+            EngineLoop.Pause(true);
+            EngineLoop.Pause(false);
+            Assert.Equal(1, PlayerPrefs.GetInt("key_user_knows_about_push_notifications"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}
