@@ -28,20 +28,6 @@ namespace Tests.Game
 {
     static class Economy
     {
-        /// <summary>Runs the action and steps frames until the next message of the given type arrives.</summary>
-        public static void After(ReceivedMessageTypeEnum type, Action action, float seconds = 10)
-        {
-            bool received = false;
-            EventHandler<MessageReceivedEventArgs> handler = (s, e) => received |= e.MessageType == type;
-            MessageManager.Instance.MessageReceived += handler;
-            try
-            {
-                action();
-                GameSession.Until(() => received, seconds);
-            }
-            finally { MessageManager.Instance.MessageReceived -= handler; }
-        }
-
         /// <summary>The open popup of a type, as the player sees it; null when none is open.</summary>
         public static T Popup<T>() where T : PopupBase => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => !p.IsClosed);
 
@@ -349,7 +335,7 @@ namespace Tests.Game
 
             // The refresh that the countdown's end sends from the menu (PlayerController.TryRefresh).
             var kept = tasks.Where(t => t.task.state.value != DailyTaskState.Completed).Select(t => t.task).ToList();
-            Economy.After(ReceivedMessageTypeEnum.DailyTaskData,
+            GameSession.Reply<Assets.Scripts.Network.Messages.Message>(ReceivedMessageTypeEnum.DailyTaskData,
                 () => MessageManager.Instance.SendRawMessage(OpcodeTypeEnum.DailyTasks_RefreshDailyTasksFe2Ba, new byte[0]));
             Assert.Equal(3, tasks.current.Count);
             Assert.Equal(DailyTaskState.Completed, tasks.First(t => t.task.taskGroup == 0).task.state.value);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using Assets.Scripts.Boot;
+using Assets.Scripts.Network;
+using Assets.Scripts.Network.Messages;
 using Assets.Scripts.UI_new.Popups.Loading;
 using StandInServer;
 using UnityEngine;
@@ -53,6 +55,28 @@ namespace Tests.Game
         public static void Until(Func<bool> condition, float seconds = 10)
         {
             Assert.True(EngineLoop.RunUntil(condition, (int)(seconds * 60)), "timed out waiting");
+        }
+
+        /// <summary>Runs what the UI does and steps frames until the server's next message of the type; returns it (null for the
+        /// messages that the game's own processors read, such as the daily tasks).</summary>
+        public static T Reply<T>(ReceivedMessageTypeEnum type, Action action, float seconds = 10) where T : Message
+        {
+            T reply = null;
+            bool received = false;
+            EventHandler<MessageReceivedEventArgs> listen = (s, e) =>
+            {
+                if (e.MessageType != type || received) return;
+                received = true;
+                reply = e.Message as T;
+            };
+            MessageManager.Instance.MessageReceived += listen;
+            try
+            {
+                action();
+                Until(() => received, seconds);
+            }
+            finally { MessageManager.Instance.MessageReceived -= listen; }
+            return reply;
         }
 
         public void Dispose()

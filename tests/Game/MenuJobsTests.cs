@@ -27,24 +27,9 @@ namespace Tests.Game
     {
         static CardManager Cards => GameCore.Instance.CardManager;
 
-        /// <summary>Runs what the UI does and steps frames until the server's next message of the type; returns it.</summary>
-        public static T Reply<T>(ReceivedMessageTypeEnum type, Action action) where T : Message
-        {
-            T reply = null;
-            EventHandler<MessageReceivedEventArgs> listen = (s, e) => { if (e.MessageType == type && reply == null) reply = (T)e.Message; };
-            MessageManager.Instance.MessageReceived += listen;
-            try
-            {
-                action();
-                GameSession.Until(() => reply != null);
-            }
-            finally { MessageManager.Instance.MessageReceived -= listen; }
-            return reply;
-        }
-
         /// <summary>A deck edit as the deck screen makes it (it must be accepted locally), and the server's answer.</summary>
         public static MessageBackendUpdateDeck DeckEdit(Func<bool> edit) =>
-            Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Assert.True(edit()));
+            GameSession.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Assert.True(edit()));
 
         static string Text(Component popup, string child) => popup.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
 
@@ -94,12 +79,12 @@ namespace Tests.Game
             Assert.DoesNotContain(added.Id, edited);
 
             byte other = (byte)(deck.Id == 0 ? 1 : 0);
-            Assert.Equal(0, MenuUi.Reply<MessageBackendSetActiveDeck>(ReceivedMessageTypeEnum.ActiveDeckChanged, () => Cards.SetActiveDeck(other)).Result);
+            Assert.Equal(0, GameSession.Reply<MessageBackendSetActiveDeck>(ReceivedMessageTypeEnum.ActiveDeckChanged, () => Cards.SetActiveDeck(other)).Result);
             Assert.Equal(other, Cards.CurrentDeck.Id);
 
             _session.LogIn();
             Assert.Equal(other, Cards.CurrentDeck.Id);
-            MenuUi.Reply<MessageBackendSetActiveDeck>(ReceivedMessageTypeEnum.ActiveDeckChanged, () => Cards.SetActiveDeck(deck.Id));
+            GameSession.Reply<MessageBackendSetActiveDeck>(ReceivedMessageTypeEnum.ActiveDeckChanged, () => Cards.SetActiveDeck(deck.Id));
             Assert.Equal(edited, Cards.CurrentDeck.GetCardsId(true));
         }
 
@@ -143,7 +128,7 @@ namespace Tests.Game
             Assert.False(Cards.RemoveCardFromCurrentDeck(missing));
             Assert.Equal(before, deck.GetCardsId(true));
 
-            var reply = MenuUi.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () =>
+            var reply = GameSession.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () =>
             {
                 Assert.True(Cards.RemoveCardFromCurrentDeck(full));
                 Assert.False(Cards.AddCardInCurrentDeck(full));
@@ -162,13 +147,13 @@ namespace Tests.Game
             var old = deck.Islandid;
             var island = GameCore.Instance.IslandManager.GetIslandsOrderedByAvailabilityInLeagues()
                 .First(i => i != old && GameCore.Instance.UserStorage.IsIslandAvailable(i));
-            Assert.Equal(0, MenuUi.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Cards.ChangeIslandInCurrentDeck(island)).Result);
+            Assert.Equal(0, GameSession.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Cards.ChangeIslandInCurrentDeck(island)).Result);
             Assert.Equal(island, GameCore.Instance.IslandManager.CurrentIsland.Id);
 
             _session.LogIn();
             Assert.Equal(island, Cards.CurrentDeck.Islandid);
             Assert.Equal(island, GameCore.Instance.IslandManager.CurrentIsland.Id);
-            MenuUi.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Cards.ChangeIslandInCurrentDeck(old));
+            GameSession.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Cards.ChangeIslandInCurrentDeck(old));
         }
     }
 
@@ -188,7 +173,7 @@ namespace Tests.Game
             int level = card.Level, quantity = card.Quantity;
             uint coins = GameCore.Instance.UserStorage.Coins;
 
-            var reply = MenuUi.Reply<MessageBackendCardUpgraded>(ReceivedMessageTypeEnum.UpgradeCard,
+            var reply = GameSession.Reply<MessageBackendCardUpgraded>(ReceivedMessageTypeEnum.UpgradeCard,
                 () => MessageManager.Instance.SendMessage(MessageTypeEnum.UpgradeCard, new SendingMessageData((ushort)card.CardId)));
             Assert.Equal(0, reply.Result);
             Assert.Equal(level + 1, card.Level);
@@ -207,7 +192,7 @@ namespace Tests.Game
         {
             var unowned = CardIdEnum.HQ_40_Arctic;
             uint coins = GameCore.Instance.UserStorage.Coins;
-            var reply = MenuUi.Reply<MessageBackendCardUpgraded>(ReceivedMessageTypeEnum.UpgradeCard,
+            var reply = GameSession.Reply<MessageBackendCardUpgraded>(ReceivedMessageTypeEnum.UpgradeCard,
                 () => MessageManager.Instance.SendMessage(MessageTypeEnum.UpgradeCard, new SendingMessageData((uint)unowned)));
             Assert.NotEqual(0, reply.Result);
             Assert.Null(Cards.GetUserCardDataById(unowned));
@@ -235,7 +220,7 @@ namespace Tests.Game
             exchange.UpgradeCard(card.CardId);
             exchange.ExchangeCard(other.CardId, 3);
             Assert.Equal(1u, exchange.CardsUpgradeDict[(uint)card.CardId]);
-            var reply = MenuUi.Reply<MessageFinalizePreparedAction>(ReceivedMessageTypeEnum.FinalizePreparedAction,
+            var reply = GameSession.Reply<MessageFinalizePreparedAction>(ReceivedMessageTypeEnum.FinalizePreparedAction,
                 () => MessageManager.Instance.SendMessage(MessageTypeEnum.FinalizePreparedAction, new SendingMessageData(exchange.CardsUpgradeDict)));
             Assert.Equal(0, reply.Result);
             exchange.ApplyExchangeActions();
@@ -282,7 +267,7 @@ namespace Tests.Game
         public MenuPlayerTests(GameSession session) { _session = session; }
 
         static MessageBackendCurrentLeaderBoard LeaderBoard() =>
-            MenuUi.Reply<MessageBackendCurrentLeaderBoard>(ReceivedMessageTypeEnum.CurrentLeaderBoard,
+            GameSession.Reply<MessageBackendCurrentLeaderBoard>(ReceivedMessageTypeEnum.CurrentLeaderBoard,
                 () => MessageManager.Instance.SendMessage(MessageTypeEnum.GetCurrentLeaderBoard, new SendingMessageData(0)));
 
         static PlayerProfileData Profile(PlayerProfileDataGetter getter)
@@ -320,13 +305,13 @@ namespace Tests.Game
         {
             var us = GameCore.Instance.UserStorage;
             var old = us.UserName;
-            var reply = MenuUi.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, () => us.ChangeUserName("Renamed"));
+            var reply = GameSession.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, () => us.ChangeUserName("Renamed"));
             Assert.Equal(0, reply.Result);
             Assert.Equal("Renamed", us.UserName);
 
             _session.LogIn();
             Assert.Equal("Renamed", us.UserName);
-            MenuUi.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, () => us.ChangeUserName(old));
+            GameSession.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, () => us.ChangeUserName(old));
         }
 
         [Fact]
@@ -347,10 +332,10 @@ namespace Tests.Game
             shown.Popup.Close();
 
             field.text = "  Bo  ";
-            Assert.Equal(0, MenuUi.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, popup.ButtonChangeClick).Result);
+            Assert.Equal(0, GameSession.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, popup.ButtonChangeClick).Result);
             Assert.Equal("Bo", us.UserName);
             Assert.True(popup.IsClosed);
-            MenuUi.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, () => us.ChangeUserName(old));
+            GameSession.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, () => us.ChangeUserName(old));
         }
 
         [Fact]
@@ -358,7 +343,7 @@ namespace Tests.Game
         {
             var us = GameCore.Instance.UserStorage;
             PopupRatings popup = null;
-            var board = MenuUi.Reply<MessageBackendCurrentLeaderBoard>(ReceivedMessageTypeEnum.CurrentLeaderBoard,
+            var board = GameSession.Reply<MessageBackendCurrentLeaderBoard>(ReceivedMessageTypeEnum.CurrentLeaderBoard,
                 () => popup = GameCore.Instance.PopupManager.CreatePopup<PopupRatings>());
             Func<Transform, string, string> text = (t, child) => t.Find(child).GetComponent<TextMeshProUGUI>().text;
 
