@@ -109,7 +109,7 @@ namespace UnityEngine
         /// <summary>Sends OnApplicationFocus(focused).</summary>
         public static void Focus(bool focused) { BroadcastAll("OnApplicationFocus", focused); }
 
-        /// <summary>Between tests: destroys every object, clears coroutines, PlayerPrefs, scenes, resource cache, and resets the clock and Random.</summary>
+        /// <summary>Between tests: destroys every object, clears coroutines, scenes, resource cache, forgets the PlayerPrefs read (not their file), and resets the clock and Random.</summary>
         public static void Reset()
         {
             foreach (var g in objects.ToArray()) if (g.transform.parent == null) DestroyNow(g);
@@ -121,7 +121,7 @@ namespace UnityEngine
             Exceptions.Clear();
             ResourceFolders.Clear();
             ResourceFolders.Add(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources"));
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Forget();
             SceneManager.Reset();
             Resources.ClearCache();
             Random.InitState(0);
@@ -136,6 +136,7 @@ namespace UnityEngine
         {
             quitPending = false;
             BroadcastAll("OnApplicationQuit", null);
+            PlayerPrefs.Save();
             QuitRequested = true;
         }
 

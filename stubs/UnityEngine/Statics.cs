@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -72,10 +73,35 @@ namespace UnityEngine
         public static void Quit() { EngineLoop.RequestQuit(); }
     }
 
-    /// <summary>Kept in memory for the life of the process (EngineLoop.Reset clears it).</summary>
+    /// <summary>Kept on disk between runs, as the engine keeps them: one file in the persistent data folder, read at the
+    /// first access and written by Save and at quit. EngineLoop.Reset forgets what was read, so the next access reads anew.</summary>
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        sealed class Stored
+        {
+            public Dictionary<string, int> Ints { get; set; } = new Dictionary<string, int>();
+            public Dictionary<string, float> Floats { get; set; } = new Dictionary<string, float>();
+            public Dictionary<string, string> Strings { get; set; } = new Dictionary<string, string>();
+        }
+
+        static Dictionary<string, object> loaded;
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "playerprefs.json"); } }
+
+        static Dictionary<string, object> values
+        {
+            get
+            {
+                if (loaded != null) return loaded;
+                loaded = new Dictionary<string, object>();
+                if (!File.Exists(FilePath)) return loaded;
+                var stored = JsonSerializer.Deserialize<Stored>(File.ReadAllText(FilePath));
+                foreach (var p in stored.Ints) loaded[p.Key] = p.Value;
+                foreach (var p in stored.Floats) loaded[p.Key] = p.Value;
+                foreach (var p in stored.Strings) loaded[p.Key] = p.Value;
+                return loaded;
+            }
+        }
+
         public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
@@ -85,7 +111,21 @@ namespace UnityEngine
         public static bool HasKey(string key) { return values.ContainsKey(key); }
         public static void DeleteKey(string key) { values.Remove(key); }
         public static void DeleteAll() { values.Clear(); }
-        public static void Save() { }
+
+        public static void Save()
+        {
+            if (loaded == null) return;
+            var stored = new Stored();
+            foreach (var p in loaded)
+            {
+                if (p.Value is int i) stored.Ints[p.Key] = i;
+                else if (p.Value is float f) stored.Floats[p.Key] = f;
+                else stored.Strings[p.Key] = (string)p.Value;
+            }
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(stored));
+        }
+
+        internal static void Forget() { loaded = null; }
     }
 
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
