@@ -98,6 +98,7 @@ public sealed class GameCore : IInitializable
         // endpoint.
         var ip = Application.persistentDataPath + "/" + "33387a65-af52-4a56-8fe5-3d91c4706fe8.txt";
         Debug.LogFormat("Try to load {0}", ip);
+        Analytics = new AnalyticsDebug();
 
         try
         {
@@ -113,12 +114,11 @@ public sealed class GameCore : IInitializable
                     // stays in place.
                     if (spl.Length == 2)
                     {
+                        // Convert.ToInt32 throws on a non-numeric port before the list is cleared,
+                        // so the catch block leaves the default server list in place.
+                        var port = Convert.ToInt32(spl[1]);
                         Core.Options.Server.Sockets.Clear();
-                        // Convert.ToInt32 throws on a non-numeric port. The catch block then
-                        // handles it, but the socket list has already been cleared by the line
-                        // above.
-                        Core.Options.Server.Sockets.Add(new Eppy.Tuple<string, int>(spl[0], Convert.ToInt32(spl[1])));
-                        Analytics = new AnalyticsDebug();
+                        Core.Options.Server.Sockets.Add(new Eppy.Tuple<string, int>(spl[0], port));
                         Debug.LogFormat("{0} is loaded!", ip);
                     }
                 }
@@ -126,11 +126,9 @@ public sealed class GameCore : IInitializable
         }
         catch (Exception e)
         {
-            Analytics = new AnalyticsDebug();
             Debug.LogWarningFormat("Failed loading: {0}", e);
         }
 
-        // This step relies on Analytics having been assigned by one of the branches above.
         Analytics.Initialize(UserStorage.userId);
         Analytics.UpdateUser(UserStorage.userId, UserStorage.isNewUser);
 

@@ -351,8 +351,9 @@ namespace Tests.Game
         public EconomyConnectionTests(GameSession session) { _session = session; }
 
         [Fact]
-        public void PingsAnsweredByPongsKeepTheConnectionAndADeadServerLeadsToTheNoConnectionPopup()
+        public void PingsAnsweredByPongsKeepTheConnectionAndADroppedOneOffersTheRebootThatLogsInAgain()
         {
+            SystemBootScene.SocialLogin(); // the reboot restarts it
             var statuses = new List<ConnectionStatusEnum>();
             int pongs = 0;
             using (ApplicationEvents.connectionStatusChanged.Listen(s => statuses.Add(s.Status)))
@@ -365,15 +366,15 @@ namespace Tests.Game
                 Assert.Empty(statuses);
 
                 _session.Server.DropConnections();
-                GameSession.Until(() => statuses.Contains(ConnectionStatusEnum.Disconnected), 20);
+                GameSession.Until(() => statuses.Contains(ConnectionStatusEnum.Lost), 20);
                 Assert.False(MessageManager.Instance.IsConnected);
-                var popup = Economy.Popup<PopupNoConnection>();
-                Assert.NotNull(popup);
-                Assert.Single(UnityEngine.Object.FindObjectsOfType<PopupNoConnection>());
-                popup.Close();
+                // The Reboot button.
+                Assert.Equal("PopupMessage_" + MessageConsts.BadInternetConnection, Economy.CloseMessage());
             }
+            GameSession.Until(() => GameObject.FindGameObjectWithTag("PopupsRoot") == null);
             _session.LogIn();
             Assert.True(MessageManager.Instance.IsConnected);
+            Assert.Null(Economy.Popup<PopupNoConnection>());
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

@@ -110,6 +110,11 @@ namespace Tests.Game
             var shown = MenuUi.OpenMessage();
             Assert.Equal("PopupMessage_" + (MessageConsts)refusal.Result, shown.Text);
             shown.Popup.Close();
+            // A refused swap of one of several copies for the unowned card.
+            var copied = deck.ActiveCards.GroupBy(c => c).First(g => g.Count() > 1).Key;
+            Assert.NotEqual(0, MenuUi.DeckEdit(() => Cards.SwapCardsInCurrentDeck(copied, unowned)).Result);
+            Assert.Equal(before, deck.GetCardsId(true));
+            MenuUi.OpenMessage().Popup.Close();
             Assert.Equal(0, MenuUi.DeckEdit(() => Cards.AddCardInCurrentDeck(removed)).Result);
             Assert.Equal(30, deck.ActiveCards.Count);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Assets.Scripts.Boot;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -41,6 +42,20 @@ namespace Tests.Game
         {
             Boot(dataPath);
             return GameCore.Instance.UserStorage.UserId + " " + GameCore.Instance.GameOptions.MusicAvailable;
+        }
+
+        public static string BootAndReadServers(string dataPath, string overrideLine)
+        {
+            Boot(dataPath, overrideLine);
+            return string.Join(" ", Core.Options.Server.Sockets.Select(s => s.Item1 + ":" + s.Item2));
+        }
+
+        [Fact]
+        public void AnOverrideLineWithoutOneColonOrWithANonNumericPortLeavesTheDefaultServers()
+        {
+            var defaults = (string)FreshStart.Run<StartTests>(nameof(BootAndReadServers), NewDataPath(), null);
+            foreach (var line in new[] { "localhost", "127.0.0.1:abc" })
+                Assert.Equal(defaults, FreshStart.Run<StartTests>(nameof(BootAndReadServers), NewDataPath(), line));
         }
 
         [Fact]

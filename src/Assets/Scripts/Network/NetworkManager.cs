@@ -130,7 +130,7 @@ namespace Assets.Scripts.Network
             switch (a.EventType)
             {
                 case ServerConnectionEventTypeEnum.ConnectionWasLost:
-                    MessageManager.Instance.ConnectionStatusChanged(ConnectionStatusEnum.Disconnected);
+                    MessageManager.Instance.ConnectionStatusChanged(ConnectionStatusEnum.Lost);
                     break;
 
                 case ServerConnectionEventTypeEnum.MessageReceived:

@@ -219,11 +219,14 @@ namespace Assets.Scripts.Network.ServerConnections
                 var curentIsConnected = IsConnected;
 
                 // Either a dead socket or 2×timeout with no pong closes the connection. Example: a
-                // ping sent at t=5 with no pong closes at t>10.
+                // ping sent at t=5 with no pong closes at t>10. A dead socket is also reported as
+                // ConnectionWasLost.
                 if (!curentIsConnected || diffTime > _requestTimeOut*2)
                 {
                     MessageManager.Instance.ConnectionStatusChanged(ConnectionStatusEnum.Disconnected);
                     CloseConnection();
+                    if (!curentIsConnected)
+                        OnChanged(new ServerConnetcionChangedEventArgs(ServerConnectionEventTypeEnum.ConnectionWasLost));
                     return;
                 }
 

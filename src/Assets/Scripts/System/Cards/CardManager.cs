@@ -677,7 +677,7 @@ namespace Assets.Scripts.System.Cards
 
             private void RevertOperationSwap()
             {
-                _currentDeck.SwapCards(_oldCard, _processingCard);
+                _currentDeck.SwapCards(_processingCard, _oldCard);
             }
 
             private void RevertOperationRemove()
