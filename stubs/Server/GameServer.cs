@@ -42,6 +42,9 @@ namespace StandInServer
         /// <summary>How long the battle server takes to echo a card drop, as over a slow network.</summary>
         public TimeSpan DropLag;
 
+        /// <summary>The reviews the player sent so far (rating, text).</summary>
+        public (byte Rating, string Text)[] Reviews { get { lock (_state) return _state.Reviews.ToArray(); } }
+
         /// <param name="port">0 takes a free port; Port tells which once started.</param>
         /// <param name="seedPath">The seed file; seed.json beside the program by default.</param>
         public GameServer(int port = 0, string seedPath = null)

@@ -33,6 +33,8 @@ namespace StandInServer
         Dictionary<uint, uint> _pendingCards;
         string _preparedAction;
         bool _canSwapTask;
+        /// <summary>The reviews the player sent (rating, text).</summary>
+        public readonly List<(byte Rating, string Text)> Reviews = new List<(byte, string)>();
         DateTime _loyaltyReset, _launchesReset, _boostersReset, _tasksReset;
 
         PlayerState(Seed seed) { _s = seed; }
@@ -298,6 +300,7 @@ namespace StandInServer
                     replies.Add(new Msg(Op.PushTokenUpdated, new Payload().U8(0).ToArray()));
                     break;
                 case Op.NegativeReview:
+                    Reviews.Add((r.ReadByte(), r.ReadStr()));
                     break;
                 default:
                     return null;

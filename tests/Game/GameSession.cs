@@ -44,7 +44,7 @@ namespace Tests.Game
         public void LogIn()
         {
             if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
-                new GameObject("PopupsRoot") { tag = "PopupsRoot" }.AddComponent<RectTransform>();
+                new GameObject("PopupsRoot", typeof(RectTransform), typeof(Canvas)) { tag = "PopupsRoot" };
             LoggedIn = false;
             GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
             if (!EngineLoop.RunUntil(() => LoggedIn, 1200))

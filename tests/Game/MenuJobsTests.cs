@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts.Cards;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
@@ -8,16 +9,23 @@ using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
 using Assets.Scripts.System;
 using Assets.Scripts.System.Cards;
+using Assets.Scripts.UI_new.ChildMenus.Battle;
+using Assets.Scripts.UI_new.MenuMain;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.ChangeName;
 using Assets.Scripts.UI_new.Popups.Message;
+using Assets.Scripts.UI_new.Popups.NegativeReview;
+using Assets.Scripts.UI_new.Popups.Options;
 using Assets.Scripts.UI_new.Popups.PlayerProfile;
+using Assets.Scripts.UI_new.Popups.RateUs;
 using Assets.Scripts.UI_new.Popups.Ratings;
+using Assets.Scripts.UI_new.Popups.ResourceHint;
 using Assets.Scripts.UI_new.Popups.UpgradeCard;
 using LorbeRen;
 using SmartLocalization;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -46,6 +54,14 @@ namespace Tests.Game
             var popup = Object.FindObjectsOfType<PopupUpgradeCard>().LastOrDefault(p => !p.IsClosed && Text(p, "Name") == "CardName_" + (int)card);
             popup?.Close();
             return popup != null;
+        }
+
+        /// <summary>The options popup as the dot menu opens it (the boot scene holds the SocialLogin that it reads).</summary>
+        public static PopupOptions Options()
+        {
+            SystemBootScene.SocialLogin();
+            new GameObject("DropDownMenu").AddComponent<DropDownMenu>().OpenPopupOptions();
+            return GameCore.Instance.PopupManager.GetFirstPopupOfType<PopupOptions>();
         }
 
         /// <summary>An owned card that the upgrade table lets go up from level 1 with the copies and coins there are.</summary>
@@ -319,7 +335,9 @@ namespace Tests.Game
         {
             var us = GameCore.Instance.UserStorage;
             var old = us.UserName;
-            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupChangeName>();
+            var options = MenuUi.Options();
+            options.ChangeName();
+            var popup = GameCore.Instance.PopupManager.GetFirstPopupOfType<PopupChangeName>();
             var field = popup.GetComponentInChildren<TMP_InputField>();
             Assert.Equal(old, field.text);
 
@@ -335,6 +353,7 @@ namespace Tests.Game
             Assert.Equal(0, GameSession.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, popup.ButtonChangeClick).Result);
             Assert.Equal("Bo", us.UserName);
             Assert.True(popup.IsClosed);
+            options.Close();
             GameSession.Reply<MessageBackendUpdateUserName>(ReceivedMessageTypeEnum.UpdateUserName, () => us.ChangeUserName(old));
         }
 
@@ -372,40 +391,55 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void MusicAndSoundSettingsApplyToWhatPlaysAndAreKeptForTheNextStart()
+        public void TheOptionsPopupsSwitchesAndVolumeApplyToWhatPlaysAndAreShownAndKeptForTheNextStart()
         {
             var options = GameCore.Instance.GameOptions;
             int volume = options.MusicVolume;
-            bool music = options.MusicAvailable, sfx = options.SoundEffectsAvailable;
+            bool music = options.MusicAvailable, sfx = options.SoundEffectsAvailable, vfx = options.VisualEffectsAvailable, emotions = options.EmotionsAvailable;
             SystemBootScene.SoundManager();
             var tune = Play(SoundTypes.Music);
             var click = Play(SoundTypes.UI);
+            var popup = MenuUi.Options();
+            var slider = popup.GetComponentInChildren<Slider>();
             try
             {
-                options.SetMusicAvailability(true);
-                options.SetSoundEffectsAvailability(true);
-                options.SetMusicVolume(100);
+                popup.ChangeMusicAvailability(true);
+                popup.ChangeSoundEffectsAvailability(true);
+                slider.value = 100;
+                popup.UpdateMusicVolume();
                 float full = tune.Source.volume;
                 Assert.True(full > 0 && click.Source.volume > 0);
-                options.SetMusicVolume(50);
+                slider.value = 50;
+                popup.UpdateMusicVolume();
                 Assert.Equal(full / 4, tune.Source.volume, 3);
-                options.SetMusicAvailability(false);
-                options.SetSoundEffectsAvailability(false);
+                popup.ChangeMusicAvailability(false);
+                popup.ChangeSoundEffectsAvailability(false);
+                popup.ChangeVisualEffectsAvailability(false);
+                popup.ChangeEmotionsAvailability(false);
+                Assert.False(slider.interactable);
+                slider.value = 80;
+                popup.UpdateMusicVolume(); // the volume stays while the music is off
                 Assert.Equal(0f, tune.Source.volume);
                 Assert.Equal(0f, click.Source.volume);
+                popup.Close();
 
                 var next = new GameOptions(); // as the next start reads them
                 Assert.Equal(50, next.MusicVolume);
-                Assert.False(next.MusicAvailable);
-                Assert.False(next.SoundEffectsAvailable);
+                Assert.False(next.MusicAvailable || next.SoundEffectsAvailable || next.VisualEffectsAvailable || next.EmotionsAvailable);
+                popup = MenuUi.Options();
+                Assert.Equal(50, popup.GetComponentInChildren<Slider>().value);
+                Assert.All(popup.GetComponentsInChildren<Switch>(), s => Assert.False(s.GetState()));
             }
             finally
             {
+                popup.Close();
                 SoundManager.StopSound(tune.Id);
                 SoundManager.StopSound(click.Id);
                 options.SetMusicVolume(volume);
                 options.SetMusicAvailability(music);
                 options.SetSoundEffectsAvailability(sfx);
+                options.SetVisualEffectsAvailability(vfx);
+                options.SetEmotionsAvailability(emotions);
             }
         }
 
@@ -418,20 +452,99 @@ namespace Tests.Game
             var start = languages.CurrentlyLoadedCulture.languageCode;
             var announced = new List<string>();
             ChangeLanguageEventHandler listen = m => announced.Add(m.CurrentlyLoadedCulture.languageCode);
+            var popup = MenuUi.Options();
+            Assert.Matches("^Popup_Options_UserId[0-9A-F]{4}-[0-9A-F]{4}$", popup.transform.Find("UserId").GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("Options_GC_Button_Auth", popup.transform.Find("GC/Text").GetComponent<TextMeshProUGUI>().text); // sign-in is offered
             languages.OnChangeLanguage += listen;
             try
             {
-                var next = GameCore.Instance.GameOptions.SetNextLanguage();
+                popup.SetNextLanguage();
+                var next = languages.CurrentlyLoadedCulture.languageCode;
                 Assert.Equal(shipped[(shipped.IndexOf(start) + 1) % shipped.Count], next);
                 Assert.Equal(new[] { next }, announced);
                 Assert.Equal(next, new GameOptions().Language);
-                Assert.Equal(next, languages.CurrentlyLoadedCulture.languageCode);
             }
             finally
             {
+                popup.Close();
                 languages.OnChangeLanguage -= listen;
                 GameCore.Instance.GameOptions.SetLanguage(start);
             }
+        }
+    }
+
+    [Collection("Game")]
+    public class MenuPromptTests
+    {
+        readonly GameSession _session;
+        public MenuPromptTests(GameSession session) { _session = session; }
+
+        static PopupRateUs RateUs()
+        {
+            PopupRateUs.ShowRateUs();
+            return GameCore.Instance.PopupManager.GetFirstPopupOfType<PopupRateUs>();
+        }
+
+        [Fact]
+        public void ThreeStarsOrFewerSendTheWrittenReviewAndMoreSendTheRatingAndOpenTheStore()
+        {
+            var us = GameCore.Instance.UserStorage;
+            int wins = us.BattlesWinBeforeRateUs, sent = _session.Server.Reviews.Length;
+            var popup = RateUs();
+            popup.OnButtonRateClick();
+            var shown = MenuUi.OpenMessage();
+            Assert.Equal("PopupMessage_" + MessageConsts.DidNotSelectRating, shown.Text);
+            shown.Popup.Close();
+            popup.OnStarClicked(3);
+            popup.OnStarClicked(1);
+            EngineLoop.RunFor(1);
+            Assert.Equal(new[] { 1.0, 1, 0, 0, 0 }, popup.GetComponentsInChildren<Image>().Select(i => Math.Round(i.rectTransform.localScale.x)));
+            popup.OnButtonRateClick();
+            var review = GameCore.Instance.PopupManager.GetFirstPopupOfType<PopupNegativeReview>();
+            review.GetComponentInChildren<InputField>().text = "Too hard";
+            review.OnSendButtonClick();
+            GameSession.Until(() => _session.Server.Reviews.Length == sent + 1);
+            Assert.Equal(((byte)2, "Too hard"), _session.Server.Reviews.Last());
+            Assert.True(popup.IsClosed && review.IsClosed);
+            Assert.Equal(-1, us.UpdateBattlesWinBeforeRateUs()); // rated: wins no longer count towards asking again
+
+            popup = RateUs();
+            popup.OnStarClicked(4);
+            var log = new System.IO.StringWriter();
+            var console = Console.Out;
+            Console.SetOut(log);
+            try { popup.OnButtonRateClick(); }
+            finally { Console.SetOut(console); }
+            Assert.Contains("Application.OpenURL: " + SharedConst.RATEUS_URL, log.ToString());
+            GameSession.Until(() => _session.Server.Reviews.Length == sent + 2);
+            Assert.Equal(((byte)5, ""), _session.Server.Reviews.Last());
+            us.SetBattlesWinBeforeRateUs(wins);
+        }
+
+        [Fact]
+        public void AResourceIconOfTheTopPanelShowsItsHintAndATapOnItAgainClosesIt()
+        {
+            var go = new GameObject("TopPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<TopPanelController>();
+            var icon = new HudResourceIcon { count = go.AddComponent<TextMeshProUGUI>(), plusButton = new GameObject("Plus") };
+            (panel._oilIcon, panel._oilMaxIcon, panel._goldIcon, panel._premiumIcon) = (icon, icon, icon, icon);
+            foreach (var (field, value) in new (string, object)[] { ("_canShowHints", true), ("_resourceGroup", go.AddComponent<Canvas>()) })
+                typeof(TopPanelController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(panel, value);
+            go.SetActive(true); // as the Menu scene holds it
+
+            panel.OnIconResourceClick((int)ResourceTypeEnum.Coins);
+            EngineLoop.RunFor(0.6f);
+            var hint = GameCore.Instance.PopupManager.GetFirstPopupOfType<PopupResourceHint>();
+            Func<string, string> text = child => hint.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
+            Assert.Equal(("ResourceHint_Coins_Title", "ResourceHint_Coins_Text"), (text("Title"), text("Hint")));
+            Assert.Equal(Vector3.one, hint.transform.localScale);
+            panel.OnIconResourceClick((int)ResourceTypeEnum.Coins);
+            EngineLoop.RunFor(0.3f);
+            Assert.True(hint.IsClosed);
+            Assert.Null(GameCore.Instance.PopupManager.GetFirstPopupOfType<PopupResourceHint>());
+            Object.Destroy(go);
+            Assert.Empty(EngineLoop.Exceptions);
         }
     }
 }

@@ -206,6 +206,21 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void AnAccountDiscrepancyFromTheServerAsksWhichProfileToKeep()
+        {
+            SystemBootScene.SocialLogin();
+            var header = new Header(Header.MsgMagic, Assets.Scripts.Shared.OpcodeTypeEnum.BackendGCAuthDiscrepancyBe2Fe, 0);
+            MessageManager.Instance.ProcessMessage(new MessageAuthDiscrepancy(header, System.Guid.NewGuid(), "Other", 7));
+            var popup = Object.FindObjectsOfType<PopupResolveAuth>().Single(p => !p.IsClosed);
+            Assert.Equal("Popup_Resolve_Auth_Body", Text(popup, "Body"));
+            popup.OnUseLocalUser();
+            Assert.True(popup.IsClosed);
+            Assert.Equal(AuthResolveDecisionType.TakeLocalUserAndIgnoreGc, popup.decision.value);
+            EngineLoop.Step(); // the choice goes to the server
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void TutorialIsInertWithoutItsPrefab()
         {
             Assert.True(CheckTutor.IsTutorActive); // the boot took the tutorial branch
