@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Shared;
@@ -11,11 +13,19 @@ using Assets.Scripts.System.Purchases;
 using Assets.Scripts.System.Purchases.Products;
 using Assets.Scripts.System.Purchases.Products.External;
 using Assets.Scripts.System.Purchases.Products.Internal;
+using Assets.Scripts.System.Purchases.Products.ProductParts;
 using Assets.Scripts.System.Purchases.PurchasedProducts;
+using Assets.Scripts.UI_new.ChildMenus.Shop.Modules;
+using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Coins;
+using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Oil;
+using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Premium;
 using Assets.Scripts.UI_new.Popups;
+using Assets.Scripts.UI_new.Popups.BuyBooster;
+using Assets.Scripts.UI_new.Popups.BuyResources;
 using Assets.Scripts.UI_new.Popups.ExpeditionIsLaunched;
 using Assets.Scripts.UI_new.Popups.Message;
 using Assets.Scripts.UI_new.Popups.NoConnection;
+using Assets.Scripts.UI_new.Popups.SingleShop;
 using Assets.Scripts.UI_new.Popups.TakeCardsFromShop;
 using Assets.Scripts.UI_new.Popups.TakeResourcesFromShop;
 using GeneratedModel;
@@ -32,7 +42,11 @@ namespace Tests.Game
         public static T Popup<T>() where T : PopupBase => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => !p.IsClosed);
 
         /// <summary>Starts a purchase as the shop module's buy button does and steps frames until the manager reports it done.</summary>
-        public static PurchasesManagerEventArgs Buy(ProductId id, PurchaseTypeEnum type)
+        public static PurchasesManagerEventArgs Buy(ProductId id, PurchaseTypeEnum type) =>
+            Buy(() => Assert.NotEqual(0u, GameCore.Instance.PurchasesManager.BuyProduct(id, type)));
+
+        /// <summary>The player's tap on a buy button; steps frames until the manager reports the purchase done (null when none started).</summary>
+        public static PurchasesManagerEventArgs Buy(Action tap)
         {
             var shop = GameCore.Instance.PurchasesManager;
             PurchasesManagerEventArgs done = null;
@@ -40,7 +54,7 @@ namespace Tests.Game
             shop.Changed += handler;
             try
             {
-                Assert.NotEqual(0u, shop.BuyProduct(id, type));
+                tap();
                 GameSession.Until(() => done != null || !shop.purchasingInProgress.value);
             }
             finally { shop.Changed -= handler; }
@@ -60,6 +74,14 @@ namespace Tests.Game
                 && shown.All(c => c.State == PurchasedCardStateEnum.StayingOnPresentationPivot));
             popup.OnClick();
             GameSession.Until(() => popup.IsClosed);
+        }
+
+        /// <summary>ProductBoosterController's buy button: the booster's popup with its cards' ui data.</summary>
+        public static PopupBuyBooster OpenBooster(InternalProductBooster booster)
+        {
+            var part = (ProductPartCards)booster.ProductParts[0];
+            return GameCore.Instance.PopupManager.CreatePopup<PopupBuyBooster>(new PopupBuyBoosterInitArgs(booster,
+                GameCore.Instance.PurchasesManager.GetProductPartUiData(part.Type, part.KitType), part));
         }
 
         public static Dictionary<uint, int> Owned() => GameCore.Instance.CardManager.GetUserCards().ToDictionary(c => (uint)c.CardId, c => c.Quantity);
@@ -102,24 +124,30 @@ namespace Tests.Game
             .GetProducts<InternalProductBooster>(PurchaseTypeEnum.Internal, ProductTypeEnum.Booster, ProductTypeEnum.Booster).First();
 
         [Fact]
-        public void ABoostersCardsAreShownAndTheTapFinalizesThemIntoTheCollectionOrCoins()
+        public void ABoosterBoughtInItsPopupShowsItsCardsAndTheTapFinalizesThemIntoTheCollectionOrCoins()
         {
             var user = GameCore.Instance.UserStorage;
             var shop = GameCore.Instance.PurchasesManager;
             var booster = Booster;
             uint coins = user.Coins, price = booster.GetProductCost();
             var owned = Economy.Owned();
-            var done = Economy.Buy(booster.Id, PurchaseTypeEnum.Internal);
+            var popup = Economy.OpenBooster(booster);
+            var cost = popup.GetComponentsInChildren<TextMeshProUGUI>()[1];
+            Assert.Equal(price.ToString(), cost.text);
+            Assert.Equal(((ProductPartCards)booster.ProductParts[0])._cards.Count, popup.GetComponentsInChildren<BoosterCard>().Length);
+            var done = Economy.Buy(popup.OnButtonBuy);
             Assert.True(done.Successful);
             Assert.NotEmpty(done.PurchasedProduct.Cards);
             Assert.Equal(coins - price, user.Coins);
             Assert.True(price < booster.GetProductCost());
+            Assert.Equal(booster.GetProductCost().ToString(), cost.text);
             Assert.True(shop.purchasingInProgress.value);
 
             var cards = done.PurchasedProduct.Cards.ToList();
             Economy.TakeCards(Economy.Popup<PopupTakeCardsFromShop>());
             Assert.False(shop.purchasingInProgress.value);
             Assert.Equal(coins - price + Economy.SurplusCoins(cards, owned), user.Coins);
+            popup.Close();
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -147,31 +175,40 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void OilBoughtForPremiumIsCreditedByTheResourcePopupAndRefusedWhenTheTankWouldOverflow()
+        public void OilBoughtInItsPopupFromTheSingleShopFliesToTheTankAndIsRefusedWhenTheTankWouldOverflow()
         {
             var user = GameCore.Instance.UserStorage;
             var oil = GameCore.Instance.PurchasesManager.GetProducts<InternalProduct>(PurchaseTypeEnum.Internal, ProductTypeEnum.Oil, ProductTypeEnum.Oil).Single();
+            // TopPanelController's "+" beside the oil, then the oil pack's buy button in the shop it opens.
+            var shop = GameCore.Instance.PopupManager.CreatePopup<PopupSingleShop>(new PopupSingleShopInitArgs(ProductTypeEnum.Oil, false, 0));
+            var pack = shop.GetComponentInChildren<ProductOilController>();
             int bought = 0;
             for (PurchasesManagerEventArgs done; ; bought++)
             {
                 byte before = user.Oil;
                 uint premium = user.Premium;
-                done = Economy.Buy(oil.Id, PurchaseTypeEnum.Internal);
-                if (!done.Successful)
+                pack.OnButtonBuyClick();
+                var buy = Economy.Popup<PopupBuyResources>();
+                done = Economy.Buy(buy.OnButtonBuy);
+                if (done == null)
                 {
                     Assert.True(before + 10 > user.OilMaxValue);
                     Assert.Equal((before, premium), (user.Oil, user.Premium));
-                    Assert.Equal("PopupMessage_" + MessageConsts.TooMuchOil, Economy.CloseMessage());
+                    Assert.Equal("PopupMessage_" + MessageConsts.MenuShop_CantBuyTooMuch_Oil, Economy.CloseMessage());
+                    Assert.True(buy.IsClosed);
                     break;
                 }
                 var delta = done.PurchasedProduct.CurrencyDelta;
+                Assert.True(buy.IsClosed);
                 Assert.Equal(premium - oil.GetProductCost(), user.Premium);
                 var popup = Economy.Popup<PopupTakeResourcesFromShop>();
-                Assert.NotNull(popup);
+                GameSession.Until(() => UnityEngine.Object.FindObjectsOfType<ResourceParticle>().Length > 0);
                 GameSession.Until(() => popup.IsClosed);
                 Assert.Equal(before + delta.Oil, user.Oil);
             }
             Assert.True(bought > 0);
+            shop.GetComponentInChildren<ShopModuleBase>().OnButtonCloseClick();
+            Assert.True(shop.IsClosed);
             Assert.False(GameCore.Instance.PurchasesManager.purchasingInProgress.value);
             Assert.Empty(EngineLoop.Exceptions);
         }
@@ -267,6 +304,50 @@ namespace Tests.Game
             finally { manager.Changed -= listen; }
             Assert.Empty(EngineLoop.Exceptions);
         }
+    }
+
+    /// <summary>A player with no coins and no premium, at a first start of its own against a server seeded so.</summary>
+    public class EconomyShortOfCurrencyTests
+    {
+        public static string BuyAndSpeedUpShortOfCurrency()
+        {
+            var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            seed["player"]["coins"] = 0;
+            seed["player"]["premium"] = 0;
+            var seedPath = Path.Combine(Path.GetTempPath(), "seed-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(seedPath, seed.ToJsonString());
+            using (new GameSession(seedPath))
+            {
+                var core = GameCore.Instance;
+                PopupSingleShop PremiumShop() => UnityEngine.Object.FindObjectsOfType<ProductPremiumController>().SingleOrDefault()?.GetComponentInParent<PopupSingleShop>();
+                // The booster's buy button opens the coins' shop, its pack ready to buy; that pack's buy button, the premium's shop.
+                Economy.OpenBooster(core.PurchasesManager.GetProducts<InternalProductBooster>(PurchaseTypeEnum.Internal, ProductTypeEnum.Booster, ProductTypeEnum.Booster).First()).OnButtonBuy();
+                var pack = Economy.Popup<PopupSingleShop>().GetComponentInChildren<ProductCoinsController>();
+                Assert.NotNull(pack.GetComponentInChildren<UnityEngine.UI.Button>());
+                pack.OnButtonBuyClick();
+                Economy.Popup<PopupBuyResources>().OnButtonBuy();
+                Assert.False(core.PurchasesManager.purchasingInProgress.value);
+                PremiumShop().GetComponentInChildren<ShopModuleBase>().OnButtonCloseClick();
+
+                // PopupExpeditionIsLaunched's speed-up, as in the expedition job: the premium's shop, and the expedition runs on.
+                Action launch = () => MessageManager.Instance.SendMessage(MessageTypeEnum.LaunchExpedition, SendingMessageData.CreateLaunchExpeditionData(2, 1));
+                launch();
+                GameSession.Until(core.ExpeditionManager.HasExpeditionLaunched);
+                launch();
+                GameSession.Until(() => Economy.Popup<PopupExpeditionIsLaunched>() != null);
+                Economy.Popup<PopupExpeditionIsLaunched>().FinishExpedition();
+                Assert.NotNull(PremiumShop());
+                EngineLoop.RunFor(1);
+                Assert.True(core.ExpeditionManager.HasExpeditionLaunched());
+                Assert.Equal((0u, 0u), (core.UserStorage.Coins, core.UserStorage.Premium));
+                Assert.Empty(EngineLoop.Exceptions);
+            }
+            return "";
+        }
+
+        [Fact]
+        public void TheBuyButtonsAndTheSpeedUpShortOfCurrencyOpenTheShopOfTheCurrencyShort() =>
+            FreshStart.Run<EconomyShortOfCurrencyTests>(nameof(BuyAndSpeedUpShortOfCurrency));
     }
 
     [Collection("Game")]

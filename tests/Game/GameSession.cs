@@ -3,6 +3,7 @@ using System.IO;
 using Assets.Scripts.Boot;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Messages;
+using Assets.Scripts.UI_new.Popups.BuyBooster;
 using Assets.Scripts.UI_new.Popups.Loading;
 using StandInServer;
 using UnityEngine;
@@ -14,7 +15,7 @@ namespace Tests.Game
     /// <summary>
     /// The game as the program runs it, once for the whole "Game" collection: the in-process stand-in server, the
     /// override file that points the game at it, the boot through the Bootstrapper, then the login through the
-    /// loading popup as the Menu scene opens it (the test plays the scene's PopupsRoot).
+    /// loading popup as the Menu scene opens it (the test plays the scene's PopupsRoot and UIConstants).
     /// </summary>
     public sealed class GameSession : IDisposable
     {
@@ -23,7 +24,10 @@ namespace Tests.Game
         public readonly string DataPath;
         public bool LoggedIn;
 
-        public GameSession()
+        public GameSession() : this(null) { }
+
+        /// <summary>The same, the stand-in server seeded from the file given (its shipped seed when null).</summary>
+        internal GameSession(string seedPath)
         {
             EngineLoop.Reset();
             // Live sockets: each frame lasts its simulated time on the wall clock too.
@@ -31,7 +35,7 @@ namespace Tests.Game
             DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataPath);
             Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, DataPath);
-            Server = new GameServer(0).Start();
+            Server = new GameServer(0, seedPath).Start();
             File.WriteAllText(Path.Combine(DataPath, OverrideFile), "127.0.0.1:" + Server.Port + "\n");
 
             new GameObject("Bootstrapper").AddComponent<Bootstrapper>();
@@ -44,7 +48,10 @@ namespace Tests.Game
         public void LogIn()
         {
             if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
+            {
                 new GameObject("PopupsRoot") { tag = "PopupsRoot" }.AddComponent<RectTransform>();
+                new GameObject("UIConstants").AddComponent<UIConstants>().boosterBacks = new BoosterBacks[0];
+            }
             LoggedIn = false;
             GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
             if (!EngineLoop.RunUntil(() => LoggedIn, 1200))
