@@ -92,6 +92,8 @@ namespace UnityEngine
     {
         Dictionary<int, object> values = new Dictionary<int, object>();
 
+        /// <summary>A material asset that a prefab's data file names (<c>{}</c>): no shader and no values yet.</summary>
+        Material() { }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {

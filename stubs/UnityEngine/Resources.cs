@@ -178,7 +178,8 @@ namespace UnityEngine
                 foreach (var x in e.EnumerateArray()) list.Add(Convert(x, t.GetGenericArguments()[0], root));
                 return list;
             }
-            var o = t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true);
+            var o = t.IsValueType || t.GetConstructor(All, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
             if (e.ValueKind == JsonValueKind.Array)
             {
                 if (o is Color) o = new Color(0, 0, 0, 1);

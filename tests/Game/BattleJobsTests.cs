@@ -101,7 +101,7 @@ namespace Tests.Game
             card.CardData.GameObjectType == GameObjectTypeEnum.Troop && BattleOiler.CanUseCard(card.CardData.Cost);
 
         /// <summary>Every character on the map: main buildings, waves and drops.</summary>
-        static IEnumerable<LogicCharacter> Characters() =>
+        internal static IEnumerable<LogicCharacter> Characters() =>
             Battle.CollisionHandler.Cells.Cast<Cell>().SelectMany(c => c.GameObjects).Distinct().Select(o => o.GetLogicCharacter());
 
         /// <summary>The field as text, one character a line: card, side, position and health.</summary>

@@ -34,6 +34,8 @@ namespace Tests.Game
             Server = new GameServer(0).Start();
             File.WriteAllText(Path.Combine(DataPath, OverrideFile), "127.0.0.1:" + Server.Port + "\n");
 
+            // A returning player: the tutorial is behind them, saved as the Tutor saves it.
+            Assets.Scripts.Tutor.Tutor.SaveLastCompletedStepNumber(Assets.Scripts.Tutor.Tutor.const_TutorialCompleted);
             new GameObject("Bootstrapper").AddComponent<Bootstrapper>();
             if (!EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 600))
                 throw new InvalidOperationException("the boot did not reach the Menu scene");

@@ -21,7 +21,7 @@ namespace Tests.Game
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        static string NewDataPath()
+        internal static string NewDataPath()
         {
             var path = Path.Combine(Path.GetTempPath(), "game-start-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);

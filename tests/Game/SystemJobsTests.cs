@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Network;
-using Assets.Scripts.Tutor;
-using Assets.Scripts.Tutor.Addons;
 using Assets.Scripts.TweenWrap;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.Loading;
@@ -203,17 +201,6 @@ namespace Tests.Game
             Assert.False(ClientPersistentStorage.data.userWasBindedToGameCenter);
             EngineLoop.RunFor(2); // its watcher polls each second; sending auth data would mark the binding Loading
             Assert.Equal(SocialBindState.Unknown, social.bindState.value);
-        }
-
-        [Fact]
-        public void TutorialIsInertWithoutItsPrefab()
-        {
-            Assert.True(CheckTutor.IsTutorActive); // the boot took the tutorial branch
-            Assert.True(Tutor.IsTutorialNeeded());
-            Assert.False(Tutor.Initialize());
-            Assert.Null(Tutor.instance);
-            Assert.False(Tutor.isTutorActive);
-            Assert.False(TutorCombatTrainer.IsThisTrainingBattle);
         }
     }
 

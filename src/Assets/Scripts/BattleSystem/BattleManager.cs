@@ -299,7 +299,7 @@ namespace Assets.Scripts.BattleSystem
                 ResourcesManagerData resourcesManagerData = TutorCombatTrainer.GetResourcesManagerData();
                 data = new BattleOiler.OilerInitData(resourcesManagerData.ResourcesInitialValue,
                     resourcesManagerData.ResourcesIncreasePeriod, resourcesManagerData.ResourcesIncreaseValue,
-                    TickPeriod);
+                    resourcesManagerData.ResourcesMaxValue);
             }
             else
             {

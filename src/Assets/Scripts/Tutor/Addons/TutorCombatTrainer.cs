@@ -125,6 +125,7 @@ namespace Assets.Scripts.Tutor.Addons
         [SerializeField] private ushort _resourcesIncreasePeriod;
         [SerializeField] private ushort _resourcesIncreaseValue;
         [SerializeField] private ushort _resourcesstartTick;
+        [SerializeField] private ushort _resourcesMaxValue;
         
         [UnityEngine.Header("Custom addition resources")]
         [SerializeField] CustomAdditionResources[] _additions;
@@ -133,6 +134,7 @@ namespace Assets.Scripts.Tutor.Addons
         public ushort ResourcesIncreasePeriod => _resourcesIncreasePeriod;
         public ushort ResourcesIncreaseValue => _resourcesIncreaseValue;
         public ushort ResourcesStartTick => _resourcesstartTick;
+        public ushort ResourcesMaxValue => _resourcesMaxValue;
 
         /// <summary>
         /// Sums all additions sharing this tick, so two entries of 5 at tick 40 add 10. The sum
