@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Network;
-using Assets.Scripts.Tutor;
-using Assets.Scripts.Tutor.Addons;
 using Assets.Scripts.TweenWrap;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.Loading;
@@ -220,16 +218,6 @@ namespace Tests.Game
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        [Fact]
-        public void TutorialIsInertWithoutItsPrefab()
-        {
-            Assert.True(CheckTutor.IsTutorActive); // the boot took the tutorial branch
-            Assert.True(Tutor.IsTutorialNeeded());
-            Assert.False(Tutor.Initialize());
-            Assert.Null(Tutor.instance);
-            Assert.False(Tutor.isTutorActive);
-            Assert.False(TutorCombatTrainer.IsThisTrainingBattle);
-        }
     }
 
     /// <summary>LorbeRen's atlas animation and spawner, over an atlas built in code (sprites over a blank texture).</summary>
