@@ -206,7 +206,12 @@ namespace StandInServer
                     return;
                 case Op.CombatReady when battle:
                     s.Send(Op.BothReady, Array.Empty<byte>());
-                    s.Send(Op.BattleStart, new Payload().U16(0).ToArray());
+                    // The start waits for the player's card exchange (SwapMenu sends it at OK or at its timer's end), or
+                    // for the end of the swap time.
+                    Task.Delay(_state.SwapTime).ContinueWith(_ => StartCombat(s, 0));
+                    return;
+                case Op.ExchangeCards when battle:
+                    StartCombat(s, BitConverter.ToUInt32(data));
                     return;
                 case Op.DropCard when battle:
                     byte[] drop;
@@ -238,6 +243,20 @@ namespace StandInServer
             Log(s.Role + ": 0x" + op.ToString("X4") + " ignored");
         }
 
+        /// <summary>Sends the start once, carrying the swaps that the exchange mask asks for.</summary>
+        void StartCombat(Session s, uint mask)
+        {
+            byte[] start;
+            lock (_state)
+            {
+                if (s.Started)
+                    return;
+                s.Started = true;
+                start = _state.CombatStart(mask);
+            }
+            s.Send(Op.BattleStart, start);
+        }
+
         /// <summary>The client answers each challenge with its MD5 (UTF-8); a mismatch is only logged.</summary>
         static void Check(Session s, byte[] data, string about)
         {
@@ -255,6 +274,8 @@ namespace StandInServer
             public bool Training;
             /// <summary>The pending search, answered with a found combat unless cancelled.</summary>
             public CancellationTokenSource Search;
+            /// <summary>The start is sent, by the exchange or by the end of the swap time.</summary>
+            public bool Started;
 
             public void Send(ushort op, byte[] payload)
             {

@@ -29,9 +29,10 @@ namespace StandInServer
         readonly Dictionary<byte, int> _taskCursor = new Dictionary<byte, int>();
         readonly HashSet<CounterSeed> _changedCounters = new HashSet<CounterSeed>();
         ushort _nextExpeditionId = 1;
-        // Cards of a purchase that the client has not finalized yet, and that purchase as a prepared action.
-        Dictionary<uint, uint> _pendingCards;
-        string _preparedAction;
+        // Actions that wait for the client's finalize, the latest last: a login offers the latest, the finalize settles it.
+        readonly List<Prepared> _prepared = new List<Prepared>();
+        // The active deck in the order of the battle under way.
+        List<uint> _battleDeck;
         bool _canSwapTask;
         DateTime _loyaltyReset, _launchesReset, _boostersReset, _tasksReset;
 
@@ -176,8 +177,9 @@ namespace StandInServer
             list.Add(new Msg(Op.Counters, CounterList(_s.Counters)));
             _changedCounters.Clear();
             list.Add(new Msg(Op.DailyTasks, DailyTasks()));
-            // Picks and rewards are settled when they happen; only a purchase's cards wait for the client's finalize.
-            list.Add(new Msg(Op.PreparedAction, new Payload().Str(_preparedAction ?? "{}").ToArray()));
+            // A purchase's cards, loyalty picks and a daily task's cards wait for the client's finalize; until it comes, each
+            // login offers the latest of them again (PreparedActionsManager).
+            list.Add(new Msg(Op.PreparedAction, new Payload().Str(_prepared.Count == 0 ? "{}" : PreparedJson(_prepared[^1])).ToArray()));
             return list;
         }
 
@@ -270,9 +272,14 @@ namespace StandInServer
                     replies.Add(new Msg(Op.PurchaseValidated, new Payload().Str(paid).U32(r.ReadUInt32()).U8(24).Str("").Str("{}").ToArray()));
                     break;
                 case Op.FinalizePreparedAction:
-                    TakeCards(_pendingCards ?? new Dictionary<uint, uint>());
-                    _pendingCards = null;
-                    _preparedAction = null;
+                    if (_prepared.Count > 0)
+                    {
+                        var settled = _prepared[^1];
+                        _prepared.Remove(settled);
+                        TakeCards(settled.Cards);
+                        for (int i = 0; i < Currencies.Length; i++)
+                            Gain(Currencies[i], settled.Currency[i]);
+                    }
                     foreach (var kv in ReadUpgrades(r))
                         for (uint i = 0; i < kv.Value; i++)
                             Upgrade(kv.Key);
@@ -588,23 +595,42 @@ namespace StandInServer
                 premium -= cost;
             JsonArray CardList() => new JsonArray(cards.Select(kv => (JsonNode)new JsonObject { ["id"] = kv.Key, ["quantity"] = kv.Value }).ToArray());
             delta = new JsonObject { ["coins"] = coins, ["oil"] = oil, ["premium"] = premium, ["cards"] = CardList() }.ToJsonString();
+            // The cards are granted by the finalize (PreparedActionInternal).
             if (cards.Count > 0)
-            {
-                // The cards are granted by the finalize; until then each login offers them again (PreparedActionInternal).
-                _pendingCards = cards;
-                var none = new JsonObject { ["coins"] = 0, ["oil"] = 0, ["premium"] = 0 };
-                _preparedAction = new JsonObject
-                {
-                    ["type"] = 2, ["withdrawn"] = none.DeepClone(), ["internal"] = new JsonObject
-                    {
-                        ["productId"] = id, ["product"] = new JsonObject { ["reward"] = new JsonObject { ["added"] = new JsonObject { ["currency"] = none, ["cards"] = CardList() } } },
-                    },
-                }.ToJsonString();
-            }
+                Prepare(2, id).Cards = cards;
             return 0;
         }
 
-        /// <summary>A random item still available this period, for the price of the next try; its reward is granted at once.</summary>
+        /// <summary>A new action waiting for the finalize, of a PreparedActionTypeEnum type: 0 loyalty picks, 2 a purchase, 3 a daily task.</summary>
+        Prepared Prepare(int type, uint id)
+        {
+            var p = new Prepared { Type = type, Id = id };
+            _prepared.Add(p);
+            return p;
+        }
+
+        /// <summary>The action as PreparedActionLoyalty, PreparedActionInternal and PreparedActionDailyTaskReward read it.</summary>
+        static string PreparedJson(Prepared p)
+        {
+            var reward = new JsonObject
+            {
+                ["added"] = new JsonObject
+                {
+                    ["currency"] = new JsonObject { ["coins"] = p.Currency[1], ["oil"] = p.Currency[0], ["premium"] = p.Currency[2] },
+                    ["cards"] = new JsonArray(p.Cards.Select(kv => (JsonNode)new JsonObject { ["id"] = kv.Key, ["quantity"] = kv.Value }).ToArray()),
+                },
+            };
+            var json = new JsonObject { ["type"] = p.Type, ["withdrawn"] = new JsonObject { ["coins"] = 0, ["oil"] = 0, ["premium"] = 0 } };
+            if (p.Type == 0)
+                json["loyalty"] = new JsonObject { ["ids"] = new JsonArray(p.Picks.Select(i => (JsonNode)i).ToArray()), ["reward"] = reward };
+            else if (p.Type == 2)
+                json["internal"] = new JsonObject { ["productId"] = p.Id, ["product"] = new JsonObject { ["reward"] = reward } };
+            else
+                json["daily_task_completion"] = new JsonObject { ["id"] = p.Id, ["reward"] = reward };
+            return json.ToJsonString();
+        }
+
+        /// <summary>A random item still available this period, for the price of the next try; its reward is granted by the finalize.</summary>
         Msg PickLoyalty()
         {
             var items = _s.Loyalty.Items;
@@ -616,12 +642,15 @@ namespace StandInServer
 
             var item = available[_rng.Next(available.Count)];
             item.Available = false;
+            // The picks until the popup's finalize make one action.
+            var picks = _prepared.Count > 0 && _prepared[^1].Type == 0 ? _prepared[^1] : Prepare(0, 0);
+            picks.Picks.Add(item.Id);
             if (item.Reward.TryGetProperty("currency", out var currency))
-                foreach (var name in Currencies)
-                    Gain(name, Int(currency, name));
+                for (int i = 0; i < Currencies.Length; i++)
+                    picks.Currency[i] += Int(currency, Currencies[i]);
             if (item.Reward.TryGetProperty("cards", out var cards))
                 foreach (var card in cards.EnumerateArray())
-                    AddCards((uint)Int(card, "id"), (uint)Int(card, "quantity"));
+                    picks.AddCards((uint)Int(card, "id"), (uint)Int(card, "quantity"));
             return new Msg(Op.PickLoyaltyItemSucceeded, new Payload().U32(item.Id).ToArray());
         }
         #endregion
@@ -735,9 +764,11 @@ namespace StandInServer
             if (error != 0)
                 return new Msg(Op.TaskCompletionFailed, new Payload().U8(idx).U8(error).ToArray());
             task.State = 2;
+            // Currencies are granted at once, cards by the finalize that follows the reward popup (PreparedActionDailyTaskReward).
+            Prepared prepared = null;
             foreach (var x in task.Seed.Rewards)
                 if (x.Type == 3)
-                    AddCards(x.Aux, x.Count);
+                    (prepared ??= Prepare(3, idx)).AddCards(x.Aux, x.Count);
                 else
                     Gain(Currencies[x.Type == 0 ? 1 : x.Type == 1 ? 0 : 2], x.Count);
             Bump(17, 0, 1);
@@ -757,11 +788,44 @@ namespace StandInServer
             return w.ToArray();
         }
 
+        public TimeSpan SwapTime => TimeSpan.FromSeconds(_s.Battle.SwapSeconds);
+
         /// <summary>The player is White; both sides get the seed's scenario; the opponent's rank and league close it.</summary>
         public byte[] CombatPrepare(uint deckSeed)
         {
+            // The battle deck as the client shuffles it with this seed (BattleCardManager.Shuffle, Shared/Random.cs).
+            _battleDeck = ActiveDeck.Cards.Where(c => c != 0).ToList();
+            uint random = deckSeed;
+            for (int i = _battleDeck.Count - 1; i > 0; i--)
+            {
+                random = 8253737 * random + 2395403;
+                int j = (int)(random % (uint)(i + 1));
+                (_battleDeck[i], _battleDeck[j]) = (_battleDeck[j], _battleDeck[i]);
+            }
             var scenario = _s.Battle.Scenario.GetRawText();
             return new Payload().I32(0).U32(deckSeed).U8(0).Str(scenario).Str(scenario).U16(_s.Battle.EnemyRank).U8(League).ToArray();
+        }
+
+        /// <summary>
+        /// The start, with a swap for each card of the hand (the deck's first five) that the exchange mask names: a card of
+        /// another kind from further down the deck, the two positions as the bits of one mask (ParseMessageBattleCombatStart).
+        /// </summary>
+        public byte[] CombatStart(uint mask)
+        {
+            var swaps = new List<uint>();
+            var taken = new HashSet<int>();
+            foreach (int hand in Enumerable.Range(0, 5).Where(h => (mask & (1u << h)) != 0))
+            {
+                var from = Enumerable.Range(5, _battleDeck.Count - 5).Where(d => !taken.Contains(d) && _battleDeck[d] != _battleDeck[hand]).ToList();
+                if (from.Count == 0)
+                    continue;
+                int deck = from[_rng.Next(from.Count)];
+                taken.Add(deck);
+                swaps.Add((1u << hand) | (1u << deck));
+            }
+            var w = new Payload().U16(swaps.Count);
+            swaps.ForEach(x => w.U32(x));
+            return w.ToArray();
         }
 
         /// <summary>
@@ -812,6 +876,17 @@ namespace StandInServer
             public DateTime FinishAt;
             public string Rewards;
             public readonly Dictionary<uint, uint> Cards = new Dictionary<uint, uint>();
+        }
+
+        /// <summary>An action that waits for the client's finalize, and what the finalize grants.</summary>
+        sealed class Prepared
+        {
+            public int Type;
+            public uint Id;
+            public Dictionary<uint, uint> Cards = new Dictionary<uint, uint>();
+            public readonly long[] Currency = new long[Currencies.Length];
+            public readonly List<uint> Picks = new List<uint>();
+            public void AddCards(uint id, uint count) => Cards[id] = Cards.GetValueOrDefault(id) + count;
         }
 
         sealed class DailyTask
@@ -912,6 +987,8 @@ namespace StandInServer
         public string EnemyName;
         public uint EnemyIsland, SearchSeconds;
         public ushort EnemyRank, DropDelayTicks;
+        /// <summary>How long the start waits for the card exchange; the client sends it itself when its own timer ends.</summary>
+        public uint SwapSeconds;
         public JsonElement Scenario;
     }
 

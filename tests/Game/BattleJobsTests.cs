@@ -35,13 +35,22 @@ namespace Tests.Game
         }
 
         static BattleManager Battle => GameCore.Instance.BattleManager;
+        static Assets.Scripts.UI_new.InBattle.SwapMenu.SwapMenu Swap => Battle.UiRoot.GetComponentInChildren<Assets.Scripts.UI_new.InBattle.SwapMenu.SwapMenu>(true);
 
         /// <summary>What MenuBattle.OnButtonBattleClick sends with a full deck; returns once the fight ticks.</summary>
         static void StartBattle()
         {
             Assert.Equal(30, GameCore.Instance.CardManager.CurrentDeck.GetCardsId(false).Count);
             MessageManager.Instance.SendMessage(MessageTypeEnum.CombatStart, null);
-            GameSession.Until(() => Battle != null && Battle.CombatActive && Battle.CurrentTick > 0, 20);
+            SwapAndFight();
+        }
+
+        /// <summary>Both ready (0x4E31) opens the card swap; its OK with no card chosen, then the start. Returns once the fight ticks.</summary>
+        static void SwapAndFight()
+        {
+            GameSession.Until(() => Battle != null && Battle.UiRoot != null && Swap.gameObject.activeSelf, 20);
+            Swap.OnButtonSwapClick();
+            GameSession.Until(() => Battle.CombatActive && Battle.CurrentTick > 0);
         }
 
         /// <summary>
@@ -155,26 +164,38 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void BattlePrepareAndStartDealTheHandAndStartTheTicks()
+        public void BattlePrepareDealsTheHandTheSwapChangesItAsTheStartSaysAndTheTicksStart()
         {
-            StartBattle();
+            MessageManager.Instance.SendMessage(MessageTypeEnum.CombatStart, null);
+            GameSession.Until(() => Battle != null && Battle.UiRoot != null && Swap.gameObject.activeSelf, 20);
             Assert.Equal(LogicPlayerType.White, Battle.PlayerType);
             Assert.False(Battle.InvertedLogicCoordinates);
             Assert.Equal(100, Battle.PlayerScenarioData.TickStart);
             Assert.Equal(10, BattleOiler.MaxValue);
             var deck = GameCore.Instance.CardManager.CurrentDeck.GetCardsId(false);
-            var hand = Battle.UiRoot.GetPlayerCardControllers().Select(c => c.CardData.Id).ToList();
+            var cards = Battle.UiRoot.GetPlayerCardControllers();
+            var hand = cards.Select(c => c.CardData.Id).ToList();
             Assert.Equal(5, hand.Count);
             Assert.All(hand, id => Assert.Contains(id, deck));
             Assert.Equal("30", Battle.UiRoot.PlayerCardsCount.text);
             Assert.True(Battle.PlayerMainBuilding.GetLogicCharacter().IsAlive());
             Assert.True(Battle.EnemyMainBuilding.GetLogicCharacter().IsAlive());
-            // Both ready (0x4E31) opened the card swap, the start (0x4E24) closes it.
-            var swap = Battle.UiRoot.GetComponentInChildren<Assets.Scripts.UI_new.InBattle.SwapMenu.SwapMenu>(true);
-            Assert.True(swap.gameObject.activeSelf);
+            // Both ready (0x4E31) opened the card swap: the player taps the first and the third card, then OK; the start
+            // (0x4E24) swaps each with a card further down the deck.
+            cards[0].OnCardClick();
+            cards[2].OnCardClick();
+            var start = GameSession.Reply<MessageBattleCombatStart>(ReceivedMessageTypeEnum.CombatStart, Swap.OnButtonSwapClick);
+            Assert.Equal(new[] { 0, 2 }, start.Transpositions.Keys.OrderBy(k => k));
+            Assert.All(start.Transpositions.Values, position => Assert.InRange(position, 5, 29));
+            var swapped = cards.Select(c => c.CardData.Id).ToList();
+            Assert.Equal((hand[1], hand[3], hand[4]), (swapped[1], swapped[3], swapped[4]));
+            Assert.NotEqual(hand[0], swapped[0]);
+            Assert.NotEqual(hand[2], swapped[2]);
+            // The start closes the swap.
+            GameSession.Until(() => Battle.CombatActive && Battle.CurrentTick > 0);
             ushort tick = Battle.CurrentTick;
             EngineLoop.RunFor(1);
-            Assert.False(swap.gameObject.activeSelf);
+            Assert.False(Swap.gameObject.activeSelf);
             Assert.InRange(Battle.CurrentTick, tick + 9, tick + 11); // a tick every 100 ms
         }
 
@@ -293,7 +314,7 @@ namespace Tests.Game
             // IslandController.OnButtonBattleClick on the Cards menu's miniland
             new GameObject("Miniland").AddComponent<IslandController>().OnButtonBattleClick();
             Assert.True(GameCore.Instance.IsCombatSearching);
-            GameSession.Until(() => Battle != null && Battle.CombatActive && Battle.CurrentTick > 0, 20);
+            SwapAndFight();
             Assert.False(GameCore.Instance.IsCombatSearching); // cleared by GameCore on the found combat
             Assert.True(IslandController.wasTrainingBattleSelected);
             FinishBattle(win: true);

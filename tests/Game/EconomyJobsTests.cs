@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
+using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
 using Assets.Scripts.Shared.EventRaiser;
 using Assets.Scripts.System.Expeditions;
 using Assets.Scripts.System.Loyalty;
+using Assets.Scripts.System.PreparedActions;
 using Assets.Scripts.System.Purchases;
 using Assets.Scripts.System.Purchases.Products;
 using Assets.Scripts.System.Purchases.Products.External;
@@ -219,26 +221,31 @@ namespace Tests.Game
         public EconomyExpeditionTests(GameSession session) { }
 
         [Fact]
-        public void AnExpeditionLaunchesTicksIsSpedUpForPremiumWhenASecondLaunchIsRefusedAndItsRewardIsPicked()
+        public void AnExpeditionLaunchesAtTheOrderWindowsLargestOfferTicksIsSpedUpForPremiumWhenASecondLaunchIsRefusedAndItsRewardIsPicked()
         {
             var core = GameCore.Instance;
             var manager = core.ExpeditionManager;
             var user = core.UserStorage;
             Assert.False(manager.HasExpeditionLaunched());
-            var line = core.DataStorage.GetExpeditionLineDataByLeagueAndLine(user.League, 2);
+            var line = core.DataStorage.GetExpeditionLineDataByLeagueAndLine(user.League, 1);
+            // The order window's slider offers as many launches as the period has left; its max button takes them all.
+            int most = (int)manager.GetExpeditionLaunchesLeft(1, user.League);
+            Assert.True(most > 1);
             byte oil = user.Oil;
             uint premium = user.Premium;
             var events = new List<ExpeditionManagerEventArgs>();
             EventHandler<ExpeditionManagerEventArgs> listen = (s, e) => events.Add(e);
             manager.Changed += listen;
             // ExpeditionOrderWindow's start button.
-            Action launch = () => MessageManager.Instance.SendMessage(MessageTypeEnum.LaunchExpedition, SendingMessageData.CreateLaunchExpeditionData(2, 1));
+            Action launch = () => MessageManager.Instance.SendMessage(MessageTypeEnum.LaunchExpedition, SendingMessageData.CreateLaunchExpeditionData(1, most));
             try
             {
                 launch();
                 GameSession.Until(manager.HasExpeditionLaunched);
                 var expedition = manager.CurrentExpedition();
-                Assert.Equal(oil - line.Cost, user.Oil);
+                Assert.Equal(most, expedition.Multiplier);
+                Assert.Equal(0u, manager.GetExpeditionLaunchesLeft(1, user.League));
+                Assert.Equal(oil - line.Cost * most, user.Oil);
                 GameSession.Until(() => events.Count(e => e.EventType == ExpeditionManagerEventType.CompleteTimeUpdated) >= 3);
                 var left = events.Where(e => e.EventType == ExpeditionManagerEventType.CompleteTimeUpdated).Select(e => e.TotalSecondsLeft).ToList();
                 Assert.True(left.Last() < left.First() && left.First() <= line.Duration);
@@ -254,7 +261,7 @@ namespace Tests.Game
                 GameSession.Until(() => manager.hasFinishedExpedition.value);
                 Assert.True(popup.IsClosed);
                 Assert.Equal(premium - cost, user.Premium);
-                Assert.Equal(oil - line.Cost, user.Oil);
+                Assert.Equal(oil - line.Cost * most, user.Oil);
 
                 // PanelTakeCards: the take button, then the tap once every card is taken.
                 manager.StartPickExpeditionReward(expedition.InternalId, true);
@@ -272,10 +279,11 @@ namespace Tests.Game
     [Collection("Game")]
     public class EconomyLoyaltyTests
     {
-        public EconomyLoyaltyTests(GameSession session) { }
+        readonly GameSession _session;
+        public EconomyLoyaltyTests(GameSession session) { _session = session; }
 
         [Fact]
-        public void ALoyaltyPickDisablesTheServersRewardAndIsFinalized()
+        public void ALoyaltyPickDisablesTheServersRewardComesBackAsAPreparedActionWhenLeftUnfinalizedAndIsFinalized()
         {
             var manager = GameCore.Instance.LoyaltyManager;
             var tryCost = manager.GetCurrentTryCost();
@@ -293,9 +301,17 @@ namespace Tests.Game
                 Assert.Equal(available - 1, manager.GetAvailableLoyaltyRewards().Count);
                 Assert.Equal(tryCost.TryNumber + 1, manager.GetCurrentTryCost().TryNumber);
 
+                // The game goes down before the popup's exit: the next login offers the pick as a prepared action, which
+                // CheckPreparedAction hands to the manager before it opens the popup, whose exit finalizes it.
+                var offer = GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn);
+                var action = new PreparedActionLoyalty();
+                Assert.True(action.Init(new JSONObject(offer.Data)));
+                Assert.Equal(new[] { picked.Id }, action.LoyaltyItemIds);
+                manager.SetPreparedLoyaltyItems(action);
                 manager.FinalizeLoyaltyPicking();
                 GameSession.Until(() => finalized);
             }
+            Assert.Equal("{}", GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn).Data);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
