@@ -16,7 +16,7 @@ public class ClientPersistentStorage {
             get
             {
                 if (lastShownLeague_ == 0)
-                    lastShownLeague_ = GameCore.Instance.UserStorage.League;
+                    lastShownLeague_ = GameCore.Instance.UserStorage.LeagueBeforeBattle;
                 return lastShownLeague_;   
             }
             set

@@ -6,8 +6,11 @@ using Assets.Scripts.Logic;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
+using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
 using Assets.Scripts.UI_new.ChildMenus.Cards.Miniland;
 using Assets.Scripts.UI_new.InBattle.BattleEnd;
+using Assets.Scripts.UI_new.MenuMain;
+using Assets.Scripts.UI_new.Popups.NewLeague;
 using Assets.Scripts.UI_new.RewardingSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -263,6 +266,58 @@ namespace Tests.Game
             // A lost fight takes the rank back.
             StartBattle();
             FinishBattle();
+            Assert.Equal(rank, user.Rank);
+        }
+
+        /// <summary>
+        /// Wins up to the next league's rank: as the Menu scene loads after the battle that raised the league, GameCore asks the
+        /// scene's MenuController, which shows the new league with its rank, islands and cards. Losses take the rank back.
+        /// </summary>
+        [Fact]
+        public void BattleWonIntoTheNextLeagueShowsTheNewLeagueAsTheMenuLoads()
+        {
+            var user = GameCore.Instance.UserStorage;
+            ushort rank = user.Rank;
+            byte league = (byte)(user.League + 1);
+            int wins = PlayerRankConst.GetMinimumRankOfLeague(league) - rank;
+            // The Menu scene's MenuController (its Awake, the menu start, needs the whole scene) and popup root as the scene loads.
+            Action<Scene, Scene> menuScene = (from, to) =>
+            {
+                if (to.name != "Menu") return;
+                var go = new GameObject("MenuController");
+                go.SetActive(false);
+                MenuController.current = go.AddComponent<MenuController>();
+                new GameObject("PopupsRoot", typeof(RectTransform), typeof(Canvas)) { tag = "PopupsRoot" };
+            };
+            SceneManager.activeSceneChanged += menuScene;
+            try
+            {
+                for (int i = 0; i < wins; i++)
+                {
+                    StartBattle();
+                    FinishBattle(win: true);
+                }
+            }
+            finally
+            {
+                SceneManager.activeSceneChanged -= menuScene;
+                MenuController.current = null;
+            }
+            Assert.Equal(league, user.League);
+            var popup = Economy.Popup<PopupNewLeague>();
+            Assert.Equal("Menu_Battle_LeagueInfo_CurrentLeague_Text_League LeagueGroupName_" + (league + 2) / 3, MenuUi.Text(popup, "Content/League/Text"));
+            Assert.Equal(user.Rank + " Menu_Battle_LeagueInfo_Text_Rank", MenuUi.Text(popup, "Content/League/Rank"));
+            Assert.Equal(GameCore.Instance.IslandManager.GetIslandsByMinimumLeague(league).Select(i => "IslandName_" + (int)i.Id),
+                popup.GetComponentsInChildren<NewIsland>().Select(i => MenuUi.Text(i, "Name")));
+            Assert.Equal(GameCore.Instance.CardManager.GetCardsDataByLeague(league).Count, popup.GetComponentsInChildren<LeagueInfoCard>().Length);
+            Assert.Equal(league, ClientPersistentStorage.data.lastShownLeague);
+            popup.Close();
+
+            for (int i = 0; i < wins; i++)
+            {
+                StartBattle();
+                FinishBattle();
+            }
             Assert.Equal(rank, user.Rank);
         }
 

@@ -44,7 +44,9 @@ namespace Tests.Game
         public void LogIn()
         {
             if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
-                new GameObject("PopupsRoot") { tag = "PopupsRoot" }.AddComponent<RectTransform>();
+                new GameObject("PopupsRoot", typeof(RectTransform), typeof(Canvas)) { tag = "PopupsRoot" };
+            if (UIConstants.instance == null)
+                new GameObject("UIConstants").AddComponent<UIConstants>();
             LoggedIn = false;
             GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
             if (!EngineLoop.RunUntil(() => LoggedIn, 1200))

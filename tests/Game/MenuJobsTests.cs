@@ -2,17 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Cards;
+using Assets.Scripts.Logic.Data;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
 using Assets.Scripts.Shared;
 using Assets.Scripts.System;
 using Assets.Scripts.System.Cards;
+using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
 using Assets.Scripts.UI_new.Popups;
+using Assets.Scripts.UI_new.Popups.CardInfo;
 using Assets.Scripts.UI_new.Popups.ChangeName;
+using Assets.Scripts.UI_new.Popups.LeagueInfo;
 using Assets.Scripts.UI_new.Popups.Message;
 using Assets.Scripts.UI_new.Popups.PlayerProfile;
 using Assets.Scripts.UI_new.Popups.Ratings;
+using Assets.Scripts.UI_new.Popups.SelectIsland;
 using Assets.Scripts.UI_new.Popups.UpgradeCard;
 using LorbeRen;
 using SmartLocalization;
@@ -31,7 +36,7 @@ namespace Tests.Game
         public static MessageBackendUpdateDeck DeckEdit(Func<bool> edit) =>
             GameSession.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Assert.True(edit()));
 
-        static string Text(Component popup, string child) => popup.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
+        public static string Text(Component popup, string child) => popup.transform.Find(child).GetComponent<TextMeshProUGUI>().text;
 
         /// <summary>The message popup opened last and still open, and its text.</summary>
         public static (PopupMessage Popup, string Text) OpenMessage()
@@ -140,14 +145,47 @@ namespace Tests.Game
             Assert.Equal(0, MenuUi.DeckEdit(() => Cards.AddCardInCurrentDeck(full)).Result);
         }
 
+        /// <summary>
+        /// The island popup as the menu start preloads it and the Cards menu opens it: the arrows page through the islands (the
+        /// title and lock follow the page, a locked island's page has no Select), and the island chosen is kept by the server.
+        /// </summary>
         [Fact]
-        public void TheIslandChosenForTheDeckIsKeptByTheServer()
+        public void TheIslandPopupPagesThroughTheIslandsAndTheChosenOneIsKeptByTheServer()
         {
             var deck = Cards.CurrentDeck;
             var old = deck.Islandid;
-            var island = GameCore.Instance.IslandManager.GetIslandsOrderedByAvailabilityInLeagues()
-                .First(i => i != old && GameCore.Instance.UserStorage.IsIslandAvailable(i));
-            Assert.Equal(0, GameSession.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, () => Cards.ChangeIslandInCurrentDeck(island)).Result);
+            var user = GameCore.Instance.UserStorage;
+            if (GameObject.FindWithTag("CanvasRootPopup") == null) // the Menu scene's popup canvas, which sizes the pages
+                new GameObject("CanvasRootPopup") { tag = "CanvasRootPopup" }.AddComponent<RectTransform>();
+            var popups = GameCore.Instance.PopupManager;
+            var popup = popups.CreatePopup<PopupSelectIsland>(null, true); // MenuController.OnGetUserData
+            var pages = popup.GetComponentsInChildren<IslandInfoController>();
+            // The content's layout group sets the pages side by side; the engine stand-in lays out nothing, so the test does.
+            for (int i = 0; i < pages.Length; i++)
+                pages[i].RectTransform.anchoredPosition = new Vector2((i + 0.5f) * pages[i].GetWidth(), 0);
+            popups.OpenSingletonPopup<PopupSelectIsland>(); // MenuCards' island button
+            int at = Array.FindIndex(pages, p => p.IslandId == old);
+            Assert.Equal(pages[at].IslandName, MenuUi.Text(popup, "Name"));
+            void GoTo(int to)
+            {
+                while (at != to)
+                {
+                    if (to < at) { popup.OnLeftArrowClick(); at--; }
+                    else { popup.OnRightArrowClick(); at++; }
+                    GameSession.Until(() => MenuUi.Text(popup, "Name") == pages[at].IslandName);
+                    bool open = user.IsIslandAvailable(pages[at].IslandId);
+                    Assert.Equal(!open, popup.transform.Find("Lock").gameObject.activeSelf);
+                    Assert.Equal(open, pages[at].transform.Find("Select").gameObject.activeSelf);
+                }
+            }
+            GoTo(0);
+            GoTo(pages.Length - 1);
+            Assert.Contains(pages, p => !user.IsIslandAvailable(p.IslandId));
+            int chosen = Array.FindIndex(pages, p => p.IslandId != old && user.IsIslandAvailable(p.IslandId));
+            GoTo(chosen);
+            var island = pages[chosen].IslandId;
+            Assert.Equal(0, GameSession.Reply<MessageBackendUpdateDeck>(ReceivedMessageTypeEnum.DeckUpdated, pages[chosen].OnButtonSelectClick).Result);
+            Assert.True(popup.IsClosed);
             Assert.Equal(island, GameCore.Instance.IslandManager.CurrentIsland.Id);
 
             _session.LogIn();
@@ -165,26 +203,54 @@ namespace Tests.Game
 
         static CardManager Cards => GameCore.Instance.CardManager;
 
+        /// <summary>
+        /// The card info as the deck screen opens it for a card of the deck: the level and the stats of the data the server sent,
+        /// then its upgrade button, whose upgrade the server confirms, and the popup shows the new level.
+        /// </summary>
         [Fact]
-        public void AnUpgradeConfirmedByTheServerRaisesTheLevelAndSpendsCopiesAndCoins()
+        public void TheCardInfoShowsTheStatsAndItsUpgradeButtonRaisesTheLevelAndSpendsCopiesAndCoins()
         {
             var card = MenuUi.Upgradable();
-            var step = GameCore.Instance.DataStorage.GetCardUpgradingData(card.Level, card.CardData.Rarity);
+            var data = GameCore.Instance.DataStorage;
+            var step = data.GetCardUpgradingData(card.Level, card.CardData.Rarity);
             int level = card.Level, quantity = card.Quantity;
             uint coins = GameCore.Instance.UserStorage.Coins;
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(card.CardData, true, 0));
+            Assert.Equal($"CardName_{(int)card.CardId}, Popup_CardInfo_Level {level}", MenuUi.Text(popup, "Name"));
+            int Health(int l) => data.GetGameObjectDataByCardId<LogicCharacterData>(card.CardId, (byte)l).Health.ToInt();
+            var hp = popup.GetComponentsInChildren<Field>().Single(f => MenuUi.Text(f, "Title") == "Popup_CardInfo_HP");
+            Assert.Equal((Health(level).ToString(), "+" + (Health(level + 1) - Health(level))), (MenuUi.Text(hp, "Value"), MenuUi.Text(hp, "Upgrade")));
+            Assert.Equal(step.UpgradingCost.ToString(), MenuUi.Text(popup, "Upgrade/Cost"));
 
-            var reply = GameSession.Reply<MessageBackendCardUpgraded>(ReceivedMessageTypeEnum.UpgradeCard,
-                () => MessageManager.Instance.SendMessage(MessageTypeEnum.UpgradeCard, new SendingMessageData((ushort)card.CardId)));
+            var reply = GameSession.Reply<MessageBackendCardUpgraded>(ReceivedMessageTypeEnum.UpgradeCard, popup.OnButtonUpgradeClick);
             Assert.Equal(0, reply.Result);
             Assert.Equal(level + 1, card.Level);
             Assert.Equal(quantity - (int)step.CardsCount, card.Quantity);
             Assert.Equal(coins - step.UpgradingCost, GameCore.Instance.UserStorage.Coins);
+            Assert.Equal($"CardName_{(int)card.CardId}, Popup_CardInfo_Level {level + 1}", MenuUi.Text(popup, "Name"));
             Assert.True(MenuUi.CloseUpgradeOf(card.CardId));
+            popup.ButtonClose();
 
             _session.LogIn();
             Assert.Equal(level + 1, Cards.GetUserCardDataById(card.CardId).Level);
             Assert.Equal(quantity - (int)step.CardsCount, Cards.GetUserCardDataById(card.CardId).Quantity);
             Assert.Equal(coins - step.UpgradingCost, GameCore.Instance.UserStorage.Coins);
+        }
+
+        /// <summary>The card info's upgrade button refuses a card with fewer copies than its next level needs, and says so.</summary>
+        [Fact]
+        public void TheCardInfosUpgradeButtonRefusesACardShortOfCopies()
+        {
+            var card = Cards.GetUserCardDataById(CardIdEnum.Troop_07_RocketGirl); // one copy in the seed; no reward gives it below league 2
+            int level = card.Level;
+            Assert.True(card.Quantity < GameCore.Instance.DataStorage.GetCardUpgradingData(card.Level, card.CardData.Rarity).CardsCount);
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(card.CardData, true, 0));
+            popup.OnButtonUpgradeClick();
+            var shown = MenuUi.OpenMessage();
+            Assert.Equal("PopupMessage_" + MessageConsts.SheetPopupInfo_HaveNotCards, shown.Text);
+            shown.Popup.Close();
+            popup.ButtonClose();
+            Assert.Equal(level, card.Level);
         }
 
         [Fact]
@@ -266,38 +332,61 @@ namespace Tests.Game
         readonly GameSession _session;
         public MenuPlayerTests(GameSession session) { _session = session; }
 
-        static MessageBackendCurrentLeaderBoard LeaderBoard() =>
-            GameSession.Reply<MessageBackendCurrentLeaderBoard>(ReceivedMessageTypeEnum.CurrentLeaderBoard,
-                () => MessageManager.Instance.SendMessage(MessageTypeEnum.GetCurrentLeaderBoard, new SendingMessageData(0)));
-
-        static PlayerProfileData Profile(PlayerProfileDataGetter getter)
-        {
-            PlayerProfileData profile = null;
-            using (getter)
-            {
-                getter.Changed += (s, e) => profile = e.PlayerProfile;
-                getter.GetPlayerData();
-                GameSession.Until(() => profile != null);
-            }
-            return profile;
-        }
-
+        /// <summary>A player's profile as a ratings row's tap opens it, then the player's own from the ratings popup's button.</summary>
         [Fact]
-        public void TheProfilesOfAPlayerInTheRatingsAndOfOneselfAreObtained()
+        public void TheProfilesOfAPlayerInTheRatingsAndOfOneselfShowTheirFavouriteCardAndIsland()
         {
             var us = GameCore.Instance.UserStorage;
-            var row = LeaderBoard().LeaderBoard.First(r => r.Id != us.LeaderboardId);
-            var other = Profile(new PlayerProfileDataGetter(row.Id, row.Name, row.Rank));
-            Assert.Equal(row.Id, other.Id);
-            Assert.Equal(row.Name, other.Name);
-            Assert.NotEmpty(other.ProfileCardDataSet);
-            Assert.All(other.ProfileCardDataSet, c => Assert.NotNull(c.CardData));
+            PopupRatings ratings = null;
+            GameSession.Reply<MessageBackendCurrentLeaderBoard>(ReceivedMessageTypeEnum.CurrentLeaderBoard,
+                () => ratings = GameCore.Instance.PopupManager.CreatePopup<PopupRatings>());
+            var row = ratings.GetComponentsInChildren<PlayerRatingController>().First(r => MenuUi.Text(r, "Name") != us.UserName);
+            var sent = GameSession.Reply<MessageBackendUserProfile>(ReceivedMessageTypeEnum.UserProfile, row.ShowPlayerProfile).PlayerProfile;
+            var other = Economy.Popup<PopupPlayerProfile>();
+            Assert.Equal(MenuUi.Text(row, "Name"), MenuUi.Text(other, "Name"));
+            Assert.Equal("CardName_" + sent.FavoriteCardId, MenuUi.Text(other, "FavoriteCard"));
+            Assert.Equal("IslandName_" + sent.FavoriteIslandId, MenuUi.Text(other, "FavoriteIsland"));
+            Assert.NotEmpty(sent.ProfileCardDataSet);
+            Assert.Equal(sent.ProfileCardDataSet.Count, other.GetComponentsInChildren<InfoCardPlayerProfile>().Length);
+            other.Close();
 
-            var mine = Profile(new PlayerProfileDataGetter());
-            Assert.Equal(us.UserName, mine.Name);
-            Assert.Equal(us.Rank, mine.Rank);
-            Assert.Equal((uint)GameCore.Instance.CardManager.GetUserCards().Count, mine.CardsAvailable);
-            Assert.Equal(GameCore.Instance.CardManager.CurrentDeck.ActiveCards.Distinct().Count(), mine.ProfileCardDataSet.Count);
+            ratings.OpenPlayerProfile();
+            var mine = Economy.Popup<PopupPlayerProfile>();
+            Assert.Equal(us.UserName, MenuUi.Text(mine, "Name"));
+            Assert.Equal("CardName_" + us.FavoriteCardId, MenuUi.Text(mine, "FavoriteCard"));
+            Assert.Equal("IslandName_" + us.FavoriteIslandId, MenuUi.Text(mine, "FavoriteIsland"));
+            Assert.Equal("IslandName_" + (int)GameCore.Instance.IslandManager.CurrentIsland.Id, MenuUi.Text(mine, "CurrentIsland"));
+            Assert.StartsWith(GameCore.Instance.CardManager.GetUserCards().Count + "/", MenuUi.Text(mine, "Cards"));
+            Assert.Equal(GameCore.Instance.CardManager.CurrentDeck.ActiveCards.Distinct().Count(), mine.GetComponentsInChildren<InfoCardPlayerProfile>().Length);
+            mine.Close();
+            ratings.Close();
+        }
+
+        /// <summary>A league's info as the battle menu's league list opens it: its rank, island, bonuses and cards, and a card's info.</summary>
+        [Fact]
+        public void TheLeagueInfoShowsTheLeaguesRankIslandBonusesAndCards()
+        {
+            const byte league = 2;
+            var leagues = new GameObject("Leagues").AddComponent<PopupLeagues>(); // the battle menu's league list, a Menu scene object
+            leagues.OnLeagueClicked(league);
+            var popup = Economy.Popup<PopupLeagueInfo>();
+            var pivot = popup.transform.Find("Scroll/Content/L" + league);
+            GameSession.Until(() => pivot.GetComponentInChildren<LeagueInfo>() != null);
+            var info = pivot.GetComponentInChildren<LeagueInfo>();
+            Assert.Equal(PlayerRankConst.GetMinimumRankOfLeague(league) + "+", MenuUi.Text(info, "Content/Top/Rank"));
+            var island = GameCore.Instance.IslandManager.GetIslandsByMinimumLeague(league).First().Id;
+            Assert.Equal("IslandName_" + (int)island, MenuUi.Text(info, "Content/Top/Island"));
+            Assert.Equal(GameCore.Instance.DataStorage.CoinsByLeague(league).ToString(), MenuUi.Text(info, "Content/Top/Coins"));
+            Assert.Equal(GameCore.Instance.CardManager.GetAvailableCardsCountByLeague(league).ToString(), MenuUi.Text(info, "Content/Top/Cards"));
+            var cards = info.GetComponentsInChildren<LeagueInfoCard>();
+            var opened = GameCore.Instance.CardManager.GetCardsDataByLeague(league);
+            Assert.Equal(opened.Count, cards.Length);
+            cards[0].OpenCardInfo();
+            var card = Economy.Popup<PopupCardsInformation>();
+            Assert.StartsWith($"CardName_{(int)opened[0].Id},", MenuUi.Text(card, "Name"));
+            card.ButtonClose();
+            popup.Close();
+            Object.Destroy(leagues.gameObject);
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace Assets.Scripts.UI_new.Popups.NewLeague
             SetMiniland(islandId);
             _topEmptyBox.SetActive(topEmptyBoxEnabled);
             
-            _textIslandName.text = GameCore.Instance.LanguageManager.GetTextValue("IslandName_" + islandId);
+            _textIslandName.text = GameCore.Instance.LanguageManager.GetTextValue("IslandName_" + (int)islandId);
             _islandPivot.gameObject.SetActive(false);
         }
 
@@ -100,7 +100,6 @@ namespace Assets.Scripts.UI_new.Popups.NewLeague
             DestroyImmediate(_miniland);
 
             _textIslandName.enabled = true;
-            // Init later overwrites this text using the enum name instead of its number.
             _textIslandName.text = GameCore.Instance.LanguageManager.GetTextValue("IslandName_" + (int)islandId);
                     
             IslandGraphicDataStorage.IslandGraphicData data = IslandGraphicDataStorage.GetDataByIslandId(islandId);
