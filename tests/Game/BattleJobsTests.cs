@@ -10,6 +10,7 @@ using Assets.Scripts.UI_new.ChildMenus.Cards.Miniland;
 using Assets.Scripts.UI_new.InBattle.BattleEnd;
 using Assets.Scripts.UI_new.RewardingSystem;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -42,6 +43,9 @@ namespace Tests.Game
             Assert.Equal(30, GameCore.Instance.CardManager.CurrentDeck.GetCardsId(false).Count);
             MessageManager.Instance.SendMessage(MessageTypeEnum.CombatStart, null);
             GameSession.Until(() => Battle != null && Battle.CombatActive && Battle.CurrentTick > 0, 20);
+            // The Battle scene's main camera, over the middle of the 18 × 32 cells' field (0.55 × 0.44 units a cell).
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            (camera.orthographic, camera.orthographicSize, camera.transform.position) = (true, 8.8f, new Vector3(4.95f, 7.04f, -10));
         }
 
         /// <summary>
@@ -69,8 +73,11 @@ namespace Tests.Game
             _session.LogIn();
         }
 
-        /// <summary>As the card drag does: the press on the first affordable troop of the hand, then the drop on release.</summary>
-        static MessageBattleDropCardEvent DropTroop(out ushort arrivalTick, byte x = 9, byte y = 10)
+        /// <summary>
+        /// As the player drags a card: the press on the first affordable troop of the hand, the drag above the hand onto the
+        /// field and the release, each through the card's own handler; returns the server's echo of the drop.
+        /// </summary>
+        static MessageBattleDropCardEvent DropTroop(out ushort arrivalTick)
         {
             MessageBattleDropCardEvent echo = null;
             ushort tick = 0;
@@ -84,14 +91,18 @@ namespace Tests.Game
             {
                 GameSession.Until(() => Battle.UiRoot.GetPlayerCardControllers().Any(Affordable));
                 var card = Battle.UiRoot.GetPlayerCardControllers().First(Affordable);
-                int oil = BattleOiler.Value;
+                var (id, oil) = (card.CardData.Id, BattleOiler.Value);
                 card.OnCardClick();
                 Assert.Equal(oil - card.CardData.Cost, BattleOiler.Value);
-                card.DropId = BattleDropManager.SendCardDropToServer(card.CardData, x, y, card.PreviewObjects);
+                var touch = new PointerEventData { pointerId = 0, position = new Vector2(540, 1200) };
+                card.OnDrag(touch);
+                card.OnDrag(touch);
+                card.OnCardReleased();
                 GameSession.Until(() => echo != null);
                 arrivalTick = tick;
-                Assert.Equal(card.CardData.Id, echo.CardId);
+                Assert.Equal(id, echo.CardId);
                 Assert.Equal(card.DropId, echo.DropId);
+                Assert.InRange(echo.CellY, 0, 15); // the player's half of the field
                 return echo;
             }
             finally { MessageManager.Instance.MessageReceived -= onEcho; }
@@ -183,7 +194,13 @@ namespace Tests.Game
         {
             StartBattle();
             var units = Battle.UnitNumber;
+            var next = Battle.PlayerCardManager.GetNextCard();
             var echo = DropTroop(out ushort arrival);
+            // The hand refills the dropped card's slot from the deck.
+            var slot = Battle.UiRoot.GetPlayerCardControllers().Single(c => c.DropId == echo.DropId);
+            Assert.Same(next, slot.CardData);
+            Assert.True(slot.gameObject.activeSelf);
+            Assert.Equal("29", Battle.UiRoot.PlayerCardsCount.text);
             Assert.Equal(LogicPlayerType.White, echo.PlayerType);
             Assert.True(echo.SpawnTick > arrival);
             int count = GameCore.Instance.CardManager.GetCardDataById(echo.CardId).SpawnCount;
