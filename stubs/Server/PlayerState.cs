@@ -737,7 +737,7 @@ namespace StandInServer
             task.State = 2;
             foreach (var x in task.Seed.Rewards)
                 if (x.Type == 3)
-                    AddCards(x.Aux, x.Count);
+                    TakeCards(new Dictionary<uint, uint> { [x.Aux] = x.Count }); // as PopupDailyTaskCardReward shows them
                 else
                     Gain(Currencies[x.Type == 0 ? 1 : x.Type == 1 ? 0 : 2], x.Count);
             Bump(17, 0, 1);

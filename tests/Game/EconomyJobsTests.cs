@@ -81,6 +81,9 @@ namespace Tests.Game
             return coins;
         }
 
+        /// <summary>The player's tap on a button: it clicks only while active and interactable.</summary>
+        public static void Tap(UnityEngine.UI.Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData());
+
         /// <summary>Closes the open message popup with its button and returns the message it showed.</summary>
         public static string CloseMessage()
         {
@@ -303,21 +306,26 @@ namespace Tests.Game
     [Collection("Game")]
     public class EconomyDailyTaskTests
     {
-        public EconomyDailyTaskTests(GameSession session) { }
+        readonly GameSession _session;
+        public EconomyDailyTaskTests(GameSession session) { _session = session; }
 
         [Fact]
-        public void ADailyTaskIsSwappedCompletedOnItsCounterAndKeptByTheRefresh()
+        public void ADailyTaskIsSwappedAndCollectedThroughItsPopupsAndKeptByTheRefreshAndTheServer()
         {
             var pc = GameCore.Instance.playerController;
             var tasks = pc.dailyTasks;
             Assert.Equal(3, tasks.current.Count);
             Assert.True(pc.player.canSwapTask.value);
-            var first = tasks.First(t => t.task.taskGroup == 0).task;
+            int row = tasks.current.FindIndex(t => t.task.taskGroup == 0);
+            var first = tasks.current[row].task;
             Assert.Equal(DailyTaskState.InProgress, first.state.value);
 
-            pc.SwapTask(first.taskIdx);
+            // DailyTasksMenuButton.OnPressed: a row per task, whose buttons the player taps once the rows have slid in.
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupDailyTasks>();
+            DailyTaskView Row() { EngineLoop.RunFor(0.5f); return popup.taskRect.GetChild(row).GetComponent<DailyTaskView>(); }
+            Economy.Tap(Row().replaceTask);
             GameSession.Until(() => !pc.player.canSwapTask.value);
-            var swapped = tasks.First(t => t.task.taskGroup == 0);
+            var swapped = tasks.current[row];
             Assert.NotSame(first, swapped.task);
             Assert.Equal(CounterType.CardUpgraded, swapped.task.counterId.type);
             Assert.Equal(0, swapped.progress.value);
@@ -330,8 +338,25 @@ namespace Tests.Game
             GameSession.Until(() => swapped.task.state.value == DailyTaskState.Ready);
             Assert.Equal(swapped.goal, swapped.progress.value);
 
-            pc.CompleteTask(swapped.task.taskIdx);
-            GameSession.Until(() => swapped.task.state.value == DailyTaskState.Completed);
+            // The row's finish button; the card won opens its popup, which puts the copies the card's next upgrade needs
+            // into the collection and, on its close, the rest into coins, as the server does at the next login.
+            var reward = swapped.task.GetMeaningfulReward();
+            Assert.Equal(GeneratedModel.RewardType.Card, reward.type);
+            var id = (CardIdEnum)reward.auxId;
+            var won = GameCore.Instance.CardManager.GetUserCardDataById(id);
+            var user = GameCore.Instance.UserStorage;
+            int taken = Math.Max(0, (int)data.GetCardUpgradingData(won.Level, won.CardData.Rarity).CardsCount - won.Quantity);
+            uint gold = (reward.count - (uint)taken) * data.GetCardReturnCostByRarity(won.CardData.Rarity);
+            var expected = (won.Quantity + taken, user.Coins + gold);
+            SystemBootScene.PersistentRefs();
+            Economy.Tap(Row().finishTask);
+            GameSession.Until(() => Economy.Popup<PopupDailyTaskCardReward>() != null);
+            var prize = Economy.Popup<PopupDailyTaskCardReward>();
+            Assert.Equal(("+" + taken, "+" + gold), (prize.cardsCount.text, prize.goldCount.text));
+            prize.Close();
+            Assert.Equal(DailyTaskState.Completed, swapped.task.state.value);
+            Assert.Equal(expected, (won.Quantity, user.Coins));
+            popup.Close();
 
             // The refresh that the countdown's end sends from the menu (PlayerController.TryRefresh).
             var kept = tasks.Where(t => t.task.state.value != DailyTaskState.Completed).Select(t => t.task).ToList();
@@ -340,6 +365,8 @@ namespace Tests.Game
             Assert.Equal(3, tasks.current.Count);
             Assert.Equal(DailyTaskState.Completed, tasks.First(t => t.task.taskGroup == 0).task.state.value);
             Assert.All(kept, t => Assert.Contains(t, tasks.Select(w => w.task)));
+            _session.LogIn();
+            Assert.Equal(expected, (GameCore.Instance.CardManager.GetUserCardDataById(id).Quantity, user.Coins));
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

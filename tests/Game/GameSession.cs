@@ -44,7 +44,12 @@ namespace Tests.Game
         public void LogIn()
         {
             if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
-                new GameObject("PopupsRoot") { tag = "PopupsRoot" }.AddComponent<RectTransform>();
+            {
+                var root = new GameObject("PopupsRoot") { tag = "PopupsRoot" };
+                root.AddComponent<RectTransform>();
+                root.AddComponent<Canvas>();
+                root.AddComponent<UIConstants>().cardTopsByRarity = new Sprite[4]; // the Menu scene's UI constants, blank
+            }
             LoggedIn = false;
             GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
             if (!EngineLoop.RunUntil(() => LoggedIn, 1200))

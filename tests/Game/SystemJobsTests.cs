@@ -63,6 +63,18 @@ namespace Tests.Game
             return LorbeRen.SoundManager.Instance;
         }
 
+        /// <summary>The persistent references, blank: no materials, curves or clips.</summary>
+        public static PersistentRefs PersistentRefs()
+        {
+            if (global::PersistentRefs.instance == null)
+            {
+                var go = new GameObject("PersistentRefs");
+                go.transform.SetParent(Root().transform);
+                go.AddComponent<PersistentRefs>().openCardSoundByRarity = new AudioClip[4];
+            }
+            return global::PersistentRefs.instance;
+        }
+
         /// <summary>An imported clip of the given length (the engine reads it from the audio file).</summary>
         public static AudioClip Clip(float seconds)
         {
