@@ -604,7 +604,7 @@ namespace StandInServer
             return 0;
         }
 
-        /// <summary>A random item still available this period, for the price of the next try; its reward is granted at once.</summary>
+        /// <summary>A random item still available this period, for the price of the next try; its currency is granted at once, its cards at the finalize.</summary>
         Msg PickLoyalty()
         {
             var items = _s.Loyalty.Items;
@@ -619,9 +619,14 @@ namespace StandInServer
             if (item.Reward.TryGetProperty("currency", out var currency))
                 foreach (var name in Currencies)
                     Gain(name, Int(currency, name));
+            // TakeCards at the finalize splits them as the popup's exchange does.
             if (item.Reward.TryGetProperty("cards", out var cards))
                 foreach (var card in cards.EnumerateArray())
-                    AddCards((uint)Int(card, "id"), (uint)Int(card, "quantity"));
+                {
+                    uint id = (uint)Int(card, "id");
+                    _pendingCards ??= new Dictionary<uint, uint>();
+                    _pendingCards[id] = _pendingCards.GetValueOrDefault(id) + (uint)Int(card, "quantity");
+                }
             return new Msg(Op.PickLoyaltyItemSucceeded, new Payload().U32(item.Id).ToArray());
         }
         #endregion

@@ -14,10 +14,12 @@ using Assets.Scripts.System.Purchases.Products.Internal;
 using Assets.Scripts.System.Purchases.PurchasedProducts;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.ExpeditionIsLaunched;
+using Assets.Scripts.UI_new.Popups.Loyalty;
 using Assets.Scripts.UI_new.Popups.Message;
 using Assets.Scripts.UI_new.Popups.NoConnection;
 using Assets.Scripts.UI_new.Popups.TakeCardsFromShop;
 using Assets.Scripts.UI_new.Popups.TakeResourcesFromShop;
+using Assets.Scripts.UI_new.RewardingSystem;
 using GeneratedModel;
 using TMPro;
 using UnityEngine;
@@ -273,12 +275,38 @@ namespace Tests.Game
     }
 
     [Collection("Game")]
-    public class EconomyLoyaltyTests
+    public class EconomyExpeditionNotReadyTests
     {
-        public EconomyLoyaltyTests(GameSession session) { }
+        public EconomyExpeditionNotReadyTests(GameSession session) { }
 
         [Fact]
-        public void ALoyaltyPickDisablesTheServersRewardAndIsFinalized()
+        public void ALimitedLineWithNoLaunchesLeftShowsTheCountdownToTheNextPeriod()
+        {
+            var line = GameCore.Instance.DataStorage.GetExpeditionLineDataByLeagueAndLine(GameCore.Instance.UserStorage.League, 1);
+            Assert.True(line.MultiExpedition);
+            // ExpeditionController.OnExpeditionClicked on a limited line with no launches left, with its row's time.
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupExpeditionIsNotReady>(new PopupExpeditionIsNotReadyInitArgs(line, "23:59:59"));
+            var texts = popup.GetComponentsInChildren<TextMeshProUGUI>();
+            Assert.Equal(("Popup_ExpeditionIsNotReady_Text_Title_1", "23:59:59"), (texts[0].text, texts[1].text));
+            string left = null;
+            EventHandler<ExpeditionManagerEventArgs> listen = (s, e) => left = e.EventType == ExpeditionManagerEventType.PeriodTimeUpdated ? e.PeriodTimeLeftString : left;
+            GameCore.Instance.ExpeditionManager.Changed += listen;
+            try { GameSession.Until(() => left != null); }
+            finally { GameCore.Instance.ExpeditionManager.Changed -= listen; }
+            Assert.Equal(left, texts[1].text);
+            popup.Close();
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
+    public class EconomyLoyaltyTests
+    {
+        readonly GameSession _session;
+        public EconomyLoyaltyTests(GameSession session) { _session = session; }
+
+        [Fact]
+        public void ALoyaltyPickThroughThePopupDisablesTheServersRewardAndIsFinalized()
         {
             var manager = GameCore.Instance.LoyaltyManager;
             var tryCost = manager.GetCurrentTryCost();
@@ -286,19 +314,52 @@ namespace Tests.Game
             int available = manager.GetAvailableLoyaltyRewards().Count;
             LoyaltyReward picked = null;
             bool finalized = false;
+            // MenuController.CheckLoyalty at the menu start.
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupLoyalty>();
+            var cards = popup.GetComponentsInChildren<RewardCardController>();
+            // The player taps a card in the popup's state until the popup takes the tap (it lets taps pass while it waits or moves).
+            void TapIn(PopupLoyaltyStateType state, RewardCardController card)
+            {
+                GameSession.Until(() => popup.state.value == state);
+                GameSession.Until(() =>
+                {
+                    if (popup.state.value != state) return true;
+                    card.OnCardClick();
+                    return false;
+                });
+            }
             using (manager.LoyaltyManagerEvents.loyaltyPicked.Listen(r => picked = r))
             using (manager.LoyaltyManagerEvents.rewardFinalized.Listen(() => finalized = true))
             {
-                // PopupLoyalty: the card the player touched, then the exit once the reward is shown.
-                manager.PickLoyalty();
+                // The first tap shuffles the cards, the second picks the card touched, which turns up the server's reward.
+                TapIn(PopupLoyaltyStateType.Opened, cards[0]);
+                TapIn(PopupLoyaltyStateType.WaitingForUserSelection, cards[2]);
                 GameSession.Until(() => picked != null);
                 Assert.False(picked.IsAvailable);
                 Assert.Equal(available - 1, manager.GetAvailableLoyaltyRewards().Count);
                 Assert.Equal(tryCost.TryNumber + 1, manager.GetCurrentTryCost().TryNumber);
-
-                manager.FinalizeLoyaltyPicking();
+                GameSession.Until(() => cards[2].LoyaltyRewardWrapper.LoyaltyReward == picked);
+                // Copies past what the card's next upgrade needs wait for the player's exchange into coins.
+                var exchange = cards[2].GetComponentInChildren<RewardCardExchange>(true);
+                GameSession.Until(() => cards[2].IsOpened || exchange.GetComponent<Animator>().GetBool("CanExchange"));
+                if (!cards[2].IsOpened)
+                    exchange.OnButtonExchangeClick();
+                // Once the reward is shown, a tap puts it back; then the close button ends the picks.
+                TapIn(PopupLoyaltyStateType.WaitingForResolveCard, cards[0]);
+                GameSession.Until(() => popup.state.value == PopupLoyaltyStateType.Opened);
+                Economy.Tap(popup.transform.Find("Close").GetComponent<UnityEngine.UI.Button>());
                 GameSession.Until(() => finalized);
             }
+            // The events of the reward's collect clip and of the popup's Close clip, which the stand-in engine does not play.
+            foreach (var (target, clipEvent) in new (object, string)[] { (cards[2], "OnCardReachedCollectPosition"), (popup, "OnAnimationCloseFinished") })
+                target.GetType().GetMethod(clipEvent, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, null);
+            Assert.True(popup.IsClosed);
+            // What the popup credited is what the server keeps.
+            var user = GameCore.Instance.UserStorage;
+            var (coins, premium, owned) = (user.Coins, user.Premium, Economy.Owned());
+            _session.LogIn();
+            Assert.Equal((coins, premium), (user.Coins, user.Premium));
+            Assert.Equal(owned, Economy.Owned());
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
