@@ -409,12 +409,12 @@ namespace Tests.Game
             int taken = Math.Max(0, (int)data.GetCardUpgradingData(won.Level, won.CardData.Rarity).CardsCount - won.Quantity);
             uint gold = (reward.count - (uint)taken) * data.GetCardReturnCostByRarity(won.CardData.Rarity);
             var expected = (won.Quantity + taken, user.Coins + gold);
-            SystemBootScene.PersistentRefs();
+            SystemBootScene.PersistentRefs(); // the card's popup plays the rarity's sound from them
             Economy.Tap(Row().finishTask);
             GameSession.Until(() => Economy.Popup<PopupDailyTaskCardReward>() != null);
             var prize = Economy.Popup<PopupDailyTaskCardReward>();
             Assert.Equal(("+" + taken, "+" + gold), (prize.cardsCount.text, prize.goldCount.text));
-            prize.Close();
+            prize.Close(); // its close button
             Assert.Equal(DailyTaskState.Completed, swapped.task.state.value);
             Assert.Equal(expected, (won.Quantity, user.Coins));
             popup.Close();
