@@ -25,11 +25,13 @@ using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.BuyBooster;
 using Assets.Scripts.UI_new.Popups.BuyResources;
 using Assets.Scripts.UI_new.Popups.ExpeditionIsLaunched;
+using Assets.Scripts.UI_new.Popups.Loyalty;
 using Assets.Scripts.UI_new.Popups.Message;
 using Assets.Scripts.UI_new.Popups.NoConnection;
 using Assets.Scripts.UI_new.Popups.SingleShop;
 using Assets.Scripts.UI_new.Popups.TakeCardsFromShop;
 using Assets.Scripts.UI_new.Popups.TakeResourcesFromShop;
+using Assets.Scripts.UI_new.RewardingSystem;
 using GeneratedModel;
 using TMPro;
 using UnityEngine;
@@ -104,6 +106,9 @@ namespace Tests.Game
             }
             return coins;
         }
+
+        /// <summary>The player's tap on a button: it clicks only while active and interactable.</summary>
+        public static void Tap(UnityEngine.UI.Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData());
 
         /// <summary>Closes the open message popup with its button and returns the message it showed.</summary>
         public static string CloseMessage()
@@ -358,13 +363,38 @@ namespace Tests.Game
     }
 
     [Collection("Game")]
+    public class EconomyExpeditionNotReadyTests
+    {
+        public EconomyExpeditionNotReadyTests(GameSession session) { }
+
+        [Fact]
+        public void ALimitedLineWithNoLaunchesLeftShowsTheCountdownToTheNextPeriod()
+        {
+            var line = GameCore.Instance.DataStorage.GetExpeditionLineDataByLeagueAndLine(GameCore.Instance.UserStorage.League, 1);
+            Assert.True(line.MultiExpedition);
+            // ExpeditionController.OnExpeditionClicked on a limited line with no launches left, with its row's time.
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupExpeditionIsNotReady>(new PopupExpeditionIsNotReadyInitArgs(line, "23:59:59"));
+            var texts = popup.GetComponentsInChildren<TextMeshProUGUI>();
+            Assert.Equal(("Popup_ExpeditionIsNotReady_Text_Title_1", "23:59:59"), (texts[0].text, texts[1].text));
+            string left = null;
+            EventHandler<ExpeditionManagerEventArgs> listen = (s, e) => left = e.EventType == ExpeditionManagerEventType.PeriodTimeUpdated ? e.PeriodTimeLeftString : left;
+            GameCore.Instance.ExpeditionManager.Changed += listen;
+            try { GameSession.Until(() => left != null); }
+            finally { GameCore.Instance.ExpeditionManager.Changed -= listen; }
+            Assert.Equal(left, texts[1].text);
+            popup.Close();
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    [Collection("Game")]
     public class EconomyLoyaltyTests
     {
         readonly GameSession _session;
         public EconomyLoyaltyTests(GameSession session) { _session = session; }
 
         [Fact]
-        public void ALoyaltyPickDisablesTheServersRewardComesBackAsAPreparedActionWhenLeftUnfinalizedAndIsFinalized()
+        public void ALoyaltyPickThroughThePopupIsOfferedAgainUntilItsExitFinalizesIt()
         {
             var manager = GameCore.Instance.LoyaltyManager;
             var tryCost = manager.GetCurrentTryCost();
@@ -372,27 +402,60 @@ namespace Tests.Game
             int available = manager.GetAvailableLoyaltyRewards().Count;
             LoyaltyReward picked = null;
             bool finalized = false;
+            RewardCardController chosen = null;
+            // MenuController.CheckLoyalty at the menu start.
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupLoyalty>();
+            var cards = popup.GetComponentsInChildren<RewardCardController>();
+            // The player taps a card in the popup's state until the popup takes the tap (it lets taps pass while it waits or moves).
+            void TapIn(PopupLoyaltyStateType state, RewardCardController card)
+            {
+                GameSession.Until(() => popup.state.value == state);
+                GameSession.Until(() =>
+                {
+                    if (popup.state.value != state) return true;
+                    card.OnCardClick();
+                    return false;
+                });
+            }
             using (manager.LoyaltyManagerEvents.loyaltyPicked.Listen(r => picked = r))
             using (manager.LoyaltyManagerEvents.rewardFinalized.Listen(() => finalized = true))
             {
-                // PopupLoyalty: the card the player touched, then the exit once the reward is shown.
-                manager.PickLoyalty();
+                // The first tap shuffles the cards, the second picks the card touched, which turns up the server's reward.
+                TapIn(PopupLoyaltyStateType.Opened, cards[0]);
+                GameSession.Until(() => popup.state.value == PopupLoyaltyStateType.WaitingForUserSelection);
+                chosen = cards.First(c => c.LoyaltyRewardWrapper.IsAvailable);
+                TapIn(PopupLoyaltyStateType.WaitingForUserSelection, chosen);
                 GameSession.Until(() => picked != null);
                 Assert.False(picked.IsAvailable);
                 Assert.Equal(available - 1, manager.GetAvailableLoyaltyRewards().Count);
                 Assert.Equal(tryCost.TryNumber + 1, manager.GetCurrentTryCost().TryNumber);
-
-                // The game goes down before the popup's exit: the next login offers the pick as a prepared action, which
-                // CheckPreparedAction hands to the manager before it opens the popup, whose exit finalizes it.
+                GameSession.Until(() => chosen.LoyaltyRewardWrapper.LoyaltyReward == picked);
+                // Copies past what the card's next upgrade needs wait for the player's exchange into coins.
+                var exchange = chosen.GetComponentInChildren<RewardCardExchange>(true);
+                GameSession.Until(() => chosen.IsOpened || exchange.GetComponent<Animator>().GetBool("CanExchange"));
+                if (!chosen.IsOpened)
+                    exchange.OnButtonExchangeClick();
+                // Once the reward is shown, a tap puts it back; then the close button ends the picks.
+                TapIn(PopupLoyaltyStateType.WaitingForResolveCard, cards[0]);
+                GameSession.Until(() => popup.state.value == PopupLoyaltyStateType.Opened);
+                // Were the game to go down before the popup's exit, the next login would offer the pick as a prepared action.
                 var offer = GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn);
                 var action = new PreparedActionLoyalty();
                 Assert.True(action.Init(new JSONObject(offer.Data)));
                 Assert.Equal(new[] { picked.Id }, action.LoyaltyItemIds);
-                manager.SetPreparedLoyaltyItems(action);
-                manager.FinalizeLoyaltyPicking();
+                Economy.Tap(popup.transform.Find("Close").GetComponent<UnityEngine.UI.Button>());
                 GameSession.Until(() => finalized);
             }
+            // The events of the reward's collect clip and of the popup's Close clip, which the stand-in engine does not play.
+            foreach (var (target, clipEvent) in new (object, string)[] { (chosen, "OnCardReachedCollectPosition"), (popup, "OnAnimationCloseFinished") })
+                target.GetType().GetMethod(clipEvent, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, null);
+            Assert.True(popup.IsClosed);
+            // What the popup credited is what the server keeps.
+            var user = GameCore.Instance.UserStorage;
+            var (coins, premium, owned) = (user.Coins, user.Premium, Economy.Owned());
             Assert.Equal("{}", GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn).Data);
+            Assert.Equal((coins, premium), (user.Coins, user.Premium));
+            Assert.Equal(owned, Economy.Owned());
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
@@ -400,21 +463,26 @@ namespace Tests.Game
     [Collection("Game")]
     public class EconomyDailyTaskTests
     {
-        public EconomyDailyTaskTests(GameSession session) { }
+        readonly GameSession _session;
+        public EconomyDailyTaskTests(GameSession session) { _session = session; }
 
         [Fact]
-        public void ADailyTaskIsSwappedCompletedOnItsCounterAndKeptByTheRefresh()
+        public void ADailyTaskIsSwappedAndCollectedThroughItsPopupsAndKeptByTheRefreshAndTheServer()
         {
             var pc = GameCore.Instance.playerController;
             var tasks = pc.dailyTasks;
             Assert.Equal(3, tasks.current.Count);
             Assert.True(pc.player.canSwapTask.value);
-            var first = tasks.First(t => t.task.taskGroup == 0).task;
+            int row = tasks.current.FindIndex(t => t.task.taskGroup == 0);
+            var first = tasks.current[row].task;
             Assert.Equal(DailyTaskState.InProgress, first.state.value);
 
-            pc.SwapTask(first.taskIdx);
+            // DailyTasksMenuButton.OnPressed: a row per task, whose buttons the player taps once the rows have slid in.
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupDailyTasks>();
+            DailyTaskView Row() { EngineLoop.RunFor(0.5f); return popup.taskRect.GetChild(row).GetComponent<DailyTaskView>(); }
+            Economy.Tap(Row().replaceTask);
             GameSession.Until(() => !pc.player.canSwapTask.value);
-            var swapped = tasks.First(t => t.task.taskGroup == 0);
+            var swapped = tasks.current[row];
             Assert.NotSame(first, swapped.task);
             Assert.Equal(CounterType.CardUpgraded, swapped.task.counterId.type);
             Assert.Equal(0, swapped.progress.value);
@@ -427,8 +495,25 @@ namespace Tests.Game
             GameSession.Until(() => swapped.task.state.value == DailyTaskState.Ready);
             Assert.Equal(swapped.goal, swapped.progress.value);
 
-            pc.CompleteTask(swapped.task.taskIdx);
-            GameSession.Until(() => swapped.task.state.value == DailyTaskState.Completed);
+            // The row's finish button; the card won opens its popup, which puts the copies the card's next upgrade needs
+            // into the collection and, on its close, the rest into coins, as the server does at the next login.
+            var reward = swapped.task.GetMeaningfulReward();
+            Assert.Equal(GeneratedModel.RewardType.Card, reward.type);
+            var id = (CardIdEnum)reward.auxId;
+            var won = GameCore.Instance.CardManager.GetUserCardDataById(id);
+            var user = GameCore.Instance.UserStorage;
+            int taken = Math.Max(0, (int)data.GetCardUpgradingData(won.Level, won.CardData.Rarity).CardsCount - won.Quantity);
+            uint gold = (reward.count - (uint)taken) * data.GetCardReturnCostByRarity(won.CardData.Rarity);
+            var expected = (won.Quantity + taken, user.Coins + gold);
+            SystemBootScene.PersistentRefs(); // the card's popup plays the rarity's sound from them
+            Economy.Tap(Row().finishTask);
+            GameSession.Until(() => Economy.Popup<PopupDailyTaskCardReward>() != null);
+            var prize = Economy.Popup<PopupDailyTaskCardReward>();
+            Assert.Equal(("+" + taken, "+" + gold), (prize.cardsCount.text, prize.goldCount.text));
+            prize.Close(); // its close button
+            Assert.Equal(DailyTaskState.Completed, swapped.task.state.value);
+            Assert.Equal(expected, (won.Quantity, user.Coins));
+            popup.Close();
 
             // The refresh that the countdown's end sends from the menu (PlayerController.TryRefresh).
             var kept = tasks.Where(t => t.task.state.value != DailyTaskState.Completed).Select(t => t.task).ToList();
@@ -437,6 +522,8 @@ namespace Tests.Game
             Assert.Equal(3, tasks.current.Count);
             Assert.Equal(DailyTaskState.Completed, tasks.First(t => t.task.taskGroup == 0).task.state.value);
             Assert.All(kept, t => Assert.Contains(t, tasks.Select(w => w.task)));
+            _session.LogIn();
+            Assert.Equal(expected, (GameCore.Instance.CardManager.GetUserCardDataById(id).Quantity, user.Coins));
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

@@ -52,7 +52,10 @@ namespace Tests.Game
             if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
                 new GameObject("PopupsRoot", typeof(RectTransform), typeof(Canvas)) { tag = "PopupsRoot" };
             if (UIConstants.instance == null)
-                new GameObject("UIConstants").AddComponent<UIConstants>().boosterBacks = new BoosterBacks[0];
+            {
+                var constants = new GameObject("UIConstants").AddComponent<UIConstants>(); // the Menu scene's UI constants, blank
+                (constants.boosterBacks, constants.cardTopsByRarity) = (new BoosterBacks[0], new Sprite[4]);
+            }
             LoggedIn = false;
             GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
             if (!EngineLoop.RunUntil(() => LoggedIn, 1200))
