@@ -47,9 +47,24 @@ namespace Tests.Game
             Assert.Equal(30, GameCore.Instance.CardManager.CurrentDeck.GetCardsId(false).Count);
             MessageManager.Instance.SendMessage(MessageTypeEnum.CombatStart, null);
             SwapAndFight();
-            // The Battle scene's main camera, over the middle of the 18 × 32 cells' field (0.55 × 0.44 units a cell).
+            PlayBattleScene();
+        }
+
+        /// <summary>The Battle scene's main camera, over the middle of the 18 × 32 cells' field (0.55 × 0.44 units a cell).</summary>
+        internal static void PlayBattleScene()
+        {
             var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             (camera.orthographic, camera.orthographicSize, camera.transform.position) = (true, 8.8f, new Vector3(4.95f, 7.04f, -10));
+        }
+
+        /// <summary>As the player drags a card: the press, the drag above the hand onto the field and the release, each through the card's own handler.</summary>
+        internal static void Drag(Assets.Scripts.UI_new.InBattle.Cards.CardController card)
+        {
+            card.OnCardClick();
+            var touch = new PointerEventData { pointerId = 0, position = new Vector2(540, 1200) };
+            card.OnDrag(touch);
+            card.OnDrag(touch);
+            card.OnCardReleased();
         }
 
         /// <summary>Both ready (0x4E31) opens the card swap; its OK with no card chosen, then the start. Returns once the fight ticks.</summary>
@@ -85,10 +100,7 @@ namespace Tests.Game
             _session.LogIn();
         }
 
-        /// <summary>
-        /// As the player drags a card: the press on the first affordable troop of the hand, the drag above the hand onto the
-        /// field and the release, each through the card's own handler; returns the server's echo of the drop.
-        /// </summary>
+        /// <summary>The player's drag of the first affordable troop of the hand; returns the server's echo of the drop.</summary>
         static MessageBattleDropCardEvent DropTroop(out ushort arrivalTick)
         {
             MessageBattleDropCardEvent echo = null;
@@ -104,12 +116,8 @@ namespace Tests.Game
                 GameSession.Until(() => Battle.UiRoot.GetPlayerCardControllers().Any(Affordable));
                 var card = Battle.UiRoot.GetPlayerCardControllers().First(Affordable);
                 var (id, oil) = (card.CardData.Id, BattleOiler.Value);
-                card.OnCardClick();
+                Drag(card);
                 Assert.Equal(oil - card.CardData.Cost, BattleOiler.Value);
-                var touch = new PointerEventData { pointerId = 0, position = new Vector2(540, 1200) };
-                card.OnDrag(touch);
-                card.OnDrag(touch);
-                card.OnCardReleased();
                 GameSession.Until(() => echo != null);
                 arrivalTick = tick;
                 Assert.Equal(id, echo.CardId);
@@ -325,7 +333,7 @@ namespace Tests.Game
                 var go = new GameObject("MenuController");
                 go.SetActive(false);
                 MenuController.current = go.AddComponent<MenuController>();
-                new GameObject("PopupsRoot", typeof(RectTransform), typeof(Canvas)) { tag = "PopupsRoot" };
+                GameSession.PlayMenuScene();
             };
             SceneManager.activeSceneChanged += menuScene;
             try

@@ -24,6 +24,7 @@ using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Premium;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.BuyBooster;
 using Assets.Scripts.UI_new.Popups.BuyResources;
+using Assets.Scripts.UI_new.Popups.CardInfo;
 using Assets.Scripts.UI_new.Popups.ExpeditionIsLaunched;
 using Assets.Scripts.UI_new.Popups.Loyalty;
 using Assets.Scripts.UI_new.Popups.Message;
@@ -332,6 +333,13 @@ namespace Tests.Game
             {
                 var core = GameCore.Instance;
                 PopupSingleShop PremiumShop() => UnityEngine.Object.FindObjectsOfType<ProductPremiumController>().SingleOrDefault()?.GetComponentInParent<PopupSingleShop>();
+                // The card info's upgrade button, with the copies there but no coins: the coins' shop.
+                var card = core.CardManager.GetUserCards().First(c => c.Quantity >= core.DataStorage.GetCardUpgradingData(c.Level, c.CardData.Rarity).CardsCount);
+                var info = core.PopupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(card.CardData, true, 0));
+                info.OnButtonUpgradeClick();
+                Economy.Popup<PopupSingleShop>().GetComponentInChildren<ShopModuleCoins>().OnButtonCloseClick();
+                info.ButtonClose();
+                EngineLoop.RunFor(1);
                 // The booster's buy button opens the coins' shop, its pack ready to buy; that pack's buy button, the premium's shop.
                 Economy.OpenBooster(core.PurchasesManager.GetProducts<InternalProductBooster>(PurchaseTypeEnum.Internal, ProductTypeEnum.Booster, ProductTypeEnum.Booster).First()).OnButtonBuy();
                 var pack = Economy.Popup<PopupSingleShop>().GetComponentInChildren<ProductCoinsController>();
@@ -394,7 +402,7 @@ namespace Tests.Game
         public EconomyLoyaltyTests(GameSession session) { _session = session; }
 
         [Fact]
-        public void ALoyaltyPickThroughThePopupIsOfferedAgainUntilItsExitFinalizesIt()
+        public void ALoyaltyPickThroughThePopupIsFinalizedByItsExitAndOneLeftUnfinalizedIsOfferedAgain()
         {
             var manager = GameCore.Instance.LoyaltyManager;
             var tryCost = manager.GetCurrentTryCost();
@@ -402,7 +410,6 @@ namespace Tests.Game
             int available = manager.GetAvailableLoyaltyRewards().Count;
             LoyaltyReward picked = null;
             bool finalized = false;
-            RewardCardController chosen = null;
             // MenuController.CheckLoyalty at the menu start.
             var popup = GameCore.Instance.PopupManager.CreatePopup<PopupLoyalty>();
             var cards = popup.GetComponentsInChildren<RewardCardController>();
@@ -422,40 +429,51 @@ namespace Tests.Game
             {
                 // The first tap shuffles the cards, the second picks the card touched, which turns up the server's reward.
                 TapIn(PopupLoyaltyStateType.Opened, cards[0]);
-                GameSession.Until(() => popup.state.value == PopupLoyaltyStateType.WaitingForUserSelection);
-                chosen = cards.First(c => c.LoyaltyRewardWrapper.IsAvailable);
-                TapIn(PopupLoyaltyStateType.WaitingForUserSelection, chosen);
+                TapIn(PopupLoyaltyStateType.WaitingForUserSelection, cards[2]);
                 GameSession.Until(() => picked != null);
                 Assert.False(picked.IsAvailable);
                 Assert.Equal(available - 1, manager.GetAvailableLoyaltyRewards().Count);
                 Assert.Equal(tryCost.TryNumber + 1, manager.GetCurrentTryCost().TryNumber);
-                GameSession.Until(() => chosen.LoyaltyRewardWrapper.LoyaltyReward == picked);
+                GameSession.Until(() => cards[2].LoyaltyRewardWrapper.LoyaltyReward == picked);
                 // Copies past what the card's next upgrade needs wait for the player's exchange into coins.
-                var exchange = chosen.GetComponentInChildren<RewardCardExchange>(true);
-                GameSession.Until(() => chosen.IsOpened || exchange.GetComponent<Animator>().GetBool("CanExchange"));
-                if (!chosen.IsOpened)
+                var exchange = cards[2].GetComponentInChildren<RewardCardExchange>(true);
+                GameSession.Until(() => cards[2].IsOpened || exchange.GetComponent<Animator>().GetBool("CanExchange"));
+                if (!cards[2].IsOpened)
                     exchange.OnButtonExchangeClick();
                 // Once the reward is shown, a tap puts it back; then the close button ends the picks.
                 TapIn(PopupLoyaltyStateType.WaitingForResolveCard, cards[0]);
                 GameSession.Until(() => popup.state.value == PopupLoyaltyStateType.Opened);
-                // Were the game to go down before the popup's exit, the next login would offer the pick as a prepared action.
-                var offer = GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn);
-                var action = new PreparedActionLoyalty();
-                Assert.True(action.Init(new JSONObject(offer.Data)));
-                Assert.Equal(new[] { picked.Id }, action.LoyaltyItemIds);
                 Economy.Tap(popup.transform.Find("Close").GetComponent<UnityEngine.UI.Button>());
                 GameSession.Until(() => finalized);
             }
             // The events of the reward's collect clip and of the popup's Close clip, which the stand-in engine does not play.
-            foreach (var (target, clipEvent) in new (object, string)[] { (chosen, "OnCardReachedCollectPosition"), (popup, "OnAnimationCloseFinished") })
+            foreach (var (target, clipEvent) in new (object, string)[] { (cards[2], "OnCardReachedCollectPosition"), (popup, "OnAnimationCloseFinished") })
                 target.GetType().GetMethod(clipEvent, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, null);
             Assert.True(popup.IsClosed);
             // What the popup credited is what the server keeps.
             var user = GameCore.Instance.UserStorage;
             var (coins, premium, owned) = (user.Coins, user.Premium, Economy.Owned());
-            Assert.Equal("{}", GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn).Data);
+            _session.LogIn();
             Assert.Equal((coins, premium), (user.Coins, user.Premium));
             Assert.Equal(owned, Economy.Owned());
+
+            // A pick left unfinalized as the game goes down: the next login offers it as a prepared action, which
+            // CheckPreparedAction hands to the manager before it opens the popup, whose exit finalizes it.
+            (picked, finalized) = (null, false);
+            using (manager.LoyaltyManagerEvents.loyaltyPicked.Listen(r => picked = r))
+            using (manager.LoyaltyManagerEvents.rewardFinalized.Listen(() => finalized = true))
+            {
+                manager.PickLoyalty();
+                GameSession.Until(() => picked != null);
+                var offer = GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn);
+                var action = new PreparedActionLoyalty();
+                Assert.True(action.Init(new JSONObject(offer.Data)));
+                Assert.Equal(new[] { picked.Id }, action.LoyaltyItemIds);
+                manager.SetPreparedLoyaltyItems(action);
+                manager.FinalizeLoyaltyPicking();
+                GameSession.Until(() => finalized);
+            }
+            Assert.Equal("{}", GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn).Data);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

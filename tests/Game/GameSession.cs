@@ -46,16 +46,22 @@ namespace Tests.Game
             LogIn();
         }
 
-        /// <summary>Opens the loading popup as MenuController does and steps frames until it reports the init data in.</summary>
-        public void LogIn()
+        /// <summary>The Menu scene's objects that the popups read, blank: PopupsRoot with its canvas and raycaster, and UIConstants.</summary>
+        public static void PlayMenuScene()
         {
             if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
-                new GameObject("PopupsRoot", typeof(RectTransform), typeof(Canvas)) { tag = "PopupsRoot" };
+                new GameObject("PopupsRoot", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycasterExtended)) { tag = "PopupsRoot" };
             if (UIConstants.instance == null)
             {
                 var constants = new GameObject("UIConstants").AddComponent<UIConstants>(); // the Menu scene's UI constants, blank
                 (constants.boosterBacks, constants.cardTopsByRarity) = (new BoosterBacks[0], new Sprite[4]);
             }
+        }
+
+        /// <summary>Opens the loading popup as MenuController does and steps frames until it reports the init data in.</summary>
+        public void LogIn()
+        {
+            PlayMenuScene();
             LoggedIn = false;
             GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
             if (!EngineLoop.RunUntil(() => LoggedIn, 1200))

@@ -102,8 +102,7 @@ namespace Tests.Game
             Core.Options.Server.Sockets = new List<Eppy.Tuple<string, int>> { new Eppy.Tuple<string, int>("127.0.0.1", other.Port) };
             try
             {
-                if (GameObject.FindGameObjectWithTag("PopupsRoot") == null)
-                    new GameObject("PopupsRoot") { tag = "PopupsRoot" }.AddComponent<RectTransform>();
+                GameSession.PlayMenuScene();
                 GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => { }, true));
                 GameSession.Until(() => Shown() != null); // past the popup's jailbreak check (job 43), the server's answer
                 // The popup waits 5 s for its connection, then drops it: that must not hit the next login.

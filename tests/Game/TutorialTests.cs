@@ -28,7 +28,7 @@ namespace Tests.Game
             Assert.Equal((0, TutorStep.Phases.Start), (Tutor.activeStepNumber, Tutor.activeStepPhase));
             // The Menu scene's part: MenuController opens the loading popup, which logs in.
             EngineLoop.RealTime = true;
-            new GameObject("PopupsRoot") { tag = "PopupsRoot" }.AddComponent<RectTransform>();
+            GameSession.PlayMenuScene();
             bool loggedIn = false;
             GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => loggedIn = true, true));
             GameSession.Until(() => loggedIn, 20);
@@ -42,9 +42,9 @@ namespace Tests.Game
             Assert.True(TutorCombatTrainer.IsTrainingBattleRunning);
             var hand = Battle.UiRoot.GetPlayerCardControllers();
             Assert.Equal(new[] { 1, 2, 3, 5, 9 }, hand.Select(c => (int)c.CardData.Id));
-            // As the card drag does: the press, then the drop on release, which the trainer answers in place of the server.
-            hand[0].OnCardClick();
-            hand[0].DropId = BattleDropManager.SendCardDropToServer(hand[0].CardData, 9, 10, hand[0].PreviewObjects);
+            // The player's drag of a card, which the trainer answers in place of the server.
+            BattleJobsTests.PlayBattleScene();
+            BattleJobsTests.Drag(hand[0]);
             GameSession.Until(() => Tutor.activeStepNumber == 2);
             // The trainer's oil: 5 at the start, 10 more at tick 30, up to its cap of 10, which fills the oil bar.
             GameSession.Until(() => Battle.CurrentTick > 75);
