@@ -22,28 +22,38 @@ namespace Tests.Game
         public const string OverrideFile = "33387a65-af52-4a56-8fe5-3d91c4706fe8.txt";
         public readonly GameServer Server;
         public readonly string DataPath;
-        public bool LoggedIn;
 
         public GameSession() : this(null) { }
 
         /// <summary>The same, the stand-in server seeded from the file given (its shipped seed when null).</summary>
         internal GameSession(string seedPath)
         {
-            EngineLoop.Reset();
-            // Live sockets: each frame lasts its simulated time on the wall clock too.
-            EngineLoop.RealTime = true;
-            DataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(DataPath);
-            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, DataPath);
+            DataPath = NewDataPath();
             Server = new GameServer(0, seedPath).Start();
-            File.WriteAllText(Path.Combine(DataPath, OverrideFile), "127.0.0.1:" + Server.Port + "\n");
-
-            // A returning player: the tutorial is behind them, saved as the Tutor saves it.
-            Assets.Scripts.Tutor.Tutor.SaveLastCompletedStepNumber(Assets.Scripts.Tutor.Tutor.const_TutorialCompleted);
-            new GameObject("Bootstrapper").AddComponent<Bootstrapper>();
-            if (!EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 600))
-                throw new InvalidOperationException("the boot did not reach the Menu scene");
+            Boot(DataPath, "127.0.0.1:" + Server.Port, returningPlayer: true);
             LogIn();
+        }
+
+        /// <summary>
+        /// The program's start up to the Menu scene in the data folder given, with the override file's line when one is given;
+        /// a returning player has the tutorial behind them, saved as the Tutor saves it.
+        /// </summary>
+        public static void Boot(string dataPath, string overrideLine = null, bool returningPlayer = false)
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, dataPath);
+            if (overrideLine != null) File.WriteAllText(Path.Combine(dataPath, OverrideFile), overrideLine + "\n");
+            if (returningPlayer) Assets.Scripts.Tutor.Tutor.SaveLastCompletedStepNumber(Assets.Scripts.Tutor.Tutor.const_TutorialCompleted);
+            new GameObject("Bootstrapper").AddComponent<Bootstrapper>();
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 600), "the boot did not reach the Menu scene");
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        public static string NewDataPath()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
         }
 
         /// <summary>The Menu scene's objects that the popups read, blank: PopupsRoot with its canvas and raycaster, and UIConstants.</summary>
@@ -59,13 +69,19 @@ namespace Tests.Game
         }
 
         /// <summary>Opens the loading popup as MenuController does and steps frames until it reports the init data in.</summary>
-        public void LogIn()
+        public void LogIn() => LogInFromTheMenu();
+
+        /// <summary>
+        /// The login as the Menu scene starts it: the loading popup over the scene's objects, then frames until it reports the
+        /// init data in. Live sockets: from here each frame lasts its simulated time on the wall clock too.
+        /// </summary>
+        public static void LogInFromTheMenu()
         {
+            EngineLoop.RealTime = true;
             PlayMenuScene();
-            LoggedIn = false;
-            GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => LoggedIn = true, true));
-            if (!EngineLoop.RunUntil(() => LoggedIn, 1200))
-                throw new InvalidOperationException("the login did not complete");
+            bool loggedIn = false;
+            GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => loggedIn = true, true));
+            Until(() => loggedIn, 20);
         }
 
         /// <summary>Steps frames until the condition holds; fails the test after the given simulated seconds.</summary>

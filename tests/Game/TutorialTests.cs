@@ -8,7 +8,6 @@ using Assets.Scripts.Tutor;
 using Assets.Scripts.Tutor.Addons;
 using Assets.Scripts.UI_new.InBattle;
 using Assets.Scripts.UI_new.InBattle.BattleEnd;
-using Assets.Scripts.UI_new.Popups.Loading;
 using StandInServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -23,15 +22,11 @@ namespace Tests.Game
 
         public static string FirstStartPlaysTheTutorial(string dataPath, string overrideLine)
         {
-            StartTests.Boot(dataPath, overrideLine);
+            GameSession.Boot(dataPath, overrideLine);
             Assert.True(Tutor.isTutorActive);
             Assert.Equal((0, TutorStep.Phases.Start), (Tutor.activeStepNumber, Tutor.activeStepPhase));
             // The Menu scene's part: MenuController opens the loading popup, which logs in.
-            EngineLoop.RealTime = true;
-            GameSession.PlayMenuScene();
-            bool loggedIn = false;
-            GameCore.Instance.PopupManager.CreatePopup<PopupLoading>(new PopupLoadingInitArgs(() => loggedIn = true, true));
-            GameSession.Until(() => loggedIn, 20);
+            GameSession.LogInFromTheMenu();
             // MenuBattle.OnButtonBattleClick, training branch
             Assert.True(TutorCombatTrainer.CanStartTrainingBattle);
             Tutor.instance.SendTutorCustomMessage("menu_battle_buttonBattle_clicked");
@@ -76,14 +71,14 @@ namespace Tests.Game
 
         public static string SecondStartSkipsIt(string dataPath)
         {
-            StartTests.Boot(dataPath);
+            GameSession.Boot(dataPath);
             return Tutor.GetLastCompletedStepNumber() + " " + Tutor.isTutorActive + " " + (Tutor.instance != null);
         }
 
         [Fact]
         public void TutorialRunsItsTrainingBattleOfflineAtTheFirstStartOnly()
         {
-            var dataPath = StartTests.NewDataPath();
+            var dataPath = GameSession.NewDataPath();
             using (var server = new GameServer(0).Start())
                 FreshStart.Run<TutorialTests>(nameof(FirstStartPlaysTheTutorial), dataPath, "127.0.0.1:" + server.Port);
             Assert.Equal("-2 False False", FreshStart.Run<TutorialTests>(nameof(SecondStartSkipsIt), dataPath));
