@@ -383,6 +383,24 @@ namespace Tests.Game
             ratings.Close();
         }
 
+        /// <summary>The player's own profile when the active deck was cleared and one card picked into it.</summary>
+        [Fact]
+        public void OnesOwnProfileListsAPartlyFilledActiveDecksCardOnce()
+        {
+            var cards = GameCore.Instance.CardManager;
+            byte old = cards.CurrentDeck.Id;
+            GameSession.Reply<MessageBackendSetActiveDeck>(ReceivedMessageTypeEnum.ActiveDeckChanged, () => cards.SetActiveDeck(2));
+            var picked = cards.CurrentDeck.ActiveCards.First();
+            Assert.Equal(0, MenuUi.DeckEdit(cards.ClearCurrentDeck).Result);
+            Assert.Equal(0, MenuUi.DeckEdit(() => cards.AddCardInCurrentDeck(picked)).Result);
+
+            GameCore.Instance.PopupManager.CreatePopup<PopupPlayerProfile>(new PopupPlayerProfileInitArgs());
+            var mine = Economy.Popup<PopupPlayerProfile>();
+            Assert.Single(mine.GetComponentsInChildren<InfoCardPlayerProfile>());
+            mine.Close();
+            GameSession.Reply<MessageBackendSetActiveDeck>(ReceivedMessageTypeEnum.ActiveDeckChanged, () => cards.SetActiveDeck(old));
+        }
+
         /// <summary>A league's info as the battle menu's league list opens it: its rank, island, bonuses and cards, and a card's info.</summary>
         [Fact]
         public void TheLeagueInfoShowsTheLeaguesRankIslandBonusesAndCards()

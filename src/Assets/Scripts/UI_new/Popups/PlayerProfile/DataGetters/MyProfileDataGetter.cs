@@ -32,7 +32,7 @@ namespace Assets.Scripts.UI_new.Popups.PlayerProfile.DataGetters
             playerProfile.CurrentIslandId = (uint)GameCore.Instance.IslandManager.CurrentIsland.Id;
             playerProfile.IslandsAvailable = (uint)userStorage.AvailableIslands.Count;
 
-            List<CardData> cardDeck = GameCore.Instance.CardManager.CurrentDeck.Cards;
+            List<CardData> cardDeck = GameCore.Instance.CardManager.CurrentDeck.ActiveCards;
             UserCard userCard = null;
             playerProfile.ProfileCardDataSet = new List<Network.Messages.ProfileCardData>(64);
             bool find = false;
