@@ -394,8 +394,7 @@ namespace Tests.Game
             Assert.Equal(0, MenuUi.DeckEdit(cards.ClearCurrentDeck).Result);
             Assert.Equal(0, MenuUi.DeckEdit(() => cards.AddCardInCurrentDeck(picked)).Result);
 
-            GameCore.Instance.PopupManager.CreatePopup<PopupPlayerProfile>(new PopupPlayerProfileInitArgs());
-            var mine = Economy.Popup<PopupPlayerProfile>();
+            var mine = GameCore.Instance.PopupManager.CreatePopup<PopupPlayerProfile>(new PopupPlayerProfileInitArgs());
             Assert.Single(mine.GetComponentsInChildren<InfoCardPlayerProfile>());
             mine.Close();
             GameSession.Reply<MessageBackendSetActiveDeck>(ReceivedMessageTypeEnum.ActiveDeckChanged, () => cards.SetActiveDeck(old));
