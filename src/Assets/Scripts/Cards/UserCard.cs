@@ -53,9 +53,9 @@ namespace Assets.Scripts.Cards
             Assets.Scripts.System.Data.CardUpgradingData cardUpgradingData =
                 GameCore.Instance.DataStorage.GetCardUpgradingData(Level, CardData.Rarity);
 
-            // Requires an exact match, so a count above the requirement does not count as
-            // upgradable here, unlike HaveEnoughCardsForUpgrade.
-            bool curState = cardUpgradingData != null && Quantity == cardUpgradingData.CardsCount;
+            // Any count at or above the requirement counts as upgradable here, as in
+            // HaveEnoughCardsForUpgrade.
+            bool curState = cardUpgradingData != null && Quantity >= cardUpgradingData.CardsCount;
             if (curState == isInUpgradableState)
                 return;
 
