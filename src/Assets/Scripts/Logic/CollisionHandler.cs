@@ -83,12 +83,12 @@ namespace Assets.Scripts.Logic
         {
             // Snapshots are taken for every cell before any pair is collided, so objects that Move
             // and change cell during this tick are still paired by the lists they had at the
-            // start. The loops stop one short of the last row and column, so the i + 1 and j + 1
-            // neighbour lookups never leave the array; objects in the last row or column of cells
-            // are not collided in this pass.
-            for (int i = 0, y = _width - 1; i < y; i++)
+            // start. The pairing loop stops one short of the last row and column, so the i + 1 and
+            // j + 1 neighbour lookups never leave the array; cells in the last row or column are
+            // reached only as neighbours in this pass.
+            for (int i = 0, y = _width; i < y; i++)
             {
-                for (int j = 0, x = _height - 1; j < x; j++)
+                for (int j = 0, x = _height; j < x; j++)
                 {
                     var cell = _cells[i, j];
                     cell.MakeObjectListSnapshot();
@@ -507,7 +507,7 @@ namespace Assets.Scripts.Logic
 
             // Get the size of the area where we're searching enemy
 
-            var cellsToCheckSize = (obj.GetSightRange() + obj.GetRadius()).Floor()/2;
+            var cellsToCheckSize = (obj.GetSightRange() + obj.GetRadius()).Floor()/2 + 1;
 
             // Define borders
 
@@ -592,7 +592,7 @@ namespace Assets.Scripts.Logic
             var cell = GetCellByObjectPos(center);
 
             // How many cells should we check
-            int cellsToCheckSize = (range >> 1).Ceil();
+            int cellsToCheckSize = (range >> 1).Ceil() + 1;
 
             // Define borders
             var minX = Math.Max(0, cell.X - cellsToCheckSize);
@@ -725,14 +725,13 @@ namespace Assets.Scripts.Logic
 
             // For each edge, u becomes the squared projection length over the squared edge length.
             // The check then requires that the projection falls inside the edge and that the
-            // squared distance to the line is at most the radius squared, with both sides
-            // multiplied by la so no division is needed.
+            // squared distance to the line is at most the radius squared.
             u = FixedPointVector2.Dot(va, sup);
             if (u > FixedPoint.Zero)
             {
                 var la = sup.GetLengthSquared();
                 u = (u*u)/la;
-                if ((u < la) && (rva*la <= u*u))
+                if ((u < la) && (rva <= u))
                     return true;
             }
 
@@ -741,7 +740,7 @@ namespace Assets.Scripts.Logic
             {
                 var lb = svb.GetLengthSquared();
                 u = (u*u)/lb;
-                if ((u < lb) && (rvb*lb <= u*u))
+                if ((u < lb) && (rvb <= u))
                     return true;
             }
 
@@ -750,7 +749,7 @@ namespace Assets.Scripts.Logic
             {
                 var lc = sca.GetLengthSquared();
                 u = (u*u)/lc;
-                if ((u < lc) && (rvc*lc <= u*u))
+                if ((u < lc) && (rvc <= u))
                     return true;
             }
 
@@ -939,13 +938,15 @@ namespace Assets.Scripts.Logic
 
                 // When the centre is inside the tile, the character is pushed straight out from
                 // the tile centre until radius plus half a tile separates them. If it sits exactly
-                // on the centre, length is zero.
+                // on the centre, it is pushed along the Y axis instead.
                 if (character.GetPosition().X.ToInt() == mapCell.X &&
                     character.GetPosition().Y.ToInt() == mapCell.Y)
                 {
                     var length = xy.GetLength();
 
-                    result = (xy/length)*(HalfRect + character.GetRadius() - length);
+                    result = length == FixedPoint.Zero
+                        ? new FixedPointVector2(FixedPoint.Zero, HalfRect + character.GetRadius())
+                        : (xy/length)*(HalfRect + character.GetRadius() - length);
                 }
                 else if (xyAbs.X <= character.GetRadius() && xyAbs.Y <= character.GetRadius() &&
                          xyAbs.X >= -character.GetRadius() && xyAbs.Y >= -character.GetRadius())
