@@ -204,16 +204,17 @@ namespace Assets.Scripts.Logic.Component
             while (num != 0)
             {
                 logicBuffType = (LogicBuffType) (num & -num);
-                // Inverse flags store 1/modifier, so 0.5 becomes 2. The inverted value stays in
-                // modifier for the bits after it, and a zero modifier divides by zero.
+                // Inverse flags store 1/modifier, so 0.5 becomes 2. The inverted value applies
+                // only to that bit, and a zero modifier divides by zero.
+                var slotModifier = modifier;
                 if ((logicBuffType & LogicBuffType.InverseValueBuffMask) != 0)
                 {
-                    modifier = FixedPoint.One / modifier;
+                    slotModifier = FixedPoint.One / modifier;
                 }
 
                 // Reapplying a buff replaces its modifier and restarts its count rather than
                 // stacking.
-                _buffs[logicBuffType].Setup(modifier, interval);
+                _buffs[logicBuffType].Setup(slotModifier, interval);
                 num ^= (int) logicBuffType;
             }
         }
