@@ -315,8 +315,8 @@ namespace Assets.Scripts.Logic.Component
             }
 
             var position = target.GetPosition();
-            // Despite the name, true here means the target is still within 0.75 of the end point.
-            return FixedPointVector2.FastInRangeCheck(currentDestination, position,
+            // True here means the target is no longer within 0.75 of the end point.
+            return !FixedPointVector2.FastInRangeCheck(currentDestination, position,
                 targetAllowedShiftBeforeRecalculate);
         }
 
