@@ -53,8 +53,8 @@ namespace Assets.Scripts.Logic.Data
         }
 
         /// <summary>
-        /// Copy constructor. ShieldRestoreValue and ShieldRestoreInterval are not copied, so they
-        /// keep their default values.
+        /// Copy constructor. All stats, including ShieldRestoreValue and ShieldRestoreInterval, are
+        /// copied.
         /// </summary>
         public LogicCharacterData(LogicCharacterData data) : base(data)
         {
@@ -74,6 +74,8 @@ namespace Assets.Scripts.Logic.Data
             BulletSplashReduce = data.BulletSplashReduce;
             Health = data.Health;
             Shield = data.Shield;
+            ShieldRestoreInterval = data.ShieldRestoreInterval;
+            ShieldRestoreValue = data.ShieldRestoreValue;
             Speed = data.Speed;
             JumpHeight = data.JumpHeight;
             MoveType = data.MoveType;
