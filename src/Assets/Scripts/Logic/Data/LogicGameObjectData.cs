@@ -227,6 +227,7 @@ namespace Assets.Scripts.Logic.Data
             SightRange = data.SightRange;
             AuxDamagePercentage = data.AuxDamagePercentage;
             AuxDamage = data.AuxDamage;
+            CustomAoeDamage = data.CustomAoeDamage;
             CanImpactBuildings = data.CanImpactBuildings;
             CanImpactTroops = data.CanImpactTroops;
             DamageType = data.DamageType;
