@@ -73,7 +73,7 @@ namespace Assets.Scripts.Logic
             Ahead = FixedPointVector2.Zero;
             Ahead2 = FixedPointVector2.Zero;
             _target = null;
-            _targetNumber = 0;
+            _targetNumber = UInt16.MaxValue;
             _isMainBuilding = false;
         }
 
