@@ -265,7 +265,7 @@ namespace Assets.Scripts.Logic
                 character.BuffComponent.ApplyBuff(_buffType & buffMask, _buffModifier, _buffInterval);
             }
 
-            if (_damage != 0)
+            if ((_damage > 0 && buffMask == LogicBuffType.EnemyDebuffMask) || (_damage < 0 && buffMask == LogicBuffType.PlayerBuffMask))
             {
                 // Calculate AoeImpact damage depending of distance to impact
 
