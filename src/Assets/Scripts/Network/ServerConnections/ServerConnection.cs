@@ -120,6 +120,7 @@ namespace Assets.Scripts.Network.ServerConnections
             try
             {
                 _tcpClient = new TcpClient();
+                _pendingHeader.Clear();
                 // A synchronous connect blocks the calling frame. If it fails, it is logged and no
                 // listeners are attached.
                 _tcpClient.Connect(Address, Port);
@@ -279,8 +280,8 @@ namespace Assets.Scripts.Network.ServerConnections
             List<byte> headerBuffer;
 
             // The loop gives up after 100 passes without a full header. Bytes already read are
-            // then dropped, which can desynchronize the stream.
-            for (headerBuffer = new List<byte>(); headerBuffer.Count < HeaderLength && attempts < DataCheckAttemptsLimit; attempts++)
+            // then kept for the next poll.
+            for (headerBuffer = _pendingHeader; headerBuffer.Count < HeaderLength && attempts < DataCheckAttemptsLimit; attempts++)
             {
                 while (stream.DataAvailable)
                 {
@@ -305,8 +306,10 @@ namespace Assets.Scripts.Network.ServerConnections
                     var length = DataParser.ParseUInt16(ref queue);
 
                     var header = new Header(signature, (OpcodeTypeEnum)opcode, length);
-                    // Once ReadData returns, the header buffer is full, so the loop ends.
+                    headerBuffer.Clear();
+                    // Once ReadData returns, the loop ends.
                     ReadData(stream, header);
+                    return;
                 }
                 else
                 {
@@ -319,8 +322,8 @@ namespace Assets.Scripts.Network.ServerConnections
         {
             IsBusy = true;
             var buffer = new List<byte>();
-            // This blocks until the whole payload has arrived, and ReadByte waits for data. A
-            // length of 0 skips the loop.
+            // This blocks until the whole payload has arrived or the stream ends, and ReadByte
+            // waits for data. A length of 0 skips the loop.
             while (buffer.Count < header.Length)
             {
                 if (buffer.Count == header.Length)
@@ -332,6 +335,10 @@ namespace Assets.Scripts.Network.ServerConnections
                 if (nextByte > -1)
                 {
                     buffer.Add((byte)nextByte);
+                }
+                else
+                {
+                    break;
                 }
             }
 
@@ -373,6 +380,7 @@ namespace Assets.Scripts.Network.ServerConnections
         private IDisposable closeEventStreamConnection;
         private IDisposable _pingPongEventStreamConnection;
         private TcpClient _tcpClient;
+        private readonly List<byte> _pendingHeader = new List<byte>();
 
         public abstract void Handshake(Message message);
     }
