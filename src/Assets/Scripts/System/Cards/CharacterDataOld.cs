@@ -63,10 +63,9 @@ namespace Assets.Scripts.System.Cards
         /// </summary>
         public CharacterDataOld Copy()
         {
-            // CardLevel and DeploySize are not assigned below, so the copy keeps their default
-            // values.
             var result = new CharacterDataOld();
             result.CardId = CardId;
+            result.CardLevel = CardLevel;
             result.AttackEnabled = AttackEnabled;
             result.AimingTime = AimingTime;
             result.AttackPeriod = FixedPoint.FromRaw(AttackPeriod.Raw);
@@ -89,6 +88,7 @@ namespace Assets.Scripts.System.Cards
             result.LogicSpeed = FixedPoint.FromRaw(LogicSpeed.Raw);
             result.Weight = FixedPoint.FromRaw(Weight.Raw);
             result.SightRange = FixedPoint.FromRaw(SightRange.Raw);
+            result.DeploySize = DeploySize;
             result.DeployTime = DeployTime;
             result.DieCost = DieCost;
             result.SpecialValue1 = SpecialValue1;
