@@ -265,7 +265,7 @@ namespace Assets.Scripts.System.Expeditions
 
 			// Only multi-expedition lines count launches. An unknown line, or a line not yet
 			// launched this period, falls through to the full maximum.
-			if(_expeditionLaunchesPerPeriod.ContainsKey(lineId) && line.MultiExpedition)
+			if(_expeditionLaunchesPerPeriod != null && _expeditionLaunchesPerPeriod.ContainsKey(lineId) && line.MultiExpedition)
 			{
 				// If more launches are counted than allowed, this returns 0 instead of letting the
 				// uint subtraction wrap around.
@@ -396,7 +396,7 @@ namespace Assets.Scripts.System.Expeditions
 
 		private void TickExpeditionTimer(int seconds)
 		{
-			foreach (ActiveExpeditionData activeExpeditionData in _activeExpeditionDataSet)
+			foreach (ActiveExpeditionData activeExpeditionData in _activeExpeditionDataSet.ToArray())
 			{
 				UpdateCompleteTimeOfExpedition(activeExpeditionData);
 			}
@@ -418,11 +418,13 @@ namespace Assets.Scripts.System.Expeditions
 				OnChanged(eventArgs);
 
 				// Finishing happens once, on the first tick where the remaining time is 0. The
-				// flag is set on the loop copy, and the copy is stored in activeExpeditionData for
-				// UpdateFinishedState.
+				// flag is set on the loop copy and written back into the set, and the copy is stored in
+				// activeExpeditionData for UpdateFinishedState.
 				if (eventArgs.TotalSecondsLeft == 0)
 				{
 					activeExpeditionData.Finished = true;
+					int index = _activeExpeditionDataSet.FindIndex(x => x.InternalId == activeExpeditionData.InternalId);
+					if (index != -1) _activeExpeditionDataSet[index] = activeExpeditionData;
 					ExpeditionManagerEventArgs exArgs = new ExpeditionManagerEventArgs();
 					exArgs.EventType = ExpeditionManagerEventType.ActiveExpeditionFinished;
 					exArgs.ActiveProcessData = activeExpeditionData;
@@ -635,6 +637,7 @@ namespace Assets.Scripts.System.Expeditions
 				// The entry is removed by LineId, so if two entries share a line, the first one
 				// goes.
 				RemoveActiveExpeditionFromDataSet(activeExpeditionData.LineId);
+				activeExpeditionData = default(ActiveExpeditionData);
 			}
 
 			UpdateFinishedState();
