@@ -92,7 +92,7 @@ namespace Assets.Scripts.System.Islands
 
 		/// <summary>
 		/// Unlike the overload above, this leaves a null slot and keeps later indexes stable;
-		/// lookups that read Id will then hit that null.
+		/// lookups and sorting skip that null slot.
 		/// </summary>
 		public void RemoveIsland(byte index)
 		{
@@ -109,7 +109,7 @@ namespace Assets.Scripts.System.Islands
 		{
 			for (byte i = 0; i < _islands.Count; i++)
 			{
-				if (_islands[i].Id == id)
+				if (_islands[i] != null && _islands[i].Id == id)
 				{
 					return _islands[i];
 				}
@@ -122,7 +122,7 @@ namespace Assets.Scripts.System.Islands
 		{
 			for (int i = 0; i < _islands.Count; i++)
 			{
-				if (_islands[i].Id == id)
+				if (_islands[i] != null && _islands[i].Id == id)
 				{
 					return _islands[i].Name;
 				}
@@ -214,7 +214,7 @@ namespace Assets.Scripts.System.Islands
 		/// </summary>
 		public IslandIdEnum[] GetIslandsOrderedByAvailabilityInLeagues()
 		{
-			List<IIslandData> sortedIslandByLeagues = new List<IIslandData>(_islands);
+			List<IIslandData> sortedIslandByLeagues = new List<IIslandData>(_islands.Where(x => x != null));
 			sortedIslandByLeagues.Sort(delegate(IIslandData x, IIslandData y)
 			{
 				int result = x.MinimumLeague.CompareTo(y.MinimumLeague);
@@ -233,7 +233,7 @@ namespace Assets.Scripts.System.Islands
 		/// </summary>
 		public List<IIslandData> GetIslandsByMinimumLeague(byte league)
 		{
-			return _islands.FindAll(x => x.Id != IslandIdEnum.Arctic_01 ? x.MinimumLeague == league : league == 2);
+			return _islands.FindAll(x => x != null && (x.Id != IslandIdEnum.Arctic_01 ? x.MinimumLeague == league : league == 2));
 		}
 	}
 
