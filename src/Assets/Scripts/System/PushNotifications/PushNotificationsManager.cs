@@ -145,7 +145,7 @@ namespace Assets.Scripts.System.PushNotifications
 		{
 			switch (e.EventType)
 			{
-				case PushNotificationsControllerEventTypeEnum.PushNotificationsControllerChangedTokenEvent:
+				case PushNotificationsControllerEventTypeEnum.TokenReceived:
 					Network.MessageManager.Instance.SendMessage(Shared.MessageTypeEnum.UpdatePushNotificationToken, new Network.Data.SendingMessageData(GameCore.Instance.PlatformIndex, _pushNotificationsController.Token));
 					break;
 			}

@@ -5,7 +5,6 @@ namespace Assets.Scripts.System.PushNotifications.PlatformImplementations
         /// <summary>
         /// TokenReceived is the only event kind.
         /// </summary>
-        TokenReceived,
-        PushNotificationsControllerChangedTokenEvent = TokenReceived
+        TokenReceived
     }
 }
