@@ -395,7 +395,8 @@ namespace Assets.Scripts.Tutor.Addons
                 if (Instance == null || !Tutor.isTutorActive)
                     return false;
 
-                Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
+                if (!Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber))
+                    return false;
                 return _instance._currentCombatSettings.ResourcesManagerData.ResourcesStartTick == 0;
             }
         }
@@ -415,7 +416,8 @@ namespace Assets.Scripts.Tutor.Addons
         /// </summary>
         public static BattleManagerInitData GetBattleManagerInitData()
         {
-            Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
+            if (Instance != null)
+                Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
             
             if (!IsActive || _instance._currentCombatSettings == null)
                 return null;
@@ -427,7 +429,8 @@ namespace Assets.Scripts.Tutor.Addons
 
         public static BattleManagerPrepareData GetBattleManagerWavesPrepareData()
         {
-            Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
+            if (Instance != null)
+                Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
             
             if (!IsActive || _instance._currentCombatSettings == null)
                 return null;
@@ -437,7 +440,8 @@ namespace Assets.Scripts.Tutor.Addons
 
         public static ResourcesManagerData GetResourcesManagerData()
         {
-            Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
+            if (Instance != null)
+                Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
             
             if (!IsActive || _instance._currentCombatSettings == null)
                 return null;
@@ -447,7 +451,8 @@ namespace Assets.Scripts.Tutor.Addons
         
         public static PopupWinData GetPopupWinData()
         {
-            Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
+            if (Instance != null)
+                Instance.GetCurrentTrainingCombatSettings(Tutor.activeStepNumber);
             
             if (!IsActive || _instance._currentCombatSettings == null)
                 return null;
@@ -542,7 +547,7 @@ namespace Assets.Scripts.Tutor.Addons
 
         public static int EmenyCardsCountTotal()
         {
-            if (!IsActive && !IsThisTrainingBattle)
+            if (!IsActive || !IsThisTrainingBattle)
                 return 0;
 
             return Instance._currentCombatSettings.EnemyDropData.Length;
