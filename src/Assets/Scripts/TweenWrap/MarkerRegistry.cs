@@ -92,8 +92,8 @@ namespace Assets.Scripts.TweenWrap
         private static void Internal_RemoveMarker(Marker marker)
         {
             if (marker == null) return;
-            if (marker.RegName != null) _markersByName.Remove(marker.RegName);
-            _markersById.Remove(marker.RegId);
+            if (marker.RegName != null && _markersByName.TryGetValue(marker.RegName, out var byName) && byName == marker) _markersByName.Remove(marker.RegName);
+            if (_markersById.TryGetValue(marker.RegId, out var byId) && byId == marker) _markersById.Remove(marker.RegId);
         }
 
 
