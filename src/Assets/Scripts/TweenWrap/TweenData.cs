@@ -598,7 +598,7 @@ namespace Assets.Scripts.TweenWrap
 				durTotal = ( Duration > 0 )? Duration : w.DefaultDuration;
 
 				// Only in this case 'loops' has effect
-				durTotal = ( delay + durTotal * loops ) * w.TimeScale;
+				durTotal = ( delay + durTotal * loops ) / w.TimeScale;
 			}
 
 			return durTotal;
