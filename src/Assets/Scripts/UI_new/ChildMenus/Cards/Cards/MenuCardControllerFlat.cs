@@ -297,7 +297,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards {
         public MenuCardController superviser;
 
         public void PlayDeselectAnimation() {
-            _animator.SetBool("Activated", true);
+            _animator.SetBool("Activated", false);
         }
     }
 }
