@@ -124,7 +124,10 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
                 for (int index = 0; index < _pool.Count; index++)
                 {
                     MenuCardControllerFlat menuCardControllerFlat = _pool[index];
-                    UnityEngine.Object.DestroyImmediate((UnityEngine.Object)menuCardControllerFlat.gameObject);
+                    if ((UnityEngine.Object)menuCardControllerFlat != (UnityEngine.Object)null)
+                    {
+                        UnityEngine.Object.DestroyImmediate((UnityEngine.Object)menuCardControllerFlat.gameObject);
+                    }
                 }
 
                 _pool.Clear();
@@ -138,7 +141,10 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
                 for (int i = 0; i < _pool.Count; i++)
                 {
                     MenuCardControllerFlat menuCardControllerFlat = _pool[i];
-                    menuCardControllerFlat.Deactivate();
+                    if ((UnityEngine.Object)menuCardControllerFlat != (UnityEngine.Object)null)
+                    {
+                        menuCardControllerFlat.Deactivate();
+                    }
                 }
             }
         }
