@@ -350,7 +350,8 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.Expedition
             {
                 if (_expeditionRewardData.MultiExpedition)
                 {
-                    if (_manager.GetExpeditionLaunchesLeft(_expeditionRewardData.LineId, GameCore.Instance.UserStorage.League) == 0)
+                    if (_manager.GetExpeditionLaunchesLeft(_expeditionRewardData.LineId, GameCore.Instance.UserStorage.League) == 0
+                        && !_manager.GetActiveExpeditionData(_expeditionRewardData.LineId).Launched)
                     {
                         _textTime.text = e.PeriodTimeLeftString;
                     }
