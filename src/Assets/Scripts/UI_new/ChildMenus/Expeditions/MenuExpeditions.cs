@@ -254,10 +254,12 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions
                 _animator.SetBool(AnimatorKeyTakeCardsOpened, false);
                 _expeditionSelected = false;
                 
+                _state = StateEnum.ShowsExpeditions;
+                
                 ParentScrollToChild.EnableDrag();
                 SoundManager.PlaySound(SoundTypes.UI, _audioClipSwipeUp);
+                _panelTakeCards.SetActiveSafe(false);
             }
-            _panelTakeCards.SetActiveSafe(false);
         }
 
         private void OnPanelTakeCardsStarted()
