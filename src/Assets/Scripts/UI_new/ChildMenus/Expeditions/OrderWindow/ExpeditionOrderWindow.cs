@@ -494,7 +494,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.OrderWindow
             // Если экспедиции ещё не запущенна для UI данных, то не трогаем её окно.
             // Таймер для всех экспедиций обновляется меджером, значит нужно проверить,
             // относится ли ивент к нам.
-            if (!_activeExpeditionData.Launched)
+            if (!_activeExpeditionData.Launched || e.ActiveProcessData.LineId != _expeditionRewardData.LineId)
             {
                 return;
             }
@@ -511,7 +511,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.OrderWindow
         private void OnExpeditionStarted(ExpeditionManagerEventArgs e)
         {
             // Если запуск произошёл не с этим окном - игнорируем
-            if (!e.ActiveProcessData.Launched)
+            if (!e.ActiveProcessData.Launched || _expeditionRewardData == null || e.ActiveProcessData.LineId != _expeditionRewardData.LineId)
             {
                 return;
             }
