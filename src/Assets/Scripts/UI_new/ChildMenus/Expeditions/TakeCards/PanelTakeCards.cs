@@ -198,6 +198,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.TakeCards
             _canSelectCards = false;
             _cardTakeRunning = false;
             _allCardsWerePicked = false;
+            _finalizationStarted = false;
             _currentRewardCard = null;
 
             // anim
@@ -298,6 +299,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.TakeCards
             {
                 if (_finalizationStarted == false)
                 {
+                    _finalizationStarted = true;
                     GameCore.Instance.ExpeditionManager.FinishPickExpeditionReward(_activeExpeditionData);
                 }
                 else
