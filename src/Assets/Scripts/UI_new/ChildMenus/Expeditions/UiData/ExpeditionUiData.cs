@@ -55,12 +55,13 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.UiData
             // The upper bound is exclusive, so the index is always a valid array position.
             int index = UnityEngine.Random.Range(0, _tvMessageKeys.Length);
 
-            // A draw that hits the last index is thrown away and drawn again by recursion.
-            if (index == _lastKeyIndex)
+            // Unless the last key is allowed, a draw that hits the last index is thrown away and drawn again by recursion.
+            if (!canGetLastKey && index == _lastKeyIndex)
             {
                 return GetRandomMessageKey(canGetLastKey);
             }
 
+            _lastKeyIndex = index;
             return _tvMessageKeys[index];
         }
     }
