@@ -35,8 +35,8 @@ namespace Assets.Scripts.UI_new.Extensions.Scroll
 
         public void OnBeginDrag(PointerEventData eventData)
         {
-            // While the tutorial blocks scrolling on this marked object, every drag callback does
-            // nothing.
+            // While the tutorial blocks scrolling on this marked object, no drag callback passes
+            // the drag on; OnEndDrag only resets a drag that went to the parent view.
             if (TutorScrollViewToggle.IsScrollForbidden(_markedObjectName))
                 return;
             
@@ -78,12 +78,19 @@ namespace Assets.Scripts.UI_new.Extensions.Scroll
         public void OnEndDrag(PointerEventData eventData)
         {
             if (TutorScrollViewToggle.IsScrollForbidden(_markedObjectName))
+            {
+                if (_scrollOtherRect)
+                {
+                    _scrollOtherRect = false;
+                    _thisScrollComponents.ScrollToChild.EnableDrag();
+                }
                 return;
+            }
             
             if (_scrollOtherRect)
             {
                 // The flag is cleared here so the next gesture decides its direction again. If the
-                // tutorial blocks the end callback, the flag stays set.
+                // tutorial blocks the end callback, the flag is still cleared above.
                 _scrollOtherRect = false;
                 _thisScrollComponents.ScrollToChild.EnableDrag();
                 _otherScrollComponents.ScrollRect.OnEndDrag(eventData);
