@@ -30,7 +30,7 @@ namespace Assets.Scripts.UI_new.Extensions.Scroll
         private ScrollableObject _currentScrollableObject;
         private Vector3 _targetPos;
         private float _scrollSpeed = 0.15f;
-        private Ease _scrollEase = Ease.Flash;
+        private Ease _scrollEase = Ease.InOutSine;
 
         private float[] _normalizedPositions;
 
