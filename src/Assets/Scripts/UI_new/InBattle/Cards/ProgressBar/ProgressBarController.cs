@@ -91,6 +91,11 @@ namespace Assets.Scripts.UI_new.InBattle.Cards.ProgressBar
             if (d <= 0.01f)
             {
                 _canUpdateProgressBar = false;
+                if (_targetPogressAmount <= 0)
+                {
+                    _imageProgressBar.fillAmount = 0;
+                    OnChanged(new ProgressBarControllerEventArgs(ProgressBarControllerEventTypeEnum.Filled));
+                }
                 return;
             }
 
