@@ -95,8 +95,7 @@ namespace Assets.Scripts.UI_new.InBattle.SwapMenu
             }
 
             // Counts up while open and not yet sent; once _currentTime reaches _timeToSwap the
-            // current selection is sent automatically. _currentTime is never reset here, so a
-            // second Open starts with the countdown already spent.
+            // current selection is sent automatically. Open resets _currentTime.
             if (_currentTime < _timeToSwap)
             {
                 _currentTime += Time.deltaTime;
@@ -118,6 +117,10 @@ namespace Assets.Scripts.UI_new.InBattle.SwapMenu
         {
             // Alpha is restored because CloseWithDelay fades it to 0 and leaves it there.
             _canvasGroup.alpha = 1;
+            _currentTime = 0;
+            _swapped = false;
+            closing = false;
+            _state = 0;
             Utils.SetActiveSafe(gameObject, true);
             // Kills tweens left on the cards by an earlier close or reveal, so they cannot pull
             // the cards off their start pivots.
@@ -126,11 +129,13 @@ namespace Assets.Scripts.UI_new.InBattle.SwapMenu
             {
                 // Unsubscribed in GoIntoWaitingState, so clicks stop toggling cards once the
                 // choice is sent.
+                t.Selected = false;
                 t.Card.Changed += OnCardControllerChanged;
             }
 
             GameCore.Instance.Analytics.LogShowExchangeCards(GameCore.Instance.BattleManager.CombatId, _swapData);
             // Removed again only in OnDestroy, not in Close.
+            MessageManager.Instance.MessageReceived -= OnMessageReceived;
             MessageManager.Instance.MessageReceived += OnMessageReceived;
             _timer.PlayTickAnimation(11, 10);
             _opened = true;
