@@ -29,6 +29,7 @@ namespace Assets.Scripts.UI_new.Labels
             {
                 foreach (var delItem in _labels)
                 {
+                    delItem.Closed -= OnClosed;
                     Object.Destroy(delItem.gameObject);
                 }
                 _labels.Clear();
