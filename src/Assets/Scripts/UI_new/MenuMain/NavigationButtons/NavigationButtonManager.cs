@@ -108,7 +108,10 @@ namespace Assets.Scripts.UI_new.MenuMain.NavigationButtons
                     if (navigationButtonData.Menu == menu)
                     {
                         navigationButtonData.NavigationButton.SetActive(state);
-                        _currentButton = navigationButtonData;
+                        if (state)
+                        {
+                            _currentButton = navigationButtonData;
+                        }
                     }
                 }
             }
