@@ -816,9 +816,8 @@ namespace Assets.Scripts.UI_new.Popups.CardInfo
                 // uses the per-parameter accuracy.
                 param.NumericValue = baseValue.ToString("0.#");
                 param.MeasureUnits = LanguageManager.Instance.GetTextValue("Measure_Seconds");
-                // When there is no next level, levelUpValue stays 0, so this shows a negative
-                // difference equal to the current value.
-                if (levelUpValue != baseValue)
+                // When there is no next level, no difference is shown.
+                if ((lcLevelUp != null || lsLevelUp != null) && levelUpValue != baseValue)
                 {
                     param.NumericUpgrade =
                         (levelUpValue - baseValue).ToStringWithSpecialAccuracy(param.ID, true);
@@ -907,7 +906,7 @@ namespace Assets.Scripts.UI_new.Popups.CardInfo
                     param.NumericValue = (summonInterval/10f).ToString("0.#");
                     param.MeasureUnits = LanguageManager.Instance.GetTextValue("Measure_Seconds");
                     float fSummonIntervalDiff = summonIntervalUpg - summonInterval;
-                    if (Mathf.Abs(fSummonIntervalDiff) > 0)
+                    if ((lcLevelUp != null || lsLevelUp != null) && Mathf.Abs(fSummonIntervalDiff) > 0)
                     {
                         param.NumericUpgrade = (fSummonIntervalDiff / 10f).ToString("+0.#;-0.#");
                     }
