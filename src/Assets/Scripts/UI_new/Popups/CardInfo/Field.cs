@@ -67,7 +67,7 @@ namespace Assets.Scripts.UI_new.Popups.CardInfo
             // hides that text's whole GameObject.
             if(upgrade && !string.IsNullOrEmpty(parameter.NumericUpgrade))
             {
-                _txtNumericUpgrade.enabled = true;
+                _txtNumericUpgrade.gameObject.SetActive(true);
                 _txtNumericUpgrade.text = parameter.NumericUpgrade;
             }
             else
