@@ -609,7 +609,8 @@ namespace Assets.Scripts.UI_new.Popups.CardInfo
         private void OnUserDataUpdated(object sender, UserDataEventArgs e)
         {
             SetUpgradeButtonState();
-            SetActiveForButtonUpgrade();
+            if (_interactable)
+                SetActiveForButtonUpgrade();
         }
     }
 
