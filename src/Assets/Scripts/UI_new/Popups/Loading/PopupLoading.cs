@@ -116,7 +116,7 @@ namespace Assets.Scripts.UI_new.Popups.Loading
                 {
                     // After connecting, every 5 seconds without any new message emits a disconnect
                     // and ends the wait.
-                    while (_receivedMessages != _initMessages.Count)
+                    while (_receivedMessages < _initMessages.Count)
                     {
                         var prev = _receivedMessages;
                         yield return new WaitForSeconds(5f);
