@@ -49,8 +49,9 @@ namespace Assets.Scripts.UI_new.Popups.Loyalty
 
             if (_completeCallBack != null)
             {
-                _completeCallBack();
+                var completeCallBack = _completeCallBack;
                 _completeCallBack = null;
+                completeCallBack();
             }
         }
     }
