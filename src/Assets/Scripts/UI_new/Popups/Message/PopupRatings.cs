@@ -242,7 +242,7 @@ namespace Assets.Scripts.UI_new.Popups.Message
 
 
             // Fourthhh. Shorten leaderboard to requested size
-            while (realLeaderboard.Count >= supposedLeaderboardSize)
+            while (realLeaderboard.Count > supposedLeaderboardSize)
             {
                 realLeaderboard.RemoveAt(realLeaderboard.Count - 1);
             }
