@@ -24,6 +24,7 @@ namespace Assets.Scripts.UI_new.Popups.NewLeague.AnimatedParts
 
 		private int _currentOpeningIsland;
 		private bool _movingPopupContent;
+		private Vector2 _contentMoveTarget;
 
 		#endregion
 
@@ -102,7 +103,10 @@ namespace Assets.Scripts.UI_new.Popups.NewLeague.AnimatedParts
 				topOffset = _titleGroupRectTransform.sizeDelta.y;
 			}
 
-			Vector2 to = PopupContent.anchoredPosition + new Vector2(0f, 800f + topOffset);
+			Vector2 to = _movingPopupContent
+				? _contentMoveTarget
+				: PopupContent.anchoredPosition + new Vector2(0f, 800f + topOffset);
+			_contentMoveTarget = to;
 			DOTween.To(() => PopupContent.anchoredPosition, x => PopupContent.anchoredPosition = x, to, CurrentHideTime)
 				.SetId(gameObject)
 				.OnComplete(OnContentMoved)
