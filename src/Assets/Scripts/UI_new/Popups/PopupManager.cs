@@ -118,7 +118,8 @@ namespace Assets.Scripts.UI_new.Popups
                 Vector2 offsetMin = prefabRT.offsetMin; //сохраняем offsetMin префаба
                 Vector2 offsetMax = prefabRT.offsetMax; //сохраняем offsetMax префаба
 
-                Transform popupsRoot = GameObject.FindGameObjectWithTag(kPopupsRootTag).transform;
+                GameObject popupsRootGO = GameObject.FindGameObjectWithTag(kPopupsRootTag);
+                Transform popupsRoot = popupsRootGO != null ? popupsRootGO.transform : null;
                 if (popupsRoot != null && !prefabPopup.CreateAsRootObject)
                 {
                     go = GameObject.Instantiate(prefab, popupsRoot, false) as GameObject;
