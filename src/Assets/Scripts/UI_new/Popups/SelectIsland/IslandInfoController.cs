@@ -131,12 +131,12 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland
 
       // Sprites are not drawn by the canvas, so their sorting order must be copied from the popup
       // canvas or they render behind it.
-      var spriteRenderers  = _pivotBottomDecor.GetComponentsInChildren<SpriteRenderer>();
+      var spriteRenderers  = _pivotBottomDecor ? _pivotBottomDecor.GetComponentsInChildren<SpriteRenderer>() : new SpriteRenderer[0];
 
       foreach (var spriteRenderer in spriteRenderers)
         spriteRenderer.sortingOrder = _popupRoot.GetComponent<Canvas>().sortingOrder;
 
-      spriteRenderers = _pivotLeftUnitPreview.GetComponentsInChildren<SpriteRenderer>().Concat(_pivotRightUnitPreview.GetComponentsInChildren<SpriteRenderer>()).ToArray();
+      spriteRenderers = (_pivotLeftUnitPreview ? _pivotLeftUnitPreview.GetComponentsInChildren<SpriteRenderer>() : new SpriteRenderer[0]).Concat(_pivotRightUnitPreview ? _pivotRightUnitPreview.GetComponentsInChildren<SpriteRenderer>() : new SpriteRenderer[0]).ToArray();
       
       foreach (var spriteRenderer in spriteRenderers)
         spriteRenderer.sortingOrder = _popupRoot.GetComponent<Canvas>().sortingOrder + 1; //На один больше, чтобы юниты были выше префабов
@@ -187,7 +187,8 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland
       if (!GameCore.Instance.UserStorage.IsIslandAvailable(IslandId))
       {
         PersistentRefs.GrayOutImagesAndSprites(_pivotIsland, true);           // Gray out island prefab
-        PersistentRefs.GrayOutImagesAndSprites(_pivotBottomDecor, true);      // Gray out island bottom decor
+        if (_pivotBottomDecor)
+          PersistentRefs.GrayOutImagesAndSprites(_pivotBottomDecor, true);      // Gray out island bottom decor
 
         _textUnavailable.gameObject.SetActive(true);
         _textUnavailable.text =
@@ -198,7 +199,8 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland
       else
       {
         PersistentRefs.GrayOutImagesAndSprites(_pivotIsland, false);          // Restore color
-        PersistentRefs.GrayOutImagesAndSprites(_pivotBottomDecor, false);     // Restore color
+        if (_pivotBottomDecor)
+          PersistentRefs.GrayOutImagesAndSprites(_pivotBottomDecor, false);     // Restore color
 
         _textUnavailable.gameObject.SetActive(false);
         _buttonSelect.SetActive(true);
