@@ -93,8 +93,11 @@ namespace Assets.Scripts.UI_new.Popups.SingleShop
 
         protected override void SelfClose()
         {
-            // Relies on _singleShopData being set; if OnInit closed early because no data matched,
-            // this dereferences null.
+            // Nothing is logged when OnInit found no matching shop data.
+            if (_singleShopData == null)
+            {
+                return;
+            }
             GameCore.Instance.Analytics.LogShopSingleClose(_singleShopData.ProductType.ToString());
         }
 
