@@ -101,7 +101,7 @@ namespace Assets.Scripts.UI_new.Popups.UpgradeCard
         private void OnOpened()
         {
             // Counts _fieldValue toward _totalValue over _upgradeTime seconds. With no
-            // NumericUpgrade, _totalValue stays 0 and the count runs down to 0.
+            // NumericUpgrade, _totalValue equals the current value and the count holds still.
             _tweener = DOTween.To(() => _fieldValue,
                                      (x) => _fieldValue = x,
                                      _totalValue,
@@ -155,6 +155,7 @@ namespace Assets.Scripts.UI_new.Popups.UpgradeCard
                 else
                 {
                     _textFieldDelta.enabled = false;
+                    _totalValue = _fieldValue;
                 }
             }
         }
