@@ -204,13 +204,13 @@ namespace Assets.Scripts.UI_new.Popups.UpgradeCard
             for (int i = 0; i < parameters.Count; i++)
             {
                 // Stats with no upgrade value are skipped, and so is DPS. The vertical offset
-                // still uses the source index i, so skipped rows leave gaps in the layout.
+                // uses the number of fields placed so far, so rows stack without gaps.
                 if (string.IsNullOrEmpty(parameters[i].NumericUpgrade) || parameters[i].CaptionKey == "Popup_CardInfo_DPS")
                 {
                     continue;
                 }
                 var dataField = Instantiate(_dataFieldPrefab, _dataFieldsPivot, false);
-                dataField.GetComponent<RectTransform>().anchoredPosition += new Vector2(0, -i * _fieldsHeightDelta);
+                dataField.GetComponent<RectTransform>().anchoredPosition += new Vector2(0, -_dataFields.Count * _fieldsHeightDelta);
                 dataField.SetData(parameters[i]);
                 _dataFields.Add(dataField);
             }
