@@ -209,6 +209,7 @@ namespace Assets.Scripts.UI_new.RewardingSystem {
 
             Reward = null;
             UserCard = null;
+            cardIsNew = null;
 
             _animator.SetFloat(AnimatorKeySpeed, AnimatorDefaultSpeed);
             SetState(AnimatorKeyAppear);
