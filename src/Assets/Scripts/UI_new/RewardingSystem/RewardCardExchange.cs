@@ -410,6 +410,7 @@ namespace Assets.Scripts.UI_new.RewardingSystem
             }
             else
             {
+                SetCardRewardUiData();
                 _animator.SetBool(AnimatorKeyExchange, true);
             }
         }
