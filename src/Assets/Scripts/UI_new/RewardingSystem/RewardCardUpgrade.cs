@@ -90,7 +90,7 @@ namespace Assets.Scripts.UI_new.RewardingSystem
 		    switch (e.EventType)
 		    {
 			    case CardManagerEventTypeEnum.CardUpgraded:
-				    if (_rewardCardController.RewardType == RewardType.Card)
+				    if (_rewardCardController != null && _rewardCardController.RewardType == RewardType.Card)
 				    {
 					    // Reference comparison, so only the same CardData instance counts as this
 					    // card.
