@@ -162,6 +162,8 @@ namespace Assets.Scripts.UI_new.RewardingSystem.RewardData
                     break;
             }
 
+            _textResourcesCount.text = _countTaked.text;
+
             _flyingResourcesGroup.gameObject.SetActive(false);
             _resourcesGroup.gameObject.SetActive(true);
         }

@@ -63,6 +63,8 @@ namespace Assets.Scripts.UI_new.ChildMenus.Expeditions.TakeCards.RewardData
                     break;
             }
 
+            _textResourcesCount.text = _countTaked.text;
+
             // MoveResources hides the static group and shows the flying copy, so Init sets both
             // back.
             _flyingResourcesGroup.gameObject.SetActive(false);
