@@ -169,7 +169,7 @@ public class JSONObject
 	/// <summary>Appends to an array; a NULL object becomes an array first.</summary>
 	public void Add(int value) => Add(Number(value));
 
-	void Add(JSONObject o)
+	public void Add(JSONObject o)
 	{
 		if (type == Type.NULL)
 		{

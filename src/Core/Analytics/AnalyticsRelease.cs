@@ -872,12 +872,14 @@ namespace Core.Analytics
                 if (!reward.Initialized)
                     continue;
 
-                _array.AddField("type", reward.GetReward().RewardType.ToString());
+                var item = new JSONObject(JSONObject.Type.OBJECT);
+                item.AddField("type", reward.GetReward().RewardType.ToString());
                 // card_id is added only for card rewards. Other reward types carry just type and
                 // count.
                 if (reward.GetReward().RewardType == ExpeditionRewardTypeEnum.Card)
-                    _array.AddField("card_id: ", (int) ((ExpeditionRewardCard) reward.GetReward()).CardId);
-                _array.AddField("count", (int) reward.GetReward().Count);
+                    item.AddField("card_id: ", (int) ((ExpeditionRewardCard) reward.GetReward()).CardId);
+                item.AddField("count", (int) reward.GetReward().Count);
+                _array.Add(item);
             }
 
             _Prepare();
@@ -1179,8 +1181,10 @@ namespace Core.Analytics
             _array.Clear();
             foreach (var task in tasks)
             {
-                _array.AddField("task", task.Key);
-                _array.AddField("progress", task.Value);
+                var item = new JSONObject(JSONObject.Type.OBJECT);
+                item.AddField("task", task.Key);
+                item.AddField("progress", task.Value);
+                _array.Add(item);
             }
             _json.AddField("tasks", _array);
             _json.AddField("icon", icon);
