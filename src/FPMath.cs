@@ -70,18 +70,19 @@ public static class FPMath
 
     private static int Rem(int s1, int s2)
     {
-        return (int)(((long)s1 << Shift) % s2);
+        return (int)((long)s1 % s2);
     }
 
     /// <summary>
-    /// This runs exactly six Newton steps from the guess (a + 1) / 2, so the cost is fixed. For a =
-    /// 4.0 (262144) the guesses run 163840, 134348, 131111, then 131072 (2.0).
+    /// The guess (a + 1) / 2 is halved while it is above twice the root, then exactly six Newton
+    /// steps follow. For a = 4.0 (262144) the guesses run 163840, 134348, 131111, then 131072 (2.0).
     /// </summary>
     public static int Sqrt(int a)
     {
         if (a == 0) return 0;
 
         int b = (a + One) >> 1;
+        while (b > 1 && (long)b * b > ((long)a << (Shift + 2))) b >>= 1;
         b = (b + Div(a, b)) >> 1;
         b = (b + Div(a, b)) >> 1;
         b = (b + Div(a, b)) >> 1;
@@ -106,7 +107,7 @@ public static class FPMath
         // `1 << Shift + -6` parses as 1 << (Shift - 6) = 1024, because + binds tighter than <<.
         // When bit 10 is set, the table is read backwards.
         int result = (a & (1 << Shift + -6)) != 0 ? _sinTable[(1 << Shift + -6) - 1 - (a & ((1 << Shift + -6) - 1))] : _sinTable[a & (((1 << Shift + -6) - 1))];
-        result = (result << Shift) >> Shift;
+        result &= (1 << Shift) - 1;
         // A set bit 2048 means the angle is in the second half of the turn, so the value is
         // negated.
         if ((a & (1 << Shift + -5)) != 0) result = -result;
@@ -121,7 +122,7 @@ public static class FPMath
         a += Float025;
         a >>= 4;
         int result = (a & (1 << Shift + -6)) != 0 ? _sinTable[(1 << Shift + -6) - 1 - (a & ((1 << Shift + -6) - 1))] : _sinTable[a & (((1 << Shift + -6) - 1))];
-        result = (result << Shift) >> Shift;
+        result &= (1 << Shift) - 1;
         if ((a & (1 << Shift + -5)) != 0) result = -result;
         return result;
     }
@@ -133,9 +134,9 @@ public static class FPMath
     public static int Asin(int v)
     {
         int a = Math.Abs(v);
-        // The coefficients are raw Q16 ints in Horner form. The inline 2 and 9 equal _asinv0 and
-        // _asinv1.
-        int b = Mul(Mul(Mul(Mul(2, a) - 9, a) + _asinv2, a) - _asinv3, a) + _asinv4;
+        // The coefficients are stored with 8 fraction bits and shifted up to Q16 in Horner form.
+        // The inline 2 and 9 equal _asinv0 and _asinv1.
+        int b = Mul(Mul(Mul(Mul(2 << 8, a) - (9 << 8), a) + (_asinv2 << 8), a) - (_asinv3 << 8), a) + (_asinv4 << 8);
 
         a = PIDiv2 - Mul(Sqrt(One - a), b);
         return v >= 0 ? a : -a;
