@@ -12,11 +12,12 @@ public static class ImageExtension
 
     public static void SetBlackAndWhite(this Image img, float val, float darken = 0f)
     {
-        // Instantiated materials are named with a "(Clone)" suffix, so this check is false for a
-        // copy made here and a new copy is loaded on every call.
+        // Instantiated materials are named with a "(Clone)" suffix, so the copy made here is
+        // renamed to keep this check true on later calls.
         if (img.material == null || !img.material.name.Equals("UIGreyable"))
         {
             img.material = Object.Instantiate(Resources.Load("Images/FX/Materials/UIGreyable")) as Material;
+            img.material.name = "UIGreyable";
         }
 
         img.material.SetFloat("isGrey", val);
