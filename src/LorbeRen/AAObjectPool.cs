@@ -124,7 +124,9 @@ namespace LorbeRen
 		//----------------------------------------------------------------------
 		public static void ClearPool()
 		{
-			_objectPools.Clear( );
+			for( int i = 0; i < _objectPools.Count; ++i ) {
+				_objectPools[ i ] = null;
+			}
 			_prefabToPoolIndex.Clear( );
 		}
 
@@ -149,7 +151,7 @@ namespace LorbeRen
 			int poolIndex = iReusableInstance.ObjectPoolIndex;
 			// The same range check also rejects objects whose pool index is 0 or which were
 			// registered before ClearPool.
-			if( poolIndex <= 0 || poolIndex >= _objectPools.Count ) {
+			if( poolIndex <= 0 || poolIndex >= _objectPools.Count || _objectPools[ poolIndex ] == null ) {
 				if( caller != null ) {
                     LOG.LogError( caller, "PutObject: iReusableInstace.ObjectPoolIndex is invalid. Object destroyed." );
 				}
