@@ -56,9 +56,10 @@ namespace LorbeRen
       if (_lastSpawnPointLogicalPosition.x == -9999.0)
         return false;
       _pathStartLogicalPosition = _lastSpawnPointLogicalPosition;
-      // Without a target the beam reports success but is never set up or subscribed.
+      // Without a target the beam cannot reach anywhere, so Play reports failure before it is
+      // set up or subscribed.
       if (!_attackTargetData.isTargetSet)
-        return true;
+        return false;
       _pathEndLogicalPosition = _attackTargetData.UpdateTargetAndGetPosition();
       if (EndAnchor == null)
         return false;
@@ -121,7 +122,7 @@ namespace LorbeRen
         _isStaticTarget = _attackTargetData.isStaticTarget;
       }
       var beamAngleAndSetScale = GetBeamAngleAndSetScale(true);
-      _calculatedCurrentAngle = _initialBeamAngle + beamAngleAndSetScale;
+      _calculatedCurrentAngle = beamAngleAndSetScale - _initialBeamAngle;
     }
 
     private enum BeamStates
