@@ -213,6 +213,7 @@ namespace LorbeRen
             // -9999 guarantees that the first FixedUpdate sees a change and fires the angle and
             // altitude updates once.
             _previousAngle = -9999f;
+            _calculatedCurrentAngle = -9999f;
             _previousLogicalAltitude = -9999f;
             _lastSpawnPointLogicalPosition = new Vector3(-9999f, -9999f);
             _isObjectBeingDestroyed = false;
@@ -427,7 +428,7 @@ namespace LorbeRen
             if (_spawner != null)
             {
                 // These two options are exclusive: the object is either destroyed when the spawner
-                // stops or, if it is a child, detached. Only the destroy handler is removed again
+                // stops or, if it is a child, detached. Both handlers are removed again
                 // in Unsubscribe.
                 if (_spawnerOptions.KillOnSpawnerStop)
                 {
@@ -686,11 +687,7 @@ namespace LorbeRen
                 return;
             }
             _lastSpawnPointLogicalPosition = _spiProvider.GetSpawnPointLogicalPosition(_spawnPointID);
-            if (_aa != null)
-            {
-                _aa.logicalPosition = _lastSpawnPointLogicalPosition;
-            }
-            else { logicalPosition = _lastSpawnPointLogicalPosition; }
+            logicalPosition = _lastSpawnPointLogicalPosition;
         }
 
         public void RespawnOnDirChange()
@@ -709,6 +706,7 @@ namespace LorbeRen
             if (_spawner != null)
             {
                 _spawner.SpawnerWasStopped_subscription -= DestroySpawnedObject;
+                _spawner.SpawnerWasStopped_subscription -= DetachSpawnedObject;
             }
 
             if (_isSubscribed_DestroyOnSectorExit && _spawner != null && _spawner.angleUpdater != null)
