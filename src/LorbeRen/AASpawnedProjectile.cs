@@ -53,10 +53,10 @@ namespace LorbeRen
 
 			Vector3 targetPos = Vector3.zero;
 
-			// Without an attack target the projectile stays at its spawn point and Play returns
-			// true before base.Play, the trajectory setup and the start spawn.
+			// Without an attack target the projectile cannot fly anywhere, so Play reports failure
+			// before base.Play, the trajectory setup and the start spawn.
 			if (!_attackTargetData.isTargetSet)
-				return true;
+				return false;
 
 			//если цель для атаки движется к нам, то нужно получить её лог.координаты и сформировать случайное отклонение от её центра
 			targetPos = _attackTargetData.UpdateTargetAndGetPosition();
