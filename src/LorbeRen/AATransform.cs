@@ -425,6 +425,13 @@ namespace LorbeRen
                     }
 
                 }
+                else
+                {
+                    _shadowTrans.localScale = _aash.ShadowTransformData.scale;
+
+                    if (Animator.UseShadowFading)
+                        _shadowRend.color = _aash.ActualColor;
+                }
 
                 _shadowTrans.localPosition = _tmpPosition;
             }
