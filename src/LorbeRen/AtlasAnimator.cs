@@ -408,7 +408,12 @@ public bool ApplyCommand(int lowTime)
 		time = Time - lowTime;
 	}
 	else
+	{
 		time = Time - Track.lastEventTime;
+		// The previous event was before the loop end and this one is after it.
+		if (time < 0)
+			time += Track.Tracker.Duration;
+	}
 	Track.lastEventTime = Time; // последнее время на глобальном цикле - для правильной обработки последующих событий
 	for (int i = 0; i < Components.Length; ++i)
 	{
@@ -559,8 +564,7 @@ void BuildEventQueue() // отсортированная по времени о�
 	// queue.
 	_maxQueueIdx = _eventQueue.Count - 1;
 	// Sorts by Time, and for equal times puts the event whose track has the lower goLevel first.
-	// The comparer never returns 1 for the reverse case, and List.Sort is not stable, so the order
-	// of events with equal time and level is not fixed.
+	// List.Sort is not stable, so the order of events with equal time and level is not fixed.
 	_eventQueue.Sort((x, y) =>
 		{
 			if (x.Time > y.Time)
@@ -569,6 +573,8 @@ void BuildEventQueue() // отсортированная по времени о�
 				return -1;
 			if (x.Track.goLevel < y.Track.goLevel)
 				return -1;
+			if (x.Track.goLevel > y.Track.goLevel)
+				return 1;
 			return 0;
 		});
 }
