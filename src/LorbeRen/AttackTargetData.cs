@@ -52,6 +52,9 @@ namespace LorbeRen {
                 case AttackTargetType.IPositionable: {
                     // Re-resolves from the live object, so a source whose object changed identity
                     // since it was set becomes a static target here.
+                    if (source._positionableObject != null && source._positionableObject.liveID != source._initialLiveIDOfPositionableObject) {
+                        return SetTarget(source._lastKnownPosition, source.logicalRadius);
+                    }
                     return SetTarget(source._positionableObject);
                 }
                 default: {
