@@ -56,9 +56,9 @@ namespace LorbeRen {
                     _particles_initial_startRotationMultiplier[i] = _particles_MainModules[i].startRotationZMultiplier;
                 }
             }
-            // Starts as all zeros rather than a copy of the initial values, so AddStartRotation
-            // before any SetStartRotation adds to 0, not to the initial angle.
-            _particles_current_startRotationMultiplier = new float[StartRotationForParticleSystem.Length];
+            // Starts as a copy of the initial values, so AddStartRotation before any
+            // SetStartRotation adds to the initial angle.
+            _particles_current_startRotationMultiplier = (float[])_particles_initial_startRotationMultiplier.Clone();
 
             _particles_initial_SortingOrder = new int[SortingOrderForParticleSystem.Length];
             for (int i = 0, count = SortingOrderForParticleSystem.Length; i < count; i++) {
