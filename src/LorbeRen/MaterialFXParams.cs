@@ -39,6 +39,7 @@ namespace LorbeRen
 
         public bool Initialize(MaterialFXTypes fxType)
         {
+            FXType = fxType;
             // The whole fade sequence, FadeTime repeated NumFades times, must fit inside Duration.
             // For example, Duration 1 with FadeTime 0.5 and NumFades 2 passes, but NumFades 3
             // fails.
