@@ -19,6 +19,7 @@ namespace LorbeRen
         private float _radiansPerIntTime;
         private int _time;
         private float _initialAngle;
+        private float _baseAngle;
         private System.Type _objectType;
         private Transform _transform;
         private ChildController _childController;
@@ -150,6 +151,7 @@ namespace LorbeRen
                 return false;
             }
 
+            _baseAngle = _initialAngle;
             _params = parameters;
             _angleUpdaterSpawner = angleUpdaterSpawner;
             _animationUpdater = animationUpdater;
@@ -175,12 +177,11 @@ namespace LorbeRen
         {
             Stop();
 
-            // Only x and y are kept; z returns to the angle captured at Initialize plus any
-            // FixedAngle added in Play.
+            // Only x and y are kept; z returns to the angle captured at Initialize.
             if (_transform != null)
             {
                 Vector3 euler = _transform.eulerAngles;
-                _transform.eulerAngles = new Vector3(euler.x, euler.y, _initialAngle);
+                _transform.eulerAngles = new Vector3(euler.x, euler.y, _baseAngle);
             }
 
             if (_ps != null)
@@ -228,9 +229,10 @@ namespace LorbeRen
                 case RotationSetupMethods.Disabled:
                     break;
                 case RotationSetupMethods.FixedAngle:
+                    _initialAngle = _baseAngle;
                     _setAngleFunc(_params.FixedAngle);
                     // FixedAngle is folded into the base angle, so later set and add calls rotate
-                    // around it; calling Play again adds it once more.
+                    // around it; calling Play again starts from the angle captured at Initialize.
                     _initialAngle += _params.FixedAngle;
                     break;
                 case RotationSetupMethods.AnglePerSpawnerDirection:
