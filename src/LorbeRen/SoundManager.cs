@@ -144,8 +144,8 @@ namespace LorbeRen
 
         public bool ResetComponent()
         {
-            // Without an Instance, nothing is reset. The free-source stack is not cleared here;
-            // CreateAudioSources replaces it on the next initialization.
+            // Without an Instance, nothing is reset. Pooled sources in the free-source stack are
+            // destroyed here; CreateAudioSources makes new ones on the next initialization.
             if (!Instance)
             {
                 return false;
@@ -155,6 +155,17 @@ namespace LorbeRen
             // Sounds are stopped before _channels is nulled, so pooled sources are returned and
             // completion callbacks fire.
             StopAllSounds();
+            if (_freeAudioSources != null)
+            {
+                while (_freeAudioSources.Count > 0)
+                {
+                    AudioSource pooledSource = _freeAudioSources.Pop();
+                    if (pooledSource != null)
+                    {
+                        Destroy(pooledSource);
+                    }
+                }
+            }
             _audioSourcesHolder = null;
             _audioListener = null;
             _channels = null;
