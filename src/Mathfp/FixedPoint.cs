@@ -97,7 +97,7 @@ namespace Mathfp
         private static int Rem(int s1, int s2)
         {
             // Unlike Div, this throws on a zero divisor.
-            return (int) ((((long) s1 << Shift) % s2));
+            return (int) (((long) s1 % s2));
         }
 
         #endregion
@@ -331,9 +331,10 @@ namespace Mathfp
                 return FixedPoint.Zero;
             }
 
-            // Newton's method starting from (x + 1) / 2, with a fixed six iterations so the result
-            // is deterministic; large inputs may not fully converge.
+            // Newton's method starting from (x + 1) / 2, halved while it is above twice the root,
+            // with a fixed six iterations so the result is deterministic.
             var ret = (_raw + (1 << Shift)) >> 1;
+            while (ret > 1 && (long) ret * ret > ((long) _raw << (Shift + 2))) ret >>= 1;
 
             for (var i = 0; i < 6; i++)
             {
