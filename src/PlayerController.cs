@@ -76,7 +76,7 @@ public class PlayerController : IDisposable
 	}
 	public void ListenAppTicks()
 	{
-		ApplicationEvents.secondsPassed.Listen((int val) =>
+		connections.collect = ApplicationEvents.secondsPassed.Listen((int val) =>
 		{
 			// Once the countdown reaches zero it stays there, so the zero listener fires once
 			// until a new time is bound.
@@ -85,7 +85,7 @@ public class PlayerController : IDisposable
 			// zero instead of wrapping the uint.
 			secondsLeftTillUpdate.value = (uint) Mathf.Max(0, (int)secondsLeftTillUpdate.value - val);
 		});
-		secondsLeftTillUpdate.When(sec => sec == 0).Listen(RefreshDailyTasks);
+		connections.collect = secondsLeftTillUpdate.When(sec => sec == 0).Listen(RefreshDailyTasks);
 	}
 
 	public void SwapTask(byte taskIdx)
@@ -393,10 +393,11 @@ public class PlayerController : IDisposable
 
 
 	/// <summary>
-	/// Only connections is disconnected here; playerConnections stays bound.
+	/// Both connections and playerConnections are disconnected here.
 	/// </summary>
 	public void Dispose()
 	{
 		connections.DisconnectAll();
+		playerConnections.DisconnectAll();
 	}
 }
