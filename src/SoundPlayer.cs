@@ -5,6 +5,7 @@ public class SoundPlayer : MonoBehaviour
 {
     public void Play()
     {
+        _stopRequested = false;
         if (Sounds == null || Sounds.Length == 0)
         {
             return;
@@ -42,9 +43,9 @@ public class SoundPlayer : MonoBehaviour
         _soundId = 0;
 
         // When a sound ends, the next one plays only while the component is enabled and
-        // PlayOnceAndStop is off. Stopping through StopSound also ends here and starts the next
-        // clip.
-        if (_isEnabled && !PlayOnceAndStop)
+        // PlayOnceAndStop is off. Stopping through StopSound also ends here but does not start the
+        // next clip.
+        if (_isEnabled && !PlayOnceAndStop && !_stopRequested)
         {
             Play();
         }
@@ -52,6 +53,7 @@ public class SoundPlayer : MonoBehaviour
 
     public void Stop()
     {
+        _stopRequested = true;
         if (_soundId != 0)
         {
             LorbeRen.SoundManager.StopSound(_soundId);
@@ -128,4 +130,5 @@ public class SoundPlayer : MonoBehaviour
     private uint _soundId;
     private int _counter;
     private bool _isEnabled;
+    private bool _stopRequested;
 }
