@@ -34,6 +34,8 @@ public class VisualCacher
 
     private Coroutine renderCoro;
 
+    private GameObject renderCacheObj;
+
     private bool warmUp;
 
     /// <summary>
@@ -42,7 +44,7 @@ public class VisualCacher
     /// </summary>
     public VisualCacher(GameObject viewPrefab, float unitToPixelProportion, int cacheSize, int rowLenght = 10)
     {
-        var renderCacheObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_new/RenderCache"), null, false);
+        renderCacheObj = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/UI_new/RenderCache"), null, false);
         cam = renderCacheObj.GetComponentInChildren<Camera>();
         canvas = renderCacheObj.GetComponentInChildren<Canvas>();
         view = GameObject.Instantiate(viewPrefab, canvas.transform, false);
@@ -115,7 +117,10 @@ public class VisualCacher
 
     public Rect TextureRectForId(int cacheId)
     {
-        var texturePos = texturePositions[cacheId];
+        int texturePos;
+        // An id that found no free slot has no region, so it shows none.
+        if (!texturePositions.TryGetValue(cacheId, out texturePos))
+            return new Rect(0, 0, 0, 0);
 
         return TextureRect(texturePos);
     }
@@ -142,6 +147,7 @@ public class VisualCacher
             if (currentTextureFreePos >= cacheTextureMaxPosition)
             {
                 Debug.LogError("No free positions left in visual cache");
+                return;
             }
             else
             {
@@ -182,6 +188,11 @@ public class VisualCacher
         try
         {
             UnityEngine.Debug.Log("Visual cache texture destroyed");
+            if (renderCacheObj != null)
+            {
+                GameObject.Destroy(renderCacheObj);
+                renderCacheObj = null;
+            }
             renderTexture.Release();
             renderTexture = null;
             if (renderCoro != null && CoroutineHelper.instance != null)
