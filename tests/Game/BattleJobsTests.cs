@@ -11,7 +11,9 @@ using Assets.Scripts.UI_new.ChildMenus.Cards.Miniland;
 using Assets.Scripts.UI_new.InBattle.BattleEnd;
 using Assets.Scripts.UI_new.MenuMain;
 using Assets.Scripts.UI_new.Popups.NewLeague;
+using Assets.Scripts.UI_new.InBattle.Cards.ProgressBar;
 using Assets.Scripts.UI_new.RewardingSystem;
+using Mathfp;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -383,6 +385,32 @@ namespace Tests.Game
         {
             var r = RewardHelper.GetBattleReward_oil_coins_rank(player, winner, hp, enemyHp, league, enemyLeague, training);
             return (r.Item1, r.Item2, r.Item3);
+        }
+
+        [Fact]
+        public void BattleRageRaisesMoveSpeedAndOutgoingDamageAndShortensTheAttackInterval()
+        {
+            StartBattle();
+            var buffs = Battle.PlayerMainBuilding.GetLogicCharacter().BuffComponent;
+            var rage = FixedPoint.Two;
+            buffs.ApplyBuff(LogicBuffType.RageSpell, rage, 10);
+            Assert.Equal(rage, buffs.GetActiveModifier(LogicBuffType.Buff_MoveSpeed));
+            Assert.Equal(FixedPoint.Float05, buffs.GetActiveModifier(LogicBuffType.Buff_AttackSpeed));
+            Assert.Equal(FixedPoint.Ten * rage, buffs.ProcessOutgoingDamage(FixedPoint.Ten));
+        }
+
+        [Fact]
+        public void BattleCardRedrawnWhileItsCostIsCoveredSignalsReady()
+        {
+            StartBattle();
+            GameSession.Until(() => Battle.UiRoot.GetPlayerCardControllers().Any(c => BattleOiler.CanUseCard(c.CardData.Cost)));
+            var card = Battle.UiRoot.GetPlayerCardControllers().First(c => BattleOiler.CanUseCard(c.CardData.Cost));
+            var bar = card.GetComponentInChildren<ProgressBarController>(true);
+            bool filled = false;
+            bar.Changed += (s, e) => filled |= e.EventType == ProgressBarControllerEventTypeEnum.Filled;
+            // The swap's reveal redraws a card so (SwapMenu.ShowExchangedCards); its cost is covered, so its bar stays empty.
+            card.UpdateCardUi(false);
+            GameSession.Until(() => filled, 1);
         }
 
         [Fact]

@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Data;
 using Assets.Scripts.Network.Messages;
+using Assets.Scripts.Network.ServerConnections;
 using Assets.Scripts.Shared;
 using Assets.Scripts.Shared.EventRaiser;
 using Assets.Scripts.System.Expeditions;
@@ -303,6 +306,10 @@ namespace Tests.Game
                 popup.FinishExpedition();
                 GameSession.Until(() => manager.hasFinishedExpedition.value);
                 Assert.True(popup.IsClosed);
+                // The timer finishes it once: later ticks raise no second finish, and the set keeps it finished.
+                EngineLoop.RunFor(2.5f);
+                Assert.Single(events, e => e.EventType == ExpeditionManagerEventType.ActiveExpeditionFinished);
+                Assert.Single(manager.GetFinishedExpeditionDataSet());
                 Assert.Equal(premium - cost, user.Premium);
                 Assert.Equal(oil - line.Cost * most, user.Oil);
 
@@ -577,6 +584,34 @@ namespace Tests.Game
             _session.LogIn();
             Assert.True(MessageManager.Instance.IsConnected);
             Assert.Null(Economy.Popup<PopupNoConnection>());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AHeaderThatArrivesInTwoPartsIsReadAsOneMessage()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var connection = new ConnectionBattle(MessageManager.Instance.network, null, Guid.Empty);
+            connection.SetConnectionParams("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            var received = new List<Message>();
+            connection.Changed += (s, e) => { if (e.ReceivedMessage != null) received.Add(e.ReceivedMessage); };
+            connection.Connect();
+            using var peer = listener.AcceptTcpClient();
+            listener.Stop();
+            // A pong: magic, opcode, length 0; its first 3 bytes come a few frames before the rest.
+            var frame = new byte[8];
+            BitConverter.TryWriteBytes(frame.AsSpan(0), Header.MsgMagic);
+            BitConverter.TryWriteBytes(frame.AsSpan(4), (ushort)OpcodeTypeEnum.SharedPongAny2Fe);
+            try
+            {
+                peer.GetStream().Write(frame, 0, 3);
+                EngineLoop.Run(5);
+                peer.GetStream().Write(frame, 3, 5);
+                GameSession.Until(() => received.Count > 0, 2);
+                Assert.IsType<MessageSharedPong>(received.Single());
+            }
+            finally { connection.CloseConnection(); }
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

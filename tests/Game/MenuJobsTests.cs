@@ -13,6 +13,7 @@ using Assets.Scripts.System.Cards;
 using Assets.Scripts.UI_new.ChildMenus.Battle;
 using Assets.Scripts.UI_new.MenuMain;
 using Assets.Scripts.UI_new.ChildMenus.Battle.LeagueInfo;
+using Assets.Scripts.UI_new.Extensions.Scroll;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.CardInfo;
 using Assets.Scripts.UI_new.Popups.ChangeName;
@@ -200,6 +201,12 @@ namespace Tests.Game
                 }
             }
             GoTo(0);
+            // The arrow's scroll moves the pages one way to the next island, with no flashing back.
+            var scroll = popup.GetComponentInChildren<ScrollToChild>();
+            var seen = new List<float>();
+            popup.OnRightArrowClick(); at++;
+            for (int i = 0; i < 20; i++) { EngineLoop.Step(); seen.Add(scroll.GetNormalizedPosition()); }
+            Assert.True(seen.Zip(seen.Skip(1), (a, b) => b >= a).All(up => up));
             GoTo(pages.Length - 1);
             Assert.Contains(pages, p => !user.IsIslandAvailable(p.IslandId));
             int chosen = Array.FindIndex(pages, p => p.IslandId != old && user.IsIslandAvailable(p.IslandId));
@@ -256,6 +263,31 @@ namespace Tests.Game
             Assert.Equal(level + 1, Cards.GetUserCardDataById(card.CardId).Level);
             Assert.Equal(quantity - (int)step.CardsCount, Cards.GetUserCardDataById(card.CardId).Quantity);
             Assert.Equal(coins - step.UpgradingCost, GameCore.Instance.UserStorage.Coins);
+        }
+
+        /// <summary>A card whose copies pass its upgrade's need counts in the deck button's upgrade badge, as one that meets it does.</summary>
+        [Fact]
+        public void ACardWithMoreCopiesThanItsUpgradeNeedsCountsAsUpgradable()
+        {
+            var card = Cards.GetUserCardDataById(CardIdEnum.Troop_07_RocketGirl); // one copy in the seed
+            int need = (int)GameCore.Instance.DataStorage.GetCardUpgradingData(card.Level, card.CardData.Rarity).CardsCount;
+            int quantity = card.Quantity, upgradable = CardManager.cardsForUpgrade.value;
+            card.UpdateQuantity(need + 1 - quantity);
+            Assert.Equal(upgradable + 1, CardManager.cardsForUpgrade.value);
+            card.UpdateQuantity(quantity - need - 1);
+            Assert.Equal(upgradable, CardManager.cardsForUpgrade.value);
+        }
+
+        /// <summary>A card info opened read-only, as an island's unit preview opens it, shows no upgrade button when the user data changes.</summary>
+        [Fact]
+        public void AReadOnlyCardInfoShowsNoUpgradeButtonWhenTheUserDataChanges()
+        {
+            var us = GameCore.Instance.UserStorage;
+            var popup = GameCore.Instance.PopupManager.CreatePopup<PopupCardsInformation>(new PopupCardInformationInitArgs(MenuUi.Upgradable().CardData, false, -1));
+            us.SetUserName(us.UserName);
+            bool shown = popup.transform.Find("Upgrade").gameObject.activeSelf;
+            popup.ButtonClose();
+            Assert.False(shown);
         }
 
         /// <summary>The card info's upgrade button refuses a card with fewer copies than its next level needs, and says so.</summary>
@@ -486,6 +518,22 @@ namespace Tests.Game
             Assert.Equal(places.OrderBy(p => p), places);
             Assert.True(places.Count > 1);
             popup.Close();
+        }
+
+        /// <summary>A reply as long as the board's limit of 50 keeps all its rows, the last one too.</summary>
+        [Fact]
+        public void ARatingsReplyAsLongAsTheBoardKeepsItsLastRow()
+        {
+            PopupRatings popup = null;
+            GameSession.Reply<MessageBackendCurrentLeaderBoard>(ReceivedMessageTypeEnum.CurrentLeaderBoard,
+                () => popup = GameCore.Instance.PopupManager.CreatePopup<PopupRatings>());
+            var board = new MessageBackendCurrentLeaderBoard(new Header(Header.MsgMagic, OpcodeTypeEnum.BackendCurrentLeaderBoardBe2Fe, 0)) { LeaderBoardLimit = 50 };
+            for (int i = 0; i < 50; i++)
+                board.AddRatingData(new Assets.Scripts.System.Rating.PlayerRating { Rating = (ulong)i + 1, Id = 9000 + (ulong)i, Name = "Rival" + i, Rank = (ushort)(1000 - i) });
+            MessageManager.Instance.ProcessMessage(board);
+            var names = popup.GetComponentsInChildren<PlayerRatingController>().Select(r => MenuUi.Text(r, "Name")).ToList();
+            popup.Close();
+            Assert.Contains("Rival49", names);
         }
     }
 

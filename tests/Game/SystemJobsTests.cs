@@ -236,12 +236,13 @@ namespace Tests.Game
     {
         public SystemAtlasTests() { EngineLoop.Reset(); }
 
-        [Fact]
-        public void AnimatorPlaysItsFramesAndItsSpawnerReusesPooledEffects()
+        /// <summary>A unit whose body spawns the prefab's effect at half its 1 s cycle, initialized for the player.</summary>
+        static AtlasAnimator UnitSpawning(System.Type effect, System.Action<SpawnParams> options = null)
         {
             var settings = new GameObject("AA");
             settings.AddComponent<AATime>();
-            settings.AddComponent<AASettings>().DefaultShadowType = ShadowTypes.OFF;
+            var aa = settings.AddComponent<AASettings>();
+            (aa.DefaultShadowType, aa.BothIslandsPivot) = (ShadowTypes.OFF, new GameObject("BothIslands").transform);
             var frames = Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(), new Rect(0, 0, 8, 8), Vector2.zero)).ToArray();
             var unit = new GameObject("Unit");
             var body = new GameObject("Body");
@@ -250,15 +251,26 @@ namespace Tests.Game
             (sprite.PlayTime, sprite.TotalDir, sprite.TotalFrames, sprite.MainSprites, sprite.MainFlipX) = (1f, 1, 4, frames, new bool[4]);
             var spark = new GameObject("Spark");
             spark.SetActive(false);
+            if (effect != null) spark.AddComponent(effect);
             var spawn = new SpawnParams();
             (spawn.CommonOpt.GOLifeTime, spawn.CommonOpt.GORotationParams, spawn.CommonOpt.Sounds) = (0.25f, new RotationParams(), new AudioClip[0]);
+            options?.Invoke(spawn);
             body.AddComponent<AATransform>().MainTransformData = new TransformData();
             body.AddComponent<AASpawner>().SpawnEvents = new[] { new SpawnEvent { Prefab = spark, SpawnTime = 0.5f, SpawnPointID = -1, SpawnParams = spawn } };
             var animator = unit.AddComponent<AtlasAnimator>();
             (animator.HealthBar, animator.GlobalComponents, animator.RandomMOVEFrame) = (new HBController { Type = -1 }, new List<AABase>(), false);
             animator.AnimationStates.Add(new AAState { Name = "IDLE", PlayerObject = body });
-
             Assert.True(animator.Initialize(OwnerTypes.Player));
+            return animator;
+        }
+
+        [Fact]
+        public void AnimatorPlaysItsFramesAndItsSpawnerReusesPooledEffects()
+        {
+            var animator = UnitSpawning(null);
+            var unit = animator.gameObject;
+            var body = unit.transform.Find("Body").gameObject;
+            var frames = body.GetComponent<AASprite>().MainSprites;
             Assert.False(unit.activeSelf);
             Assert.True(animator.PlayIdle());
             var renderer = body.GetComponent<SpriteRenderer>();
@@ -278,6 +290,64 @@ namespace Tests.Game
             Assert.True(animator.StopAll());
             Assert.False(unit.activeSelf);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ProjectilesAndBeamsWithoutATargetAreNotLeftBehind()
+        {
+            Assert.True(UnitSpawning(typeof(AASpawnedProjectile)).PlayIdle());
+            Assert.True(UnitSpawning(typeof(AASpawnedBeam)).PlayIdle());
+            EngineLoop.RunFor(3.2f); // three spawns each, no attack target set
+            Assert.DoesNotContain(Object.FindObjectsOfType<AASpawnedObject>(), fx => fx.gameObject.activeInHierarchy);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AnObjectTakenBeforeClearPoolDoesNotGoIntoAnotherPrefabsPool()
+        {
+            var (a, b) = (new GameObject("A"), new GameObject("B"));
+            a.AddComponent<PlayableBehaviour>();
+            b.AddComponent<PlayableBehaviour>();
+            AAObjectPool.ClearPool(); // the scene's start
+            Assert.True(AAObjectPool.GetObject(a, typeof(PlayableBehaviour), null, out var fromA, out var reusable, out _));
+            AAObjectPool.ClearPool(); // the next scene's start
+            Assert.True(AAObjectPool.GetObject(b, typeof(PlayableBehaviour), null, out _, out _, out _));
+            AAObjectPool.PutObject(fromA, reusable, null);
+            Assert.True(AAObjectPool.GetObject(b, typeof(PlayableBehaviour), null, out var fromB, out _, out _));
+            Assert.NotSame(fromA, fromB);
+        }
+
+        [Fact]
+        public void AFixedAngleEffectKeepsItsAngleEachTimeItIsReused()
+        {
+            new GameObject("AATime").AddComponent<AATime>();
+            var fx = new GameObject("Fx");
+            var rotation = new RotationController();
+            var fixedAngle = new RotationParams { enabled = true, SetupMethod = RotationSetupMethods.FixedAngle, FixedAngle = 30, AnglePerDirection = new float[0] };
+            for (int use = 0; use < 3; use++)
+            {
+                rotation.ResetComponent(); // as AASpawnedObject resets a pooled object
+                Assert.True(rotation.Initialize(fixedAngle, fx, null, null, null)); // and plays it again
+                Assert.True(rotation.Play(0));
+                Assert.Equal(30f, fx.transform.eulerAngles.z, 3);
+            }
+        }
+
+        [Fact]
+        public void SoundManagerKeepsOneSetOfSourcesWhenDisabledAndEnabledAgain()
+        {
+            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.AddComponent<Camera>();
+            cam.AddComponent<AudioListener>();
+            new GameObject("AATime").AddComponent<AATime>();
+            var sounds = new GameObject("SoundManager").AddComponent<SoundManager>();
+            sounds.enabled = false;
+            sounds.enabled = true;
+            EngineLoop.Step();
+            Assert.Equal(sounds.MaxAudioSources, cam.GetComponents<AudioSource>().Length);
+            Object.Destroy(sounds.gameObject);
+            Object.Destroy(cam);
+            EngineLoop.Step();
         }
     }
 
