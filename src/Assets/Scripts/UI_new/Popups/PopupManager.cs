@@ -122,11 +122,11 @@ namespace Assets.Scripts.UI_new.Popups
                 Transform popupsRoot = popupsRootGO != null ? popupsRootGO.transform : null;
                 if (popupsRoot != null && !prefabPopup.CreateAsRootObject)
                 {
-                    go = GameObject.Instantiate(prefab, popupsRoot, false) as GameObject;
+                    go = GameObject.Instantiate(prefab, popupsRoot, false);
                 }
                 else
                 {
-                    go = GameObject.Instantiate(prefab) as GameObject;
+                    go = GameObject.Instantiate(prefab);
                 }
                 // The values saved above are written back onto the prefab asset after
                 // instantiation, so each later CreatePopup of this type reads the same position,

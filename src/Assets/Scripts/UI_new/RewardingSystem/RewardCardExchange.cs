@@ -322,7 +322,7 @@ namespace Assets.Scripts.UI_new.RewardingSystem
                     interactable: !_rewardCardController.IsAvailable,
                     actionButtonIndex: 3,
                     cardLevel: _userCard.Level,
-                    cardQuantity: (ushort)(_userCard.Quantity + (long)GameCore.Instance.RewardCardsExchangeManager.GetAvailableCardsForAdd(_userCard.CardId))
+                    cardQuantity: (ushort)(_userCard.Quantity + GameCore.Instance.RewardCardsExchangeManager.GetAvailableCardsForAdd(_userCard.CardId))
                     );
 
                 PopupCardsInformation popupCardsInformation = GameCore.Instance.PopupManager

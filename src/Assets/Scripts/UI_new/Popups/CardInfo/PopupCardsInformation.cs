@@ -129,7 +129,7 @@ namespace Assets.Scripts.UI_new.Popups.CardInfo
             // Only a valid owned card is marked as discovered.
             if (_userCard != null)
                 if (_userCard.IsValid())
-                    ClientPersistentStorage.data.DiscoverCard((CardIdEnum)_cardData.Id);
+                    ClientPersistentStorage.data.DiscoverCard(_cardData.Id);
         }
 
         /// <summary>

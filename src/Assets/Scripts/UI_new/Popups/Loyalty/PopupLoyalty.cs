@@ -369,7 +369,7 @@ namespace Assets.Scripts.UI_new.Popups.Loyalty
 					GameCore.Instance.Analytics.AddCallPlace("Loyalty");
 
 					GameCore.Instance.PopupManager.CreatePopup<PopupSingleShop>(
-						new PopupSingleShopInitArgs(tryCost.ResourceType, true, (uint) tryCost.Cost));
+						new PopupSingleShopInitArgs(tryCost.ResourceType, true, tryCost.Cost));
 				}
 				else
 				{

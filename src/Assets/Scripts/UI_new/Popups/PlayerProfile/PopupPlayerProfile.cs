@@ -110,7 +110,7 @@ namespace Assets.Scripts.UI_new.Popups.PlayerProfile
                     continue;
                 }
 
-                var card = (GameObject)Instantiate(_cardPrefab, _cardsRoot);
+                var card = Instantiate(_cardPrefab, _cardsRoot);
                 card.transform.localScale = Vector3.one;
                 var cardComponent = card.GetComponent<InfoCardPlayerProfile>();
                 // The other player's card level is shown; for the local player's own profile the
@@ -133,7 +133,7 @@ namespace Assets.Scripts.UI_new.Popups.PlayerProfile
         private Vector2 GetCardInfoPosition(int cardsCount)
         {
             var row = (int) Mathf.Floor(cardsCount / (float) _cardsInARow);
-            var column = (int) (cardsCount - row * _cardsInARow);
+            var column = cardsCount - row * _cardsInARow;
             var x = _firstCardLeftShift + column * (_cardWidth + _horDistanceBetweenCards);
             // Rows go downward, so y drops by the card height per row; a positive
             // _vertDistanceBetweenCards makes rows overlap instead of spacing them apart.

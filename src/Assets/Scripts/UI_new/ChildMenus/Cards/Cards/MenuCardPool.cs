@@ -46,7 +46,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
         public MenuCardControllerFlat GetObject(RectTransform parent, CardData cardData, bool inBattleDeck, byte cardsCount)
         {
             MenuCardControllerFlat menuCard = RemoveObject(cardData);
-            if (object.ReferenceEquals((object)menuCard, (object)null))
+            if (object.ReferenceEquals(menuCard, null))
             {
                 menuCard = CreateObject(parent, cardData, inBattleDeck, cardsCount);
             }
@@ -59,9 +59,9 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
 
         public void ReleaseObject(MenuCardControllerFlat menuCard)
         {
-            if (object.ReferenceEquals((object)menuCard, (object)null))
+            if (object.ReferenceEquals(menuCard, null))
             {
-                Debug.LogError((object)"Can not release menu card: card is null");
+                Debug.LogError("Can not release menu card: card is null");
                 return;
             }
             menuCard.DisconnectAll();
@@ -98,7 +98,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
             {
                 MenuCardControllerFlat menuCardControllerFlat = _pool[index];
                 // Matches by reference, so an equal but separate CardData never reuses a view.
-                if ((UnityEngine.Object)menuCardControllerFlat != (UnityEngine.Object)null && object.ReferenceEquals(menuCardControllerFlat.CardData, cardData))
+                if (menuCardControllerFlat != null && object.ReferenceEquals(menuCardControllerFlat.CardData, cardData))
                 {
                     return index;
                 }
@@ -124,9 +124,9 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
                 for (int index = 0; index < _pool.Count; index++)
                 {
                     MenuCardControllerFlat menuCardControllerFlat = _pool[index];
-                    if ((UnityEngine.Object)menuCardControllerFlat != (UnityEngine.Object)null)
+                    if (menuCardControllerFlat != null)
                     {
-                        UnityEngine.Object.DestroyImmediate((UnityEngine.Object)menuCardControllerFlat.gameObject);
+                        UnityEngine.Object.DestroyImmediate(menuCardControllerFlat.gameObject);
                     }
                 }
 
@@ -141,7 +141,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
                 for (int i = 0; i < _pool.Count; i++)
                 {
                     MenuCardControllerFlat menuCardControllerFlat = _pool[i];
-                    if ((UnityEngine.Object)menuCardControllerFlat != (UnityEngine.Object)null)
+                    if (menuCardControllerFlat != null)
                     {
                         menuCardControllerFlat.Deactivate();
                     }
