@@ -159,8 +159,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Shop
             var comp = go.GetComponent<ScrollableObject>();
             if (comp != null)
             {
-                var scrollableObject = comp as ScrollableObject;
-                _scrollRectExtensions.AddScrollableObject(scrollableObject);
+                _scrollRectExtensions.AddScrollableObject(comp);
             }
             else
             {

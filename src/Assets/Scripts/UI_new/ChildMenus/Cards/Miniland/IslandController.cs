@@ -44,7 +44,7 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Miniland
 
         private void OnIslandChanged(object sender, EventArgs args)
         {
-            if (args is IslandmanagerEventArgs islandArgs)
+            if (args is IslandmanagerEventArgs)
             {
                 UpdateMiniland();
             }

@@ -97,8 +97,7 @@ namespace Assets.Scripts.UI_new.Popups.SelectIsland.Views
     private static string GetBuildingHealth(IslandIdEnum islandID)
     {
       var mainBuilding = GetMainBuildingData(islandID);
-      string result = mainBuilding.Health.ToInt().ToString(); ;
-      return result;
+      return mainBuilding.Health.ToInt().ToString();
     }
 
     private static string GetBuildingDamage(IslandIdEnum islandID)
