@@ -581,33 +581,33 @@ namespace Assets.Scripts.UI_new.ChildMenus.Cards.Cards
                     break;
                 case CardManagerEventTypeEnum.CardAddedInCurrentDeck:
                     MoveCardBetweenDecks(args.Card1, true, false);
-                    var eventArgs1 = new MenuCardManagerEventArgs();
+                    var addedArgs = new MenuCardManagerEventArgs();
                     {
-                        eventArgs1.EventType = MenuCardManagerEventTypeEnum.CardAddedInBattleDeck;
-                        eventArgs1.BattleCardsOnScene = _battleCardsOnScene;
-                        eventArgs1.CollectionCardsOnScene = _collectionCardsOnScene;
+                        addedArgs.EventType = MenuCardManagerEventTypeEnum.CardAddedInBattleDeck;
+                        addedArgs.BattleCardsOnScene = _battleCardsOnScene;
+                        addedArgs.CollectionCardsOnScene = _collectionCardsOnScene;
                     }
-                    OnChanged(eventArgs1);
+                    OnChanged(addedArgs);
                     break;
                 case CardManagerEventTypeEnum.CardRemovedFromCurrentDeck:
                     MoveCardBetweenDecks(args.Card1, false, false);
-                    var eventArgs2 = new MenuCardManagerEventArgs();
+                    var removedArgs = new MenuCardManagerEventArgs();
                     {
-                        eventArgs2.EventType = MenuCardManagerEventTypeEnum.CardRemovedFromBattleDeck;
-                        eventArgs2.BattleCardsOnScene = _battleCardsOnScene;
-                        eventArgs2.CollectionCardsOnScene = _collectionCardsOnScene;
+                        removedArgs.EventType = MenuCardManagerEventTypeEnum.CardRemovedFromBattleDeck;
+                        removedArgs.BattleCardsOnScene = _battleCardsOnScene;
+                        removedArgs.CollectionCardsOnScene = _collectionCardsOnScene;
                     }
-                    OnChanged(eventArgs2);
+                    OnChanged(removedArgs);
                     break;
                 case CardManagerEventTypeEnum.CardsSwappedInCurrentDeck:
                     SwapCards(args.Card1, args.Card2);
-                    var eventArgs3 = new MenuCardManagerEventArgs();
+                    var swappedArgs = new MenuCardManagerEventArgs();
                     {
-                        eventArgs3.EventType = MenuCardManagerEventTypeEnum.CardsSwapped;
-                        eventArgs3.BattleCardsOnScene = _battleCardsOnScene;
-                        eventArgs3.CollectionCardsOnScene = _collectionCardsOnScene;
+                        swappedArgs.EventType = MenuCardManagerEventTypeEnum.CardsSwapped;
+                        swappedArgs.BattleCardsOnScene = _battleCardsOnScene;
+                        swappedArgs.CollectionCardsOnScene = _collectionCardsOnScene;
                     }
-                    OnChanged(eventArgs3);
+                    OnChanged(swappedArgs);
                     break;
                 case CardManagerEventTypeEnum.CardUpgraded:
                     FullUpdate();
