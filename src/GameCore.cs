@@ -175,7 +175,7 @@ public sealed class GameCore : IInitializable
         // and starts the asynchronous inits.
         InitChildObjects();
         // A value of -1 keeps the device screen from dimming or sleeping while the game runs.
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
         ApplicationEvents.connectionStatusChanged.Listen( HandleConnectionStatus );
 
@@ -235,8 +235,8 @@ public sealed class GameCore : IInitializable
     public string ClanName { get; set; }
     public string ClanIcon { get; set; }
     public string ServerIpAddress { get; set; }
-    public ushort VersionMajor { get { return 1; } }
-    public ushort VersionMinor { get { return 5; } }
+    public ushort VersionMajor { get { return Core.Options.Version.Major; } }
+    public ushort VersionMinor { get { return Core.Options.Version.Minor; } }
     public byte PlatformIndex { get { return 1; } }
 
     // --------------------------------------------------

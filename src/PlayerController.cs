@@ -288,7 +288,7 @@ public class PlayerController : IDisposable
 			GameCore.Instance.Analytics.LogDailyTaskSwap(player.dailyTasks[realIdx].counterId.type.ToString(), dailyTasks.current[realIdx].relativeProgress.value);
 			player.dailyTasks[realIdx] = task;
 		});
-		core.InstallCustomMessageProcessor((OpcodeTypeEnum)10207, (h, data) =>
+		core.InstallCustomMessageProcessor(OpcodeTypeEnum.DailyTasks_TaskSwapFailedBa2Fe, (h, data) =>
 		{
 			var reader = data.ToReader();
 			var taskIdx = reader.ReadByte();
@@ -313,7 +313,7 @@ public class PlayerController : IDisposable
 
 			GameCore.Instance.Analytics.LogDailyTaskCompleted(task.counterId.type.ToString());
 		});
-		core.InstallCustomMessageProcessor((OpcodeTypeEnum)10210, (h, data) =>
+		core.InstallCustomMessageProcessor(OpcodeTypeEnum.DailyTasks_TaskCompletionFailedBa2Fe, (h, data) =>
 		{
 			var reader = data.ToReader();
 			var taskIdx = reader.ReadByte();
