@@ -136,7 +136,7 @@ public static class FPMath
         int a = Math.Abs(v);
         // The coefficients are stored with 8 fraction bits and shifted up to Q16 in Horner form.
         // The inline 2 and 9 equal _asinv0 and _asinv1.
-        int b = Mul(Mul(Mul(Mul(2 << 8, a) - (9 << 8), a) + (_asinv2 << 8), a) - (_asinv3 << 8), a) + (_asinv4 << 8);
+        int b = Mul(Mul(Mul(Mul(_asinv0 << 8, a) - (_asinv1 << 8), a) + (_asinv2 << 8), a) - (_asinv3 << 8), a) + (_asinv4 << 8);
 
         a = PIDiv2 - Mul(Sqrt(One - a), b);
         return v >= 0 ? a : -a;
