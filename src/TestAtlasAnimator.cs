@@ -319,16 +319,16 @@ public class TestAtlasAnimator : MonoBehaviour
         // Divides by the world cell size and clamps to an 18 by 32 grid. For example, an x offset
         // of 1.1 gives cell 2.
         Vector3 units = new Vector3(
-			Mathf.Clamp( orig.x / 0.55f, 0f, 18f ),
-            Mathf.Clamp( orig.y / 0.44f, 0f, 32f ),
+			Mathf.Clamp( orig.x / AAMap.CellSizeX, 0f, AAMap.MapSizeX ),
+            Mathf.Clamp( orig.y / AAMap.CellSizeY, 0f, AAMap.MapSizeY ),
 			0
         );
 
         // This mirrors the inversion in AATools.LogicalToWorldPosition, so logical coordinates
         // match for both sides.
         if( AASettings.invertXY ) {
-			units.x = 18f - units.x;
-			units.y = 32f - units.y;
+			units.x = AAMap.MapSizeX - units.x;
+			units.y = AAMap.MapSizeY - units.y;
 		}
 
 		return units;

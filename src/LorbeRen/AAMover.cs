@@ -23,7 +23,7 @@ namespace LorbeRen
         /// -9999 is a sentinel meaning "use the Speed field". The component is added on demand and
         /// forced to a linear trajectory before moving.
         /// </summary>
-        public static bool MoveLinearTo(out AAMover aaMover, GameObject go, Vector3 position, float speed = -9999f,
+        public static bool MoveLinearTo(out AAMover aaMover, GameObject go, Vector3 position, float speed = Const.UninitializedFloat,
                                         string moveAnimName = null, string targetAnimName= null,
                                         AtlasAnimator animator = null)
         {
@@ -36,7 +36,7 @@ namespace LorbeRen
             return aaMover.MoveTo(position, speed, moveAnimName, targetAnimName, animator);
         }
 
-        public static bool MoveLinearFromTo(out AAMover mover, GameObject go, Vector3 fromPosition, Vector3 toPosition, float speed = -9999f,
+        public static bool MoveLinearFromTo(out AAMover mover, GameObject go, Vector3 fromPosition, Vector3 toPosition, float speed = Const.UninitializedFloat,
                                             string moveAnimName = null, string targetAnimName = null,
                                             AtlasAnimator animator = null)
         {
@@ -49,7 +49,7 @@ namespace LorbeRen
             return mover.MoveFromTo(fromPosition, toPosition, speed, moveAnimName, targetAnimName, animator);
         }
 
-        public bool MoveTo(Vector3 position, float speed = -9999f, 
+        public bool MoveTo(Vector3 position, float speed = Const.UninitializedFloat, 
                                   string moveAnimName = null, string targetAnimName = null, 
                                   AtlasAnimator animator = null)
         {
@@ -59,7 +59,7 @@ namespace LorbeRen
             return MoveFromTo(Animator.logicalPosition, position, speed, moveAnimName, targetAnimName, animator);
         }
 
-        public bool MoveFromTo(Vector3 fromPosition, Vector3 toPosition, float speed = -9999f,
+        public bool MoveFromTo(Vector3 fromPosition, Vector3 toPosition, float speed = Const.UninitializedFloat,
                                string moveAnimName = null, string targetAnimName = null,
                                AtlasAnimator animator = null, bool treatSpeedAsTime = false)
         {
@@ -73,7 +73,7 @@ namespace LorbeRen
             _startPosition = fromPosition;
             _endPosition = toPosition;
 
-            if (speed == -9999f) speed = Speed;
+            if (speed == Const.UninitializedFloat) speed = Speed;
             if (treatSpeedAsTime)
             {
                 // In this mode speed is a duration, converted to integer game time.

@@ -61,7 +61,7 @@ namespace LorbeRen
     /// The inspector value is stored in logical cells and scaled by 0.33 here; a limit of 6 cells
     /// gives a fade limit of 1.98.
     /// </summary>
-    public static float shadowFadeLimit => instance.ShadowFadeLimit * 0.33f;
+    public static float shadowFadeLimit => instance.ShadowFadeLimit * AAMap.CellSizeA;
 
     [Header("Health Bar")]
     [Tooltip("Образцы Health Bar для игрока. Должны быть добавлены в массив в порядке увеличения их размера.")]
@@ -127,11 +127,9 @@ namespace LorbeRen
         pos.z = 0.0f;
       // Flips y around 32 and shifts altitude down by 14 before weighting, so higher rows sort in
       // front; the sum is clamped to the 16-bit sorting order range.
-      pos = new Vector3(pos.x, 32f - pos.y, pos.z - 14f);
-      int num = (int) Vector3.Dot(pos, AAMap.LogicalPositionToOrderMultiplier);
-      int minInclusive = short.MinValue;
-      int maxInclusive = (int) short.MaxValue;
-      return Mathf.Clamp(num, minInclusive, maxInclusive);
+      pos = new Vector3(pos.x, AAMap.MapSizeY - pos.y, pos.z - 14f);
+      int order = (int) Vector3.Dot(pos, AAMap.LogicalPositionToOrderMultiplier);
+      return Mathf.Clamp(order, short.MinValue, short.MaxValue);
     }
 
     [Header("Общие параметры")]

@@ -53,7 +53,7 @@ namespace LorbeRen
     public override bool Play()
     {
       // A start x of -9999 means no spawn point has been recorded.
-      if (_lastSpawnPointLogicalPosition.x == -9999.0)
+      if (_lastSpawnPointLogicalPosition.x == Const.UninitializedFloat)
         return false;
       _pathStartLogicalPosition = _lastSpawnPointLogicalPosition;
       // Without a target the beam cannot reach anywhere, so Play reports failure before it is
@@ -121,8 +121,7 @@ namespace LorbeRen
         _pathEndLogicalPosition = _attackTargetData.UpdateTargetAndGetPosition();
         _isStaticTarget = _attackTargetData.isStaticTarget;
       }
-      var beamAngleAndSetScale = GetBeamAngleAndSetScale(true);
-      _calculatedCurrentAngle = beamAngleAndSetScale - _initialBeamAngle;
+      _calculatedCurrentAngle = GetBeamAngleAndSetScale(true) - _initialBeamAngle;
     }
 
     private enum BeamStates

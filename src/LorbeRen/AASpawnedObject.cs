@@ -62,7 +62,7 @@ namespace LorbeRen
         private RotationController _psRotationController = new RotationController();
         private ParticleScaler _psScaler = new ParticleScaler();
         private RotationController _aaRotationController = new RotationController();
-        protected float _calculatedCurrentAngle = -9999f;
+        protected float _calculatedCurrentAngle = Const.UninitializedFloat;
         /// <summary>
         /// Visir target, worldspace
         /// </summary>
@@ -161,9 +161,9 @@ namespace LorbeRen
         /// -9999 is the "not set" marker used throughout this class; this object does not fly, so
         /// both projectile values always report it.
         /// </summary>
-        public int projectileFlyTime { get { return -9999; } }
+        public int projectileFlyTime { get { return Const.UninitializedInt; } }
 
-        public float projectileFlySpeed { get { return -9999f; } }
+        public float projectileFlySpeed { get { return Const.UninitializedFloat; } }
 
         //===---------------------------------------------------=== 
 
@@ -212,10 +212,10 @@ namespace LorbeRen
             isSpawnerStopped = true;
             // -9999 guarantees that the first FixedUpdate sees a change and fires the angle and
             // altitude updates once.
-            _previousAngle = -9999f;
-            _calculatedCurrentAngle = -9999f;
-            _previousLogicalAltitude = -9999f;
-            _lastSpawnPointLogicalPosition = new Vector3(-9999f, -9999f);
+            _previousAngle = Const.UninitializedFloat;
+            _calculatedCurrentAngle = Const.UninitializedFloat;
+            _previousLogicalAltitude = Const.UninitializedFloat;
+            _lastSpawnPointLogicalPosition = new Vector3(Const.UninitializedFloat, Const.UninitializedFloat);
             _isObjectBeingDestroyed = false;
         }
 
@@ -420,7 +420,7 @@ namespace LorbeRen
                 // sets the calculated angle from it only the first time.
                 _spawnerAngle = _spawner.angle;
             }
-            if (_calculatedCurrentAngle == -9999f)
+            if (_calculatedCurrentAngle == Const.UninitializedFloat)
             {
                 _calculatedCurrentAngle = _spawnerAngle;
             }

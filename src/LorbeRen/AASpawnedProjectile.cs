@@ -44,7 +44,7 @@ namespace LorbeRen
         {
 			// A spawn position whose x is still -9999 means no spawn point was ever resolved, so
 			// the projectile cannot start from anywhere and Play reports failure.
-			if (_lastSpawnPointLogicalPosition.x == -9999f)
+			if (_lastSpawnPointLogicalPosition.x == Const.UninitializedFloat)
 				return false; //попытка доспавнить объект, не определив место спавна. Хотя было выполнено накопление спавнов, но внутренний объект не был найден.
 
 			_projectileStartPosition = _lastSpawnPointLogicalPosition;

@@ -128,13 +128,13 @@ namespace LorbeRen
 				var rv = Animator.logicalPosition;
 				// Altitude is converted to logical cells at 0.33 per cell and added to z, so 0.66
 				// units of altitude adds 2 to z.
-				rv.z += _aaTransform.ActualAltitude / 0.33f;
+				rv.z += _aaTransform.ActualAltitude / AAMap.CellSizeA;
 				return rv;
 			}
 			// The setter is empty: the position always follows the animator and the transform.
 			set { }
 		}
-		float IPositionable.logicalAltitude	{ get { return _aaTransform.ActualAltitude / 0.33f; } }
+		float IPositionable.logicalAltitude	{ get { return _aaTransform.ActualAltitude / AAMap.CellSizeA; } }
 		uint IPositionable.liveID { get { return Animator.liveID; } }
 
 

@@ -20,7 +20,7 @@ namespace LorbeRen
 			if( timer == null ) return;
 
 			// Altitude is converted to logical z units by dividing by 0.33.
-			logicalPosition.z += animator.ActualAltitude / 0.33f;
+			logicalPosition.z += animator.ActualAltitude / AAMap.CellSizeA;
 
 			if( !timer.Initialize() ) {
 				// Failed.
@@ -100,8 +100,8 @@ namespace LorbeRen
 			// The inversion must happen before scaling, in logical units, matching
 			// MouseToLogicalPosition.
 			if( AASettings.invertXY ) {
-				pos.x = 18f - pos.x;
-				pos.y = 32f - pos.y;
+				pos.x = AAMap.MapSizeX - pos.x;
+				pos.y = AAMap.MapSizeY - pos.y;
 			}
 
 			pos.Scale( AAMap.CellSize3D );
@@ -117,7 +117,7 @@ namespace LorbeRen
         public static float LogicalToWorldValue( float f )
         {
 			// 0.44 is the same cell height that MouseToLogicalPosition divides by.
-			return f * 0.44f;
+			return f * AAMap.CellSizeY;
         }
     }
 }

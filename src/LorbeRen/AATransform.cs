@@ -177,7 +177,7 @@ namespace LorbeRen
                     _spawnAtTransformLastUpdate = fixedUpdateNumber;
                     _spawnAtTransformCache.worldPosition = transform.position;
                     _spawnAtTransformCache.logicalPosition = Animator.logicalPosition;
-                    _spawnAtTransformCache.logicalPosition.z = ActualAltitude / 0.33f + SpawnAltitudeOffset;
+                    _spawnAtTransformCache.logicalPosition.z = ActualAltitude / AAMap.CellSizeA + SpawnAltitudeOffset;
                 }
 
                 return _spawnAtTransformCache;
@@ -194,7 +194,7 @@ namespace LorbeRen
                     ? transform.position - wPos
                     : wPos - transform.position;
 
-                lPos.y += 0.33f * (AASettings.invertXY ? SpawnAltitudeOffset : -SpawnAltitudeOffset);
+                lPos.y += AAMap.CellSizeA * (AASettings.invertXY ? SpawnAltitudeOffset : -SpawnAltitudeOffset);
 
                 // перевод в логические координаты
                 Vector3 cPos = lPos;
@@ -202,7 +202,7 @@ namespace LorbeRen
 
                 // сдвиг в соответствии с текущим положением logicalPosition aтласной анимации
                 // поскольку logicalPosition.z не используется в координатах самих объектов, сдвига происходить не будет.
-                cPos.z = ActualAltitude / 0.33f + SpawnAltitudeOffset;
+                cPos.z = ActualAltitude / AAMap.CellSizeA + SpawnAltitudeOffset;
                 cPos.x += Animator.logicalPosition.x;
                 cPos.y += Animator.logicalPosition.y;
 
@@ -353,7 +353,7 @@ namespace LorbeRen
             if (Altitude == 0f) {
                 LocalAltitude = LocalAltitudeToX = 0;
             } else {
-                LocalAltitude = Altitude * 0.33f;
+                LocalAltitude = Altitude * AAMap.CellSizeA;
 
                 if (UseAltitudeCurve)
                     LocalAltitude *= Mathf.Clamp01(AltitudeCurve.Evaluate(t));

@@ -77,24 +77,24 @@ namespace LorbeRen
 
 		[HeaderAttribute("Настройки Health Bar")]
 		public HBController HealthBar;
-		public bool InitHealthBar(int level, int maxHealth, int maxShield = 0, float offsetX = -9999f, float offsetY = -9999f, int type = -9999)
+		public bool InitHealthBar(int level, int maxHealth, int maxShield = 0, float offsetX = Const.UninitializedFloat, float offsetY = Const.UninitializedFloat, int type = Const.UninitializedInt)
 		{
 			HealthBar.Level = level;
 			HealthBar.MaxHealth = maxHealth;
 			HealthBar.MaxShield = maxShield;
-			// -9999 is the "not given" marker. An omitted offset keeps the owner-based position
+			// Const.UninitializedInt is the "not given" marker. An omitted offset keeps the owner-based position
 			// and does not force a position update.
-			if (type != -9999)
+			if (type != Const.UninitializedInt)
 				HealthBar.Type = type;
 
 			bool forceUpdatePosition = false;
 			Vector2 v = HealthBar.positionDependingOnOwner;
-			if (offsetX != -9999f)
+			if (offsetX != Const.UninitializedFloat)
 			{
 				v.x = offsetX;
 				forceUpdatePosition = true;
 			}
-			if (offsetY != -9999f)
+			if (offsetY != Const.UninitializedFloat)
 			{
 				v.y = offsetY;
 				forceUpdatePosition = true;
@@ -128,7 +128,7 @@ namespace LorbeRen
 		[Tooltip("Начальная высота в логических клетках, на которой начинается затухание тени.")]
 		[Range(0f, 20f)]
 		public float FadeStartAltitude;
-		public float fadeStartAltitude { get { return FadeStartAltitude * 0.33f; } }
+		public float fadeStartAltitude { get { return FadeStartAltitude * AAMap.CellSizeA; } }
 
 		[Tooltip("Прикрепить объект к острову (сделать дочерним). При тряске острова объект будет трястись вместе с ним.")]
 		public bool PinToIsland;
@@ -197,7 +197,7 @@ namespace LorbeRen
 			}
 		}
 
-		public float logicalAltitude { get { return ActualAltitude / 0.33f; } } //!< Altitude in logical units.
+		public float logicalAltitude { get { return ActualAltitude / AAMap.CellSizeA; } } //!< Altitude in logical units.
 
 		public float logicalRadius { get; private set; }
 
@@ -450,8 +450,8 @@ namespace LorbeRen
 			{
 				// Mirrors the board for the inverted view. The 18 and 32 are the upper bounds of
 				// the logical x and y ranges.
-				newLogicalPosition.x = 18f - newLogicalPosition.x;
-				newLogicalPosition.y = 32f - newLogicalPosition.y;
+				newLogicalPosition.x = AAMap.MapSizeX - newLogicalPosition.x;
+				newLogicalPosition.y = AAMap.MapSizeY - newLogicalPosition.y;
 			}
 
 			Vector3 v = newLogicalPosition;
@@ -490,7 +490,7 @@ namespace LorbeRen
 
 			// Sorting uses the full altitude (base Altitude plus jump z) in logical units, so a
 			// raised unit sorts as if higher.
-			newLogicalPosition.z = ActualAltitude / 0.33f;
+			newLogicalPosition.z = ActualAltitude / AAMap.CellSizeA;
 
 			sortingOrder = AASettings.LogicalPositionToSortingOrder(newLogicalPosition, true);
 
@@ -511,7 +511,7 @@ namespace LorbeRen
 		private void UpdateActualAltitude()
 		{
 			// 0.33 converts logical cells to world units. Altitude 3 with z 0 gives about 0.99.
-			ActualAltitude = (Altitude + logicalPosition.z) * 0.33f;
+			ActualAltitude = (Altitude + logicalPosition.z) * AAMap.CellSizeA;
 			LocalAltitude = ActualAltitude;
 			LocalAltitudeToX = 0.6f * LocalAltitude;
 
@@ -640,10 +640,10 @@ namespace LorbeRen
 
 			// A state played by name is not treated as a predefined one, so the auto switch from
 			// ATTACK to IDLE does not apply to it, and the projectile values are reset to the
-			// -9999 "unset" marker.
+			// Const.UninitializedInt "unset" marker.
 			_playingPredefinedID = PredefinedStateIDs.NONE;
-			projectileFlyTime = -9999;
-			projectileFlySpeed = -9999f;
+			projectileFlyTime = Const.UninitializedInt;
+			projectileFlySpeed = Const.UninitializedFloat;
 			return PlayState(state);
 		}
 
@@ -824,7 +824,7 @@ namespace LorbeRen
 			return PlayPredefinedState(PredefinedStateIDs.IDLE);
 		}
 
-		public bool PlayAttack(float projectileFlyTime = -9999f)
+		public bool PlayAttack(float projectileFlyTime = Const.UninitializedFloat)
 		{
 			this.projectileFlyTime = AATime.ToInt(projectileFlyTime);
 			return PlayPredefinedState(PredefinedStateIDs.ATTACK);
@@ -931,7 +931,7 @@ namespace LorbeRen
 
 		public void PlayScaleFX(ScaleFXTypes fxType)
 		{
-			ScaleController.Play(fxType, -9999, CalcScaleFxStrength(ScaleFXGroup));
+			ScaleController.Play(fxType, Const.UninitializedInt, CalcScaleFxStrength(ScaleFXGroup));
 		}
 
 		public void PlayJumpFX(float altitude, float duration, JumpFXTrajectoryTypes jumpType = JumpFXTrajectoryTypes.JumpFromGroundToAltitudeAndBack)
@@ -949,7 +949,7 @@ namespace LorbeRen
 				{
 					_jumpStartAltitude = altitude;
 					_jumpEndAltitude = 0f;
-					_jumpMaxAltitude = -9999f;
+					_jumpMaxAltitude = Const.UninitializedFloat;
 				}
 				else if (_jumpType == JumpFXTrajectoryTypes.JumpFromGroundToAltitudeAndBack)
 				{
@@ -961,7 +961,7 @@ namespace LorbeRen
 				{
 					_jumpStartAltitude = altitude;
 					_jumpEndAltitude = 0f;
-					_jumpMaxAltitude = -9999f;
+					_jumpMaxAltitude = Const.UninitializedFloat;
 					PlayScaleFX(ScaleFXTypes.Produced);
 				}
 
@@ -971,7 +971,7 @@ namespace LorbeRen
 			}
 		}
 
-		public bool PlayDeployFX(bool playIdleIfStopped = false, float altitude = -9999f, float jumpDuration = -9999f, float jumpSpeed = -9999f, JumpFXTrajectoryTypes jumpType = JumpFXTrajectoryTypes.FallFromAltitudeToGround)
+		public bool PlayDeployFX(bool playIdleIfStopped = false, float altitude = Const.UninitializedFloat, float jumpDuration = Const.UninitializedFloat, float jumpSpeed = Const.UninitializedFloat, JumpFXTrajectoryTypes jumpType = JumpFXTrajectoryTypes.FallFromAltitudeToGround)
 		{
 			if (playIdleIfStopped && !isPlaying && !PlayIdle())
 				return false;
@@ -981,18 +981,18 @@ namespace LorbeRen
 			
 			if (isPlaying && ScaleFXGroup != ScaleFXGroups.NoScale)
 			{
-				if (altitude == -9999f)
+				if (altitude == Const.UninitializedFloat)
 					altitude = AASettings.instance.DeployAltitude;
 
 				float t = AASettings.instance.DeployFallTime;
 				// An explicit duration wins. Otherwise a positive speed gives altitude / speed,
 				// doubled for an up and back jump. With altitude 6 and speed 3, that is 2 s, or 4
 				// s for up and back.
-				if (jumpDuration != -9999f && jumpDuration >= 0f)
+				if (jumpDuration != Const.UninitializedFloat && jumpDuration >= 0f)
 				{
 					t = jumpDuration;
 				}
-				else if (jumpSpeed != -9999f && jumpSpeed > 0f)
+				else if (jumpSpeed != Const.UninitializedFloat && jumpSpeed > 0f)
 				{
 					t = altitude / jumpSpeed;
 					if (jumpType == JumpFXTrajectoryTypes.JumpFromGroundToAltitudeAndBack)
@@ -1133,8 +1133,8 @@ namespace LorbeRen
 			timeScale = 1f;
 			_attackTarget.ResetTarget();
 			spawnPointOffset = Vector3.zero;
-			projectileFlyTime = -9999;
-			projectileFlySpeed = -9999f;
+			projectileFlyTime = Const.UninitializedInt;
+			projectileFlySpeed = Const.UninitializedFloat;
 			logicalRadius = 0f;
 			currentParent = null;
 			LocalAltitudeScale = 1f;

@@ -51,7 +51,7 @@ namespace LorbeRen
         /// A sentinel no real Type equals, so after a destroy the next Initialize never takes the
         /// reuse path.
         /// </summary>
-        private int _hbInstanceType = -9999;
+        private int _hbInstanceType = Const.UninitializedInt;
         private OwnerTypes _hbInstanceOwner;
 
         /// <summary>
@@ -165,10 +165,10 @@ namespace LorbeRen
                 // инстанцируем HealthBar из базового префаба
                 GameObject newGo;
                 AAHealthBar newInstance = null;
-                int newGoNewlyCreated = 0;  // 1 if yes
+                int poolIndex = 0;
                 IReusable avgo;
                 if (!AAObjectPool.GetObject(
-                        go, typeof(AAHealthBar), this, out newGo, out avgo, out newGoNewlyCreated)) return false;
+                        go, typeof(AAHealthBar), this, out newGo, out avgo, out poolIndex)) return false;
                 newInstance = avgo as AAHealthBar;
 
                 if (!newInstance)
@@ -269,7 +269,7 @@ namespace LorbeRen
             if (hbInstance) AAObjectPool.PutObject(hbInstance.gameObject, hbInstance, this);
             hbInstance = null;
             // Owner is left as is; the type sentinel alone blocks reuse.
-            _hbInstanceType = -9999;
+            _hbInstanceType = Const.UninitializedInt;
         }
 
         public void AnimationUpdate(int deltaTime)

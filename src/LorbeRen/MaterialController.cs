@@ -69,7 +69,7 @@ namespace LorbeRen {
         /// Any negative duration means the effect's configured duration; re-triggering an effect
         /// restarts its timer and full strength.
         /// </summary>
-        public void AnimateEffect(MaterialFXTypes fxType, float durationInSeconds = -9999) {
+        public void AnimateEffect(MaterialFXTypes fxType, float durationInSeconds = Const.UninitializedFloat) {
             if (!isPlaying) {
                 Play();
             }

@@ -106,7 +106,7 @@ namespace LorbeRen
         /// <summary>
         /// Configure parameters.
         /// </summary>
-        public bool Play(ScaleFXTypes fxType, int customFxIndex = -9999, float scaleStrength = 1)
+        public bool Play(ScaleFXTypes fxType, int customFxIndex = Const.UninitializedInt, float scaleStrength = 1)
         {
             if (!isReady) return LOG.RaiseError(this, "Not ready to Play().");
 
