@@ -90,7 +90,7 @@ public abstract class AbstractPrefabSingleton<T> : AbstractPrefab where T : Abst
             return Error("Failed to load: " + _staticConfig_prefabPath);
         }
 
-        var go = (GameObject)Instantiate (asset);
+        var go = Instantiate (asset);
  
         if (!go)
         {

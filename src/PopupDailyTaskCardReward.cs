@@ -72,7 +72,7 @@ class PopupDailyTaskCardReward : PopupBase
 			_userCard.Extra = (int)_extraCards;
 			GameCore.Instance.RewardCardsExchangeManager.AddCardQuantity(_userCard.CardId, (ushort)imputCards);
 			// With no upgrade data, no copies are put in and goldCount stays 0.
-			goldCount = (uint)_extraCards * GameCore.Instance.DataStorage.GetCardReturnCostByRarity(_userCard.CardData.Rarity);
+			goldCount = _extraCards * GameCore.Instance.DataStorage.GetCardReturnCostByRarity(_userCard.CardData.Rarity);
 		}
 
 		goldNode.SetActiveSafe(goldCount != 0);

@@ -216,7 +216,7 @@ namespace LorbeRen
 
 			// When the pool is empty or disabled, a new instance is created inactive; the caller
 			// is responsible for activating it.
-			gameObjectInstance = GameObject.Instantiate( prefab ) as GameObject;
+			gameObjectInstance = GameObject.Instantiate( prefab );
 			if( gameObjectInstance == null ) {
 				if( caller != null ) {
                     LOG.LogError( caller, "GetObject: Prefab.Instantiate failed." );

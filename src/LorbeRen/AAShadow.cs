@@ -65,7 +65,7 @@ namespace LorbeRen
           return true;
         case ShadowTypes.SPRITE:
           original = Instantiate(AASettings.spriteShadow);
-          if (!(bool) (Object) original)
+          if (!original)
             return RaiseError("Cannot instantiate Sprite Shadow.");
           ShadowTrans = original.transform;
           ShadowTrans.parent = transform;
@@ -91,7 +91,7 @@ namespace LorbeRen
           break;
         case ShadowTypes.SPOT:
           original = Instantiate(AASettings.spotShadow);
-          if (!(bool) (Object) original)
+          if (!original)
             return RaiseError("Cannot instantiate Spot Shadow.");
           ShadowTrans = original.transform;
           ShadowTrans.parent = transform;
@@ -102,13 +102,13 @@ namespace LorbeRen
           return RaiseError("Shadow type not supported: " + Animator.actualShadowType);
       }
       ShadowRend = original.GetComponent<SpriteRenderer>();
-      if (!(bool) (Object) ShadowRend)
+      if (!ShadowRend)
         return RaiseError("Sprite Renderer component not attached to AASettings." + (ActualShadowType != ShadowTypes.SPRITE ? "SpotShadow" : "SpriteShadow."));
       // The shadow is hidden from the hierarchy and never saved, since it is rebuilt on every
       // initialize.
       original.hideFlags = HideFlags.HideInHierarchy | HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild;
       original.SetActive(true);
-      if ((bool) (Object) UseFixedSprite && ActualShadowType == ShadowTypes.SPRITE)
+      if (UseFixedSprite && ActualShadowType == ShadowTypes.SPRITE)
         ShadowRend.sprite = UseFixedSprite;
       _origColor = ShadowRend.color;
       ActualColor = _origColor;
@@ -123,7 +123,7 @@ namespace LorbeRen
 
     private void DeleteShadow()
     {
-      if ((bool) (Object) ShadowTrans)
+      if (ShadowTrans)
         AATime.SafeDestroy(ShadowTrans.gameObject, 0.0f);
       ShadowTrans = null;
       ShadowRend = null;
@@ -175,7 +175,7 @@ namespace LorbeRen
       // starts.
       if (!ResetComponent() || !CreateShadow())
         return false;
-      if ((bool) (Object) ShadowRend)
+      if (ShadowRend)
         ShadowRend.enabled = false;
       return true;
     }
@@ -184,7 +184,7 @@ namespace LorbeRen
     {
       if (!base.Play())
         return false;
-      if ((bool) (Object) ShadowRend)
+      if (ShadowRend)
         ShadowRend.enabled = true;
       AnimationUpdate();
       return true;
@@ -192,7 +192,7 @@ namespace LorbeRen
 
     public override bool Stop()
     {
-      if ((bool) (Object) ShadowRend)
+      if (ShadowRend)
         ShadowRend.enabled = false;
       return base.Stop();
     }
