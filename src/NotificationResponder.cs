@@ -8,8 +8,7 @@ internal static class NotificationResponderBridge
 {
     public static string GetStoredNotification()
     {
-        string storedNotification = string.Empty;
-        return storedNotification;
+        return string.Empty;
     }
 }
 

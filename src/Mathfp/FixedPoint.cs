@@ -169,18 +169,14 @@ namespace Mathfp
         {
             var x = f;
             var s = (One + f)*(One - f);
-            var a = Atan2(x, s.Sqrt());
-
-            return a;
+            return Atan2(x, s.Sqrt());
         }
 
         public static FixedPoint Acos(FixedPoint f)
         {
             var y = (One + f)*(One - f);
             var x = f;
-            var a = Atan2(y.Sqrt(), x);
-
-            return a;
+            return Atan2(y.Sqrt(), x);
         }
 
         private static FixedPoint _Atan2C1 = new FixedPoint(5694); //0.0868243f
