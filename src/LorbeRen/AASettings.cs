@@ -162,17 +162,17 @@ namespace LorbeRen
       // Texture height in pixels is the camera's full ortho height times the sprite's pixels per
       // unit, divided by the downsize; ppu 100, ortho size 5, downsize 2 gives 500, and aspect 1.5
       // makes the width 750.
-      var num1 = (int) (ppu * ShadowCamera.orthographicSize * 2f / ShadowDownsize);
-      var num2 = (int) (num1 * ShadowCamAspect);
-      ShadowTexture.Set(num2, num1);
+      var height = (int) (ppu * ShadowCamera.orthographicSize * 2f / ShadowDownsize);
+      var width = (int) (height * ShadowCamAspect);
+      ShadowTexture.Set(width, height);
       // ShadowTexture is updated before this check so the inspector still shows the rejected size.
-      if (num2 < 16 || num1 < 16)
+      if (width < 16 || height < 16)
         return RaiseError("Too small shadow texture size.");
       // The texture is only recreated when format or size changed, so repeated enables reuse the
       // existing one.
-      if (!ShadowCamera.targetTexture || ShadowCamera.targetTexture.format != TextureFormat || ShadowCamera.targetTexture.width != num2 || ShadowCamera.targetTexture.height != num1)
+      if (!ShadowCamera.targetTexture || ShadowCamera.targetTexture.format != TextureFormat || ShadowCamera.targetTexture.width != width || ShadowCamera.targetTexture.height != height)
       {
-        ShadowCamera.targetTexture = new RenderTexture(num2, num1, 0, TextureFormat);
+        ShadowCamera.targetTexture = new RenderTexture(width, height, 0, TextureFormat);
         if (ShadowCamera.targetTexture)
           ShadowCamera.targetTexture.Create();
         if (!ShadowCamera.targetTexture || !ShadowCamera.targetTexture.IsCreated())
@@ -187,9 +187,9 @@ namespace LorbeRen
       var size = bounds.size;
       // Scales the sprite so it exactly covers the camera's view: ortho height 10 over a sprite 2
       // units tall gives y scale 5.
-      var num3 = ShadowCamera.orthographicSize * 2f / size.y;
-      var num4 = ShadowCamera.orthographicSize * 2f * ShadowCamera.aspect / size.x;
-      component.transform.localScale = new Vector3(num4, num3, 1f);
+      var scaleY = ShadowCamera.orthographicSize * 2f / size.y;
+      var scaleX = ShadowCamera.orthographicSize * 2f * ShadowCamera.aspect / size.x;
+      component.transform.localScale = new Vector3(scaleX, scaleY, 1f);
       component.enabled = true;
       ShadowCamera.enabled = true;
       ShadowCamera.gameObject.SetActive(true);

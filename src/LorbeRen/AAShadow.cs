@@ -58,16 +58,16 @@ namespace LorbeRen
           : ShadowTypes.OFF);
       // Any earlier shadow is removed first so reinitializing never leaves two children.
       DeleteShadow();
-      GameObject original = null;
+      GameObject shadow = null;
       switch (ActualShadowType)
       {
         case ShadowTypes.OFF:
           return true;
         case ShadowTypes.SPRITE:
-          original = Instantiate(AASettings.spriteShadow);
-          if (!original)
+          shadow = Instantiate(AASettings.spriteShadow);
+          if (!shadow)
             return RaiseError("Cannot instantiate Sprite Shadow.");
-          ShadowTrans = original.transform;
+          ShadowTrans = shadow.transform;
           ShadowTrans.parent = transform;
           switch (ObjectType)
           {
@@ -90,10 +90,10 @@ namespace LorbeRen
           ShadowTrans.localScale = SpriteTransformData.scale;
           break;
         case ShadowTypes.SPOT:
-          original = Instantiate(AASettings.spotShadow);
-          if (!original)
+          shadow = Instantiate(AASettings.spotShadow);
+          if (!shadow)
             return RaiseError("Cannot instantiate Spot Shadow.");
-          ShadowTrans = original.transform;
+          ShadowTrans = shadow.transform;
           ShadowTrans.parent = transform;
           ShadowTrans.localPosition = SpotTransformData.position;
           ShadowTrans.localScale = SpotTransformData.scale;
@@ -101,13 +101,13 @@ namespace LorbeRen
         default:
           return RaiseError("Shadow type not supported: " + Animator.actualShadowType);
       }
-      ShadowRend = original.GetComponent<SpriteRenderer>();
+      ShadowRend = shadow.GetComponent<SpriteRenderer>();
       if (!ShadowRend)
         return RaiseError("Sprite Renderer component not attached to AASettings." + (ActualShadowType != ShadowTypes.SPRITE ? "SpotShadow" : "SpriteShadow."));
       // The shadow is hidden from the hierarchy and never saved, since it is rebuilt on every
       // initialize.
-      original.hideFlags = HideFlags.HideInHierarchy | HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild;
-      original.SetActive(true);
+      shadow.hideFlags = HideFlags.HideInHierarchy | HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild;
+      shadow.SetActive(true);
       if (UseFixedSprite && ActualShadowType == ShadowTypes.SPRITE)
         ShadowRend.sprite = UseFixedSprite;
       _origColor = ShadowRend.color;

@@ -66,9 +66,9 @@ namespace LorbeRen
       // Angle and length from the root to EndAnchor at spawn are the reference that later stretch
       // and rotation are measured against.
       _initialBeamScale = transform.localScale;
-      var vector2 = EndAnchor.position - transform.position;
-      _initialBeamAngle = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
-      _initialBeamWorldLength = vector2.magnitude;
+      var toEndAnchor = EndAnchor.position - transform.position;
+      _initialBeamAngle = Mathf.Atan2(toEndAnchor.y, toEndAnchor.x) * 57.29578f;
+      _initialBeamWorldLength = toEndAnchor.magnitude;
       _calculatedCurrentAngle = GetBeamAngleAndSetScale(false);
       if (!base.Play())
         return false;
@@ -100,17 +100,17 @@ namespace LorbeRen
 
     private float GetBeamAngleAndSetScale(bool setScale)
     {
-      var vector = AAMap.LogicalToWorldPosition(_pathEndLogicalPosition) - transform.position;
-      var num = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
+      var toTarget = AAMap.LogicalToWorldPosition(_pathEndLogicalPosition) - transform.position;
+      var angle = Mathf.Atan2(toTarget.y, toTarget.x) * 57.29578f;
       if (setScale)
       {
         var initialBeamScale = _initialBeamScale;
         // Length scales x proportionally: a 6 unit gap to the target with a 3 unit reference
         // doubles the original x scale.
-        initialBeamScale.x *= ((Vector2) vector).magnitude / _initialBeamWorldLength;
+        initialBeamScale.x *= ((Vector2) toTarget).magnitude / _initialBeamWorldLength;
         transform.localScale = initialBeamScale;
       }
-      return num;
+      return angle;
     }
 
     private void AnimationUpdate(int deltaTime)
