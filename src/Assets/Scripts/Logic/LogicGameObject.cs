@@ -62,7 +62,7 @@ namespace Assets.Scripts.Logic {
         /// Four slots indexed by component kind; AddComponent and GetComponent assume a kind in
         /// 0..3, anything else throws IndexOutOfRange.
         /// </summary>
-        private readonly LogicComponent[] _components = new LogicComponent[4];
+        private readonly LogicComponent[] _components = new LogicComponent[Kind.ComponentCount];
 
         protected LogicGameObject(LogicGameObjectData data) {
             _data = data;
@@ -276,10 +276,10 @@ namespace Assets.Scripts.Logic {
             return _components[kind];
         }
 
-        public MoveComponent MoveComponent { get { return (MoveComponent)GetComponent(1); } }
-        public BuffComponent BuffComponent { get { return (BuffComponent)GetComponent(0); } }
-        public HealthComponent HealthComponent { get { return (HealthComponent)GetComponent(2); } }
-        public CombatComponent CombatComponent { get { return (CombatComponent)GetComponent(3); } }
+        public MoveComponent MoveComponent { get { return (MoveComponent)GetComponent(Kind.Move); } }
+        public BuffComponent BuffComponent { get { return (BuffComponent)GetComponent(Kind.Buff); } }
+        public HealthComponent HealthComponent { get { return (HealthComponent)GetComponent(Kind.Health); } }
+        public CombatComponent CombatComponent { get { return (CombatComponent)GetComponent(Kind.Combat); } }
 
         public void SetListener(LogicGameObjectListener listener) {
             _listener = listener;

@@ -67,7 +67,7 @@ namespace Assets.Scripts.Logic.Component
         private int _remainingRageInterval;
 
         public BuffComponent(LogicGameObject parent)
-            : base(0, parent)
+            : base(Kind.Buff, parent)
         {
             _buffs = new Dictionary<LogicBuffType, Buff>();
             _buffs[LogicBuffType.Buff_AttackSpeed] = new Buff();

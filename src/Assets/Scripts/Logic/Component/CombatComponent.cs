@@ -21,7 +21,7 @@ namespace Assets.Scripts.Logic.Component
         private FixedPoint _chargePerTick;
 
         public CombatComponent(LogicGameObject parent)
-            : base(3, parent)
+            : base(Kind.Combat, parent)
         {
             _parent = (LogicCharacter) parent;
         }

@@ -12,7 +12,7 @@ namespace Assets.Scripts.Logic.Component
         private bool _burnStarted;
 
         public HealthComponent(LogicCharacter parent)
-            : base(2, parent)
+            : base(Kind.Health, parent)
         {
             _parent = parent;
         }

@@ -50,7 +50,7 @@ namespace Assets.Scripts.Logic.Component
         private const sbyte turnDirectionZoneYRangeFormCenter = 5;
 
         public MoveComponent(LogicGameObject parent)
-            : base(1, parent)
+            : base(Kind.Move, parent)
         {
             _parent = (LogicCharacter) parent;
         }
