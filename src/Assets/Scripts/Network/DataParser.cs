@@ -52,7 +52,7 @@ namespace Assets.Scripts.Network
             
 
             // now we want to parse message header
-            if (header.Magic != 0xDEADC0DEu)
+            if (header.Magic != Header.MsgMagic)
             {
                 Debug.LogError("Incorrect magic: " + header.Magic);
                 return null;

@@ -51,7 +51,7 @@ namespace Assets.Scripts.Network.ServerConnections
                 key.AddRange(CombatId.ToByteArray());
 
                 var data = new List<byte>();
-                var header = new Header(3735929054,
+                var header = new Header(Header.MsgMagic,
                     (OpcodeTypeEnum)HandshakeOpcode, (ushort)key.Count);
                 data.AddRange(header.GetBytes());
                 data.AddRange(key);

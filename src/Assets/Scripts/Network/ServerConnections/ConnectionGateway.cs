@@ -74,7 +74,7 @@ namespace Assets.Scripts.Network.ServerConnections
                     postfix.AddRange(hashedJson);
                     postfix.AddRange(BitConverter.GetBytes(clientVersion));
 
-                    var header = new Header(3735929054,
+                    var header = new Header(Header.MsgMagic,
                         (OpcodeTypeEnum)HandshakeOpcode, (ushort)postfix.Count);
 
                     var data = new List<byte>();
