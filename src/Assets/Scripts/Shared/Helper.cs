@@ -343,12 +343,12 @@ public static LogicPlayerType GetOpponentPlayerType(LogicPlayerType player)
         public static FixedPoint CompareTwoPoints(FixedPoint a, FixedPoint b)
         {
             // Returns -1, 0 or 1 as a FixedPoint.
-            return a == b ? (FixedPoint)(short)0 : a > b ? (FixedPoint)(short)1 : (FixedPoint)(short)(-1);
+            return a == b ? FixedPoint.Zero : a > b ? FixedPoint.One : -FixedPoint.One;
         }
         
         public static FixedPointVector3 CompareXYAxis(FixedPointVector3 a, FixedPointVector3 b)
         {
-            return new FixedPointVector3(Helper.CompareTwoPoints(a.X, b.X), Helper.CompareTwoPoints(a.Y, b.Y), (FixedPoint)(short)0);
+            return new FixedPointVector3(Helper.CompareTwoPoints(a.X, b.X), Helper.CompareTwoPoints(a.Y, b.Y), FixedPoint.Zero);
         }
 
 		#endregion

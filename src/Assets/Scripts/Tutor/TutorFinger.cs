@@ -122,7 +122,7 @@ namespace Assets.Scripts.Tutor
 			gameObject.transform.position = _defaultPosition;
 			gameObject.transform.localScale = _defaultScale;
 			DOTween.Kill(gameObject);
-			SetState(0); // HideWithFadeOut
+			SetState(TutorFingerCreator.FingerStates.HideWithFadeOut);
 			TutorFingerCreator.instance.SetWiggleState(true);
 		}
 
@@ -164,7 +164,7 @@ namespace Assets.Scripts.Tutor
 		{
 			_needRestartMove = false;
 			TutorFingerCreator.instance.SetWiggleState(false);
-			SetState(1); // STATE_VISIBLE
+			SetState(TutorFingerCreator.FingerStates.ShowWithFadeIn);
 			gameObject.transform.position = _defaultPosition;
 			gameObject.transform.localScale = _defaultScale;
 			// Tweens are keyed by this gameObject, so this kill removes earlier move and scale
@@ -194,7 +194,7 @@ namespace Assets.Scripts.Tutor
 		public void Stop()
 		{
 			_needRestartMove = false;
-			SetState(-1); // STATE_HIDE
+			SetState(TutorFingerCreator.FingerStates.HideImmediately);
 			TutorFingerCreator.instance.SetWiggleState(true);
 			DOTween.Kill(gameObject);
 			gameObject.transform.position = _defaultPosition;
@@ -206,7 +206,7 @@ namespace Assets.Scripts.Tutor
 		/// </summary>
 		private void OnMoveTweenCompleted()
 		{
-			SetState(0); // HideWithFadeOut
+			SetState(TutorFingerCreator.FingerStates.HideWithFadeOut);
 			_needRestartMove = true;
 		}
 
@@ -226,7 +226,7 @@ namespace Assets.Scripts.Tutor
 				_scaleTweener.Play();
 			}
 
-			SetState(1); // STATE_VISIBLE
+			SetState(TutorFingerCreator.FingerStates.ShowWithFadeIn);
 		}
 
 		public void LookUp() { TutorFingerCreator.instance.LookUp(); }

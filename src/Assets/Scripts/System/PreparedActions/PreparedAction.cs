@@ -45,9 +45,9 @@ namespace Assets.Scripts.System.PreparedActions
 				// Four slots filled by position: 1 for oil, 2 for coins, 3 for premium, and 0 left
 				// at zero.
 				Withdraw = Enumerable.Repeat(0, 4).ToList();
-				Withdraw[2] = coins;
-				Withdraw[1] = oil;
-				Withdraw[3] = premium;
+				Withdraw[(int)ResourceTypeEnum.Coins] = coins;
+				Withdraw[(int)ResourceTypeEnum.Oil] = oil;
+				Withdraw[(int)ResourceTypeEnum.Premium] = premium;
 			}
 
 			return Product != null;
@@ -58,9 +58,9 @@ namespace Assets.Scripts.System.PreparedActions
 		/// </summary>
 		public void ResetWithdraw()
 		{
-			Withdraw[2] = 0;
-			Withdraw[1] = 0;
-			Withdraw[3] = 0;
+			Withdraw[(int)ResourceTypeEnum.Coins] = 0;
+			Withdraw[(int)ResourceTypeEnum.Oil] = 0;
+			Withdraw[(int)ResourceTypeEnum.Premium] = 0;
 		}
 
 		protected abstract PurchasedProduct ParseProduct(JSONObject json);

@@ -29,17 +29,17 @@ namespace Assets.Scripts.System.PreparedActions
 		/// </summary>
 		public int CoinsWithdraw()
 		{
-			return _preparedAction == null ? 0 : _preparedAction.Withdraw[2];
+			return _preparedAction == null ? 0 : _preparedAction.Withdraw[(int)ResourceTypeEnum.Coins];
 		}
 
 		public int OilWithdraw()
 		{
-			return _preparedAction == null ? 0 : _preparedAction.Withdraw[1];
+			return _preparedAction == null ? 0 : _preparedAction.Withdraw[(int)ResourceTypeEnum.Oil];
 		}
 
 		public int PremiomWithdraw()
 		{
-			return _preparedAction == null ? 0 : _preparedAction.Withdraw[3];
+			return _preparedAction == null ? 0 : _preparedAction.Withdraw[(int)ResourceTypeEnum.Premium];
 		}
 
 		/// <summary>
