@@ -24,10 +24,10 @@ public class GraphicRaycasterExtended : GraphicRaycaster
     /// </summary>
     public void AddLayerToBlockingMask(string layerNames)
     {
-        int tempMask = LayerMask.NameToLayer(layerNames);
-        if (tempMask != -1)
+        int layer = LayerMask.NameToLayer(layerNames);
+        if (layer != -1)
         {
-            m_BlockingMask |= (1 << tempMask);
+            m_BlockingMask |= (1 << layer);
         }
     }
 
@@ -36,7 +36,6 @@ public class GraphicRaycasterExtended : GraphicRaycaster
     /// </summary>
     public void AddLayersToBlockingMask(string[] layerNames)
     {
-        int tempMask = LayerMask.GetMask(layerNames);
-        m_BlockingMask |= tempMask;
+        m_BlockingMask |= LayerMask.GetMask(layerNames);
     }
 }

@@ -8,16 +8,16 @@ public static class OrderedDictionaryExt
     {
         // Linear scan over keys in insertion order; returns -1 when the key is absent. Non-string
         // keys never match a non-null key.
-        int result = 0;
+        int index = 0;
 
-        foreach (var i in dictionary.Keys)
+        foreach (var storedKey in dictionary.Keys)
         {
-            if (i as string == key)
+            if (storedKey as string == key)
             {
-                return result;
+                return index;
             }
 
-            result++;
+            index++;
         }
 
         return -1;

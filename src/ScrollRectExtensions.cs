@@ -52,8 +52,7 @@ public class ScrollRectExtensions : MonoBehaviour
         // AddScrollableObject.
         if (scrollableObjects != null && scrollableObjects.Count > 0)
         {
-            var scrollableObjectsList = new List<ScrollableObject>(scrollableObjects);
-            _scrollableObjects = scrollableObjectsList.ToArray();
+            _scrollableObjects = scrollableObjects.ToArray();
         }
 
         InitScrollToChild(jumpToNearestChildOnNextFrame);

@@ -100,8 +100,7 @@ public class SocialLogin : MonoBehaviour
             authDecision = AuthResolveDecisionType.Unknown;
             discrepancyMessage = null;
 
-            LoginType platform = LoginType.Unknown;
-            platform = LoginType.GooglePlay;
+            LoginType platform = LoginType.GooglePlay;
 
             MessageManager.Instance.SendAuthData(new MessageAuthData(null, platform, userId));
         }

@@ -22,8 +22,7 @@ public static class UnityCorrupted {
     return new AnonymousEventStream(reaction => {
       UnityAction action = reaction.Invoke;
       button.onClick.AddListener(action);
-      var d = new UnityActionDisposable {action = action, e = button.onClick};
-      return d;
+      return new UnityActionDisposable {action = action, e = button.onClick};
     });
   }
 

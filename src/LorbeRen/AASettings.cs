@@ -183,8 +183,7 @@ namespace LorbeRen
       component.sharedMaterial.SetTexture("_ShadowTex", ShadowCamera.targetTexture);
       if (!component.sharedMaterial.GetTexture("_ShadowTex"))
         return RaiseError("Can't assign shadow render texture.");
-      var bounds = component.sprite.bounds;
-      var size = bounds.size;
+      var size = component.sprite.bounds.size;
       // Scales the sprite so it exactly covers the camera's view: ortho height 10 over a sprite 2
       // units tall gives y scale 5.
       var scaleY = ShadowCamera.orthographicSize * 2f / size.y;
