@@ -190,10 +190,7 @@ namespace Assets.Scripts.Network
                 case OpcodeTypeEnum.BattleCombatStartBa2Fe:
                     return ParseMessageBattleCombatStart(header, dataQueue);
                 case OpcodeTypeEnum.BattleDropCardEventBa2Fe:
-                    // The drop event result is held in a local before returning; the behaviour is
-                    // the same as the other cases.
-                    var result = ParseMessageBattleDropCardEvent(header, dataQueue);
-                    return result;
+                    return ParseMessageBattleDropCardEvent(header, dataQueue);
                 case OpcodeTypeEnum.BattleCombatEndedBa2Fe:
                     return ParseMessageBattleCombatEnded(header, dataQueue);
                 case OpcodeTypeEnum.BattleBothPlayersReadyForFightBa2Fe:
@@ -220,9 +217,9 @@ namespace Assets.Scripts.Network
         private static MessageGatewayHandshake ParseMessageGatewayHandshake(Header header, Queue<byte> dataQueue)
         {
             var stringLength = ParseUInt16(ref dataQueue);
-            var param1 = ParseString(stringLength, ref dataQueue);
+            var message = ParseString(stringLength, ref dataQueue);
 
-            return new MessageGatewayHandshake(header, param1);
+            return new MessageGatewayHandshake(header, message);
         }
 
         /// <summary>
@@ -232,10 +229,10 @@ namespace Assets.Scripts.Network
         {
 
             var stringLength = ParseUInt16(ref dataQueue);
-            var param1 = ParseString(stringLength, ref dataQueue);
-            var param2 = ParseUInt16(ref dataQueue);
+            var ipAddress = ParseString(stringLength, ref dataQueue);
+            var port = ParseUInt16(ref dataQueue);
 
-            return new MessageGatewayBackendData(header, param1, param2);
+            return new MessageGatewayBackendData(header, ipAddress, port);
         }
 
         private static MessageGatewayMaintenance ParseMessageGatewayMaintenance(Header header)
@@ -251,9 +248,9 @@ namespace Assets.Scripts.Network
         private static MessageBackendHandshake ParseMessageBackendHandshake(Header header, Queue<byte> dataQueue)
         {
             var stringLength = ParseUInt16(ref dataQueue);
-            var param1 = ParseString(stringLength, ref dataQueue);
+            var message = ParseString(stringLength, ref dataQueue);
 
-            return new MessageBackendHandshake(header, param1);
+            return new MessageBackendHandshake(header, message);
         }
         
         private static MessageBackendDisconnect ParseBackendDisconnect(Header header, Queue<byte> dataQueue)
@@ -296,10 +293,8 @@ namespace Assets.Scripts.Network
                 gcPlayerId = new Guid(gcPlayerIdBinary);
             }
 
-            // The length prefix is named description, but the string it measures is passed as the
-            // type.
-            var description = ParseUInt16(ref dataQueue);
-            var discType = ParseString(description, ref dataQueue);
+            var discTypeLength = ParseUInt16(ref dataQueue);
+            var discType = ParseString(discTypeLength, ref dataQueue);
 
             // Read as UInt16, so the value passed on is limited to 0–65535.
             var lastLogoutTime = ParseUInt16(ref dataQueue);
@@ -332,19 +327,19 @@ namespace Assets.Scripts.Network
         }
 
         /// <summary>
-        /// Wire layout: Int32 state, a 16-byte opponent Guid, a name string, UInt16 rank, a data
-        /// string, UInt32 island, and a UInt16 count followed by that many UInt32 card ids.
+        /// Wire layout: Int32 state, a 16-byte combat Guid, an IP address string, UInt16 port, an
+        /// enemy name string, UInt32 island, and a UInt16 count followed by that many UInt32 card ids.
         /// </summary>
         private static MessageBackendCombatFound ParseMessageBackendCombatFound(Header header, Queue<byte> dataQueue)
         {
             var state = (MessageBackendCombatFound.State) ParseInt32(ref dataQueue);
-            var oponentUserId = new Guid(ParseByteArray(16, ref dataQueue));
-            var oponentNameStringLength = ParseUInt16(ref dataQueue);
-            var oponentName = ParseString(oponentNameStringLength, ref dataQueue);
-            var oponentRank = ParseUInt16(ref dataQueue);
+            var combatId = new Guid(ParseByteArray(16, ref dataQueue));
+            var ipAddressLength = ParseUInt16(ref dataQueue);
+            var ipAddress = ParseString(ipAddressLength, ref dataQueue);
+            var port = ParseUInt16(ref dataQueue);
 
-            var oponentDataStringLength = ParseUInt16(ref dataQueue);
-            var oponentData = ParseString(oponentDataStringLength, ref dataQueue);
+            var enemyNameLength = ParseUInt16(ref dataQueue);
+            var enemyName = ParseString(enemyNameLength, ref dataQueue);
 
             var islandId = (IslandIdEnum)ParseUInt32(ref dataQueue);
             var cardsCount = ParseUInt16(ref dataQueue);
@@ -358,10 +353,10 @@ namespace Assets.Scripts.Network
             return new MessageBackendCombatFound(
                 header,
                 state,
-                oponentUserId,
-                oponentName,
-                oponentRank,
-                oponentData,
+                combatId,
+                ipAddress,
+                port,
+                enemyName,
                 islandId,
                 cards
                 );
@@ -372,12 +367,12 @@ namespace Assets.Scripts.Network
         /// </summary>
         private static Message ParseMessageBackendActiveCombat(Header header, Queue<byte> dataQueue)
         {
-            var oponentUserId = new Guid(ParseByteArray(16, ref dataQueue));
-            var oponentNameStringLength = ParseUInt16(ref dataQueue);
-            var oponentName = ParseString(oponentNameStringLength, ref dataQueue);
-            var oponentRank = ParseUInt16(ref dataQueue);
-            var oponentDataStringLength = ParseUInt16(ref dataQueue);
-            var oponentData = ParseString(oponentDataStringLength, ref dataQueue);
+            var combatId = new Guid(ParseByteArray(16, ref dataQueue));
+            var ipAddressLength = ParseUInt16(ref dataQueue);
+            var ipAddress = ParseString(ipAddressLength, ref dataQueue);
+            var port = ParseUInt16(ref dataQueue);
+            var enemyNameLength = ParseUInt16(ref dataQueue);
+            var enemyName = ParseString(enemyNameLength, ref dataQueue);
 
             var islandId = (IslandIdEnum)ParseUInt32(ref dataQueue);
             var cardsCount = ParseUInt16(ref dataQueue);
@@ -388,10 +383,10 @@ namespace Assets.Scripts.Network
             }
             return new MessageBackendActiveCombat(
                 header,
-                oponentUserId,
-                oponentName,
-                oponentRank,
-                oponentData,
+                combatId,
+                ipAddress,
+                port,
+                enemyName,
                 islandId,
                 cards);
         }
@@ -939,7 +934,7 @@ namespace Assets.Scripts.Network
 
                 var dataLength = ParseUInt16(ref dataQueue);
                 var dataJson = ParseString(dataLength, ref dataQueue);
-                var va = ParseByte(ref dataQueue);
+                var minimumLeague = ParseByte(ref dataQueue);
                 if (!Enum.IsDefined(typeof(IslandIdEnum), (IslandIdEnum)islandId))
                 {
                     Debug.LogError("Invalid IslandId in IslandData skipped: "+islandId);
@@ -948,7 +943,7 @@ namespace Assets.Scripts.Network
                 var data = new IslandData(
                     (IslandIdEnum)islandId,
                     dataJson,
-                    va);
+                    minimumLeague);
                 message.AddislandData(data);
             }
 
@@ -956,8 +951,9 @@ namespace Assets.Scripts.Network
         }
 
         /// <summary>
-        /// Each record is a fixed 17 bytes: UInt32 id, byte rarity, UInt16 action, UInt32
-        /// thumbnail, two UInt16 levels, a flags byte and a native byte.
+        /// Each record is a fixed 17 bytes: UInt32 id, byte rarity, UInt16 cost, UInt32 game
+        /// object type, UInt16 spawn count, UInt16 deploy size, a minimum league byte and a
+        /// producible byte.
         /// </summary>
         private static MessageBackendCardData ParseMessageBackendCardData(Header header, Queue<byte> dataQueue)
         {
@@ -967,22 +963,22 @@ namespace Assets.Scripts.Network
             {
                 var cardId = ParseUInt32(ref dataQueue);
                 var rarityId = (CardRarityTypeEnum) ParseByte(ref dataQueue);
-                var actionId = ParseUInt16(ref dataQueue);
-                var thumbnail = ParseUInt32(ref dataQueue);
-                var recomendedBalanceLevelId = ParseUInt16(ref dataQueue);
-                var availableBalanceLevelId = ParseUInt16(ref dataQueue);
-                var flags = ParseByte(ref dataQueue);
+                var cost = ParseUInt16(ref dataQueue);
+                var gameObjectType = ParseUInt32(ref dataQueue);
+                var spawnCount = ParseUInt16(ref dataQueue);
+                var deploySize = ParseUInt16(ref dataQueue);
+                var minimumLeague = ParseByte(ref dataQueue);
                 // Convert.ToBoolean treats any non-zero byte as true.
-                var canBeNative = ParseByte(ref dataQueue);
+                var isProducible = ParseByte(ref dataQueue);
                 var data = new CardData(
                     (CardIdEnum) cardId, 
                     rarityId, 
-                    actionId, 
-                    (GameObjectTypeEnum)thumbnail,
-                    recomendedBalanceLevelId, 
-                    availableBalanceLevelId, 
-                    flags, 
-                    Convert.ToBoolean(canBeNative));
+                    cost, 
+                    (GameObjectTypeEnum)gameObjectType,
+                    spawnCount, 
+                    deploySize, 
+                    minimumLeague, 
+                    Convert.ToBoolean(isProducible));
                 message.AddCardData(data);
             }
 
@@ -1616,21 +1612,21 @@ namespace Assets.Scripts.Network
         private static MessageBattleHandshake ParseMessageBattleHandshake(Header header, Queue<byte> dataQueue)
         {
             var stringLength = ParseUInt16(ref dataQueue);
-            var param1 = ParseString(stringLength, ref dataQueue);
+            var message = ParseString(stringLength, ref dataQueue);
 
-            return new MessageBattleHandshake(header, param1);
+            return new MessageBattleHandshake(header, message);
         }
 
         /// <summary>
-        /// The read order is timeout, id, player byte, two scenario strings, a UInt16 combat
-        /// timeout and a byte turn timeout. The scenarios are parsed only after every byte has been
-        /// read.
+        /// The read order is timeout, deck shuffle seed, player byte, two scenario strings, a UInt16
+        /// enemy rank and a byte enemy league. The scenarios are parsed only after every byte has
+        /// been read.
         /// </summary>
         private static MessageBattleCombatPrepare ParseMessageBattleCombatPrepare(Header header, Queue<byte> dataQueue)
         {
 
             var combatStartTimeout = ParseInt32(ref dataQueue);
-            var combatId = ParseUInt32(ref dataQueue);
+            var deckShuffleSeed = ParseUInt32(ref dataQueue);
             var playerNodeTypeId = ParseByte(ref dataQueue);
 
             var scenarioDataStringLength = ParseUInt16(ref dataQueue);
@@ -1639,26 +1635,26 @@ namespace Assets.Scripts.Network
             var opponentScenarioDataStringLength = ParseUInt16(ref dataQueue);
             var opponentScenarioDataJson = ParseString(opponentScenarioDataStringLength, ref dataQueue);
 
-            var combatTimeoutInSeconds = ParseUInt16(ref dataQueue);
+            var enemyRank = ParseUInt16(ref dataQueue);
 
-            var combatTurnTimeoutInSeconds = ParseByte(ref dataQueue);
+            var enemyLeague = ParseByte(ref dataQueue);
 
             var scenario = ParseWaveScenario(scenarioDataJson);
             var opponentScenario = ParseWaveScenario(opponentScenarioDataJson);
             BattleManagerPrepareData data = new BattleManagerPrepareData(
                     (LogicPlayerType)playerNodeTypeId,
-                    combatId,
+                    deckShuffleSeed,
                     scenario,
                     opponentScenario,
-                    combatTimeoutInSeconds,
-                    combatTurnTimeoutInSeconds
+                    enemyRank,
+                    enemyLeague
                 );
             return new MessageBattleCombatPrepare(header, data);
         }
 
         /// <summary>
         /// Restore carries transpositions in the same mask format as combat start, then a UInt16
-        /// turn timeout and drop records of 11 bytes each.
+        /// tick and drop records of 11 bytes each.
         /// </summary>
         private static MessageBattleCombatRestore ParseMessageBattleCombatRestore(Header header, Queue<byte> dataQueue)
         {
@@ -1701,9 +1697,7 @@ namespace Assets.Scripts.Network
                 transpositionData[c1] = c2;
             }
             
-            // Read as UInt16 here, whereas the prepare message sends the turn timeout as a single
-            // byte.
-            var combatTurnTimeoutInSeconds = ParseUInt16(ref dataQueue);
+            var tick = ParseUInt16(ref dataQueue);
             //drops
             ushort lenDropInfos = ParseUInt16(ref dataQueue);
             RestoreDropData[] drops = new RestoreDropData[lenDropInfos];
@@ -1711,14 +1705,14 @@ namespace Assets.Scripts.Network
             {
                 byte playerId = ParseByte(ref dataQueue);
                 uint cardId = ParseUInt32(ref dataQueue);
-                ushort x_coordinate = ParseUInt16(ref dataQueue);
-                ushort y_coordinate = ParseUInt16(ref dataQueue);
-                byte attempt_number = ParseByte(ref dataQueue);
-                byte actionId = ParseByte(ref dataQueue);
-                drops[i] = new RestoreDropData((LogicPlayerType)playerId, (CardIdEnum)cardId, x_coordinate, y_coordinate, attempt_number, actionId);
+                ushort cardLevel = ParseUInt16(ref dataQueue);
+                ushort dropTick = ParseUInt16(ref dataQueue);
+                byte x = ParseByte(ref dataQueue);
+                byte y = ParseByte(ref dataQueue);
+                drops[i] = new RestoreDropData((LogicPlayerType)playerId, (CardIdEnum)cardId, cardLevel, dropTick, x, y);
             }
 
-            var restoreData = new BattleManagerRestoreData(transpositionData, combatTurnTimeoutInSeconds, drops);
+            var restoreData = new BattleManagerRestoreData(transpositionData, tick, drops);
 
             return new MessageBattleCombatRestore(header, restoreData);
         }
