@@ -86,18 +86,18 @@ namespace Assets.Scripts.Logic
             // start. The pairing loop stops one short of the last row and column, so the i + 1 and
             // j + 1 neighbour lookups never leave the array; cells in the last row or column are
             // reached only as neighbours in this pass.
-            for (int i = 0, y = _width; i < y; i++)
+            for (int i = 0, width = _width; i < width; i++)
             {
-                for (int j = 0, x = _height; j < x; j++)
+                for (int j = 0, height = _height; j < height; j++)
                 {
                     var cell = _cells[i, j];
                     cell.MakeObjectListSnapshot();
                 }
             }
 
-            for (int i = 0, y = _width - 1; i < y; i++)
+            for (int i = 0, width = _width - 1; i < width; i++)
             {
-                for (int j = 0, x = _height - 1; j < x; j++)
+                for (int j = 0, height = _height - 1; j < height; j++)
                 {
                     var cell = _cells[i, j];
 

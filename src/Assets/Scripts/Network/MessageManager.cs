@@ -1106,14 +1106,14 @@ namespace Assets.Scripts.Network
 		/// gives 23.
 		/// </summary>
 		private void SendMessageNegativeReview(SendingMessageData data) {
-			var reviewLength = global::System.Text.Encoding.UTF8.GetBytes(data.NegativeReview);
-			var bodySize = (ushort)(1 + 2 + reviewLength.Length);
+			var reviewBytes = global::System.Text.Encoding.UTF8.GetBytes(data.NegativeReview);
+			var bodySize = (ushort)(1 + 2 + reviewBytes.Length);
 			List<byte> byteStream = new List<byte>();
 			Header msgHeader = new Header(Header.MsgMagic, OpcodeTypeEnum.BackendNegativeReviewFe2Be, bodySize);
 			byteStream.AddRange(msgHeader.GetBytes());
 			byteStream.Add(data.Rating);
-			byteStream.AddRange(BitConverter.GetBytes((ushort)reviewLength.Length));
-			byteStream.AddRange(reviewLength);
+			byteStream.AddRange(BitConverter.GetBytes((ushort)reviewBytes.Length));
+			byteStream.AddRange(reviewBytes);
 			_networkManager.AddMessageToSendingQueue(new SendingData(byteStream.ToArray()));
 		}
 

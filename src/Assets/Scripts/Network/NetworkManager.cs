@@ -107,8 +107,7 @@ namespace Assets.Scripts.Network
             {
                 if (_sendingQueue.Count > 0)
                 {
-                    var tmpMsg = _sendingQueue.Dequeue();
-                    _currentConnection.SendMsg(tmpMsg);
+                    _currentConnection.SendMsg(_sendingQueue.Dequeue());
                 }
                 else
                 {

@@ -120,16 +120,14 @@ namespace Assets.Scripts.Tutor
                 scaleRatio.y *= ScaleTuneX10.y/10f;
             }
 
-            // The flag is true when something moved or resized, despite its name, and it triggers
-            // a mask re-render.
-            bool noChange = false;
+            bool changed = false;
 
             if ((scaleRatio - Vector2.one).sqrMagnitude > 1e-5f) {
                 Vector3 scale = _transform.localScale;
                 scale.x *= scaleRatio.x;
                 scale.y *= scaleRatio.y;
                 _transform.localScale = scale;
-                noChange = true;
+                changed = true;
             }
 
             // move hole transform
@@ -152,14 +150,14 @@ namespace Assets.Scripts.Tutor
 
             if(((Vector2)_lastLocalPosition - (Vector2)localPos).sqrMagnitude > 1e-5f) {
                 _lastLocalPosition = localPos;
-                noChange = true;
+                changed = true;
             }
 
             // calculate final rect
             Bounds finalHoleBounds = _spriteRenderer.bounds;
             resultingWorldRect = new Rect(finalHoleBounds.min.x, finalHoleBounds.min.y, finalHoleBounds.size.x, finalHoleBounds.size.y);
 
-            if (noChange) {
+            if (changed) {
                 TutorScreenMask.SetDirty();
             }
 

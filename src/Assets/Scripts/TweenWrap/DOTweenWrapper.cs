@@ -31,13 +31,13 @@ namespace Assets.Scripts.TweenWrap
 
         public void Play()
         {
-            bool created = false;
+            bool dontKill = false;
 
 
             foreach (var data in TweenList)
             {
                 // unexpectedly null-reference problem (user error)
-                if (data != null) data.CreateAndPlay(this, created);
+                if (data != null) data.CreateAndPlay(this, dontKill);
                 // Set even when an entry is null, so later calls treat initial values as already
                 // read.
                 _hasSavedInitialValues = true; // don't read initial values in another calls
@@ -47,11 +47,11 @@ namespace Assets.Scripts.TweenWrap
 
         public void Stop(bool complete = false)
         {
-            bool stopped = false;
+            bool dontKill = false;
 
             foreach (var data in TweenList)
             {
-                if (data != null) data.Stop(complete, stopped);
+                if (data != null) data.Stop(complete, dontKill);
             }
         }
 

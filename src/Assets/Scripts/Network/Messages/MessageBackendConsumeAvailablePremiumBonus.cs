@@ -9,12 +9,11 @@ namespace Assets.Scripts.Network.Messages
         public uint Amount;
         public ulong Timestamp;
 
-        public MessageBackendConsumeAvailablePremiumBonus(Header header, byte result, uint maxAmount, ulong timestamp)
+        public MessageBackendConsumeAvailablePremiumBonus(Header header, byte result, uint amount, ulong timestamp)
             : base(header)
         {
             Result = result;
-            // The constructor argument is named maxAmount but is stored in Amount.
-            Amount = maxAmount;
+            Amount = amount;
             Timestamp = timestamp;
         }
     }

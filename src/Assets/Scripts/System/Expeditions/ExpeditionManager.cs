@@ -199,8 +199,6 @@ namespace Assets.Scripts.System.Expeditions
 
 		public string CalculateTotalTimeLeftString(ActiveExpeditionData activeExpeditionData)
 		{
-			// This string is not used; a not-launched expedition is shown as zero time.
-			string timeString = "00:00:00";
 			if (!activeExpeditionData.Launched)
 			{
 				return Helper.GetStringPresentationOfTime(0);
@@ -331,12 +329,12 @@ namespace Assets.Scripts.System.Expeditions
 			if (activeExpeditionData.Finished == false)
 			{
 				activeExpeditionData.Finished = true;
-				ExpeditionManagerEventArgs eventArgs99 = new ExpeditionManagerEventArgs();
-				eventArgs99.EventType = ExpeditionManagerEventType.ActiveExpeditionFinished;
-				eventArgs99.ActiveProcessData = activeExpeditionData;
-				eventArgs99.ProcessEndedWithPremium = _costOfCurrentExpedition > 0;
-				eventArgs99.fromButton = fromButton;
-				OnChanged(eventArgs99);
+				ExpeditionManagerEventArgs finishedEventArgs = new ExpeditionManagerEventArgs();
+				finishedEventArgs.EventType = ExpeditionManagerEventType.ActiveExpeditionFinished;
+				finishedEventArgs.ActiveProcessData = activeExpeditionData;
+				finishedEventArgs.ProcessEndedWithPremium = _costOfCurrentExpedition > 0;
+				finishedEventArgs.fromButton = fromButton;
+				OnChanged(finishedEventArgs);
 			}
 
 			ExpeditionManagerEventArgs eventArgs = new ExpeditionManagerEventArgs();

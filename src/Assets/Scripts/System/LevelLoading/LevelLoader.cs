@@ -62,9 +62,9 @@ namespace Assets.Scripts.System.LevelLoading
 		/// <summary>
 		/// Fires for every scene load, including ones not started by this class.
 		/// </summary>
-		private void SceneManagerOnSceneLoaded(Scene arg0, LoadSceneMode loadSceneMode)
+		private void SceneManagerOnSceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
 		{
-			OnLevelChanged(arg0.name);
+			OnLevelChanged(scene.name);
 		}
 
 		private void OnLevelChanged(string levelName)

@@ -279,7 +279,7 @@ namespace Assets.Scripts.Tutor.Addons
         public CardIdEnum CardId => _cardId;
         public int Count => _count;
         public Vector2 DropPosition => _dropPosition;
-        public ushort DirstDropTick => _firstDropTick;
+        public ushort FirstDropTick => _firstDropTick;
         public int RepeatInterval => _repeatInterval;
 
         /// <summary>
@@ -651,9 +651,9 @@ namespace Assets.Scripts.Tutor.Addons
         /// <summary>
         /// Leaving the battle scene, or the tutorial ending, stops the training battle.
         /// </summary>
-        private void SceneManagerOnSceneLoaded(Scene arg0, LoadSceneMode loadSceneMode)
+        private void SceneManagerOnSceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
         {
-            if (arg0.name != BattleSceneName || !Tutor.isTutorActive)
+            if (scene.name != BattleSceneName || !Tutor.isTutorActive)
                 StopBattle();
         }
 
