@@ -24,12 +24,12 @@ namespace Assets.Scripts.Logic
             _position = shooter.GetPosition();
             _startTick = GameCore.Instance.BattleManager.CurrentTick;
             _shooterAltitude = _shooter.GetAltitude();
-            FixedPoint fixedPoint = _attacker.GetBulletFlySpeed();
-            if (fixedPoint > FixedPoint.Zero)
+            FixedPoint flySpeed = _attacker.GetBulletFlySpeed();
+            if (flySpeed > FixedPoint.Zero)
             {
                 // Fall time is altitude over fly speed, truncated: altitude 10 at speed 3 lands
                 // after 3 ticks.
-                _dropInterval = (_shooterAltitude / fixedPoint).ToInt();
+                _dropInterval = (_shooterAltitude / flySpeed).ToInt();
             }
             else
             {

@@ -38,15 +38,15 @@ namespace Assets.Scripts.Logic
 			// each side, so the triangle is as wide as the splash range.
 			FixedPointVector2 center = position + vector * (this._attacker.GetBulletSplashReduce() + this._shooter.GetRadius()) + vector.RotateLeft90Deg() * this._attacker.GetBulletSplashRange() / FixedPoint.Two;
 			FixedPointVector2 center2 = position + vector * (this._attacker.GetBulletSplashReduce() + this._shooter.GetRadius()) + vector.RotateRight90Deg() * this._attacker.GetBulletSplashRange() / FixedPoint.Two;
-			var hashSet = GameCore.Instance.BattleManager.CollisionHandler.GetObjectsInTriangle(position, center, center2, LogicPlayer.GetOpponentPlayerType(this._shooter.GetPlayerType()));
+			var targets = GameCore.Instance.BattleManager.CollisionHandler.GetObjectsInTriangle(position, center, center2, LogicPlayer.GetOpponentPlayerType(this._shooter.GetPlayerType()));
 			// Assumes every object returned is a LogicCharacter; the buff lands before the damage.
-			foreach (LogicCharacter current in hashSet)
+			foreach (LogicCharacter target in targets)
 			{
 				if (base._buffCondition == LogicBuffCondition.OnAttack)
 				{
-					current.BuffComponent.ApplyBuff(base._buffType, base._buffModifier, base._buffInterval);
+					target.BuffComponent.ApplyBuff(base._buffType, base._buffModifier, base._buffInterval);
 				}
-				current.ReceiveDamage(base._damage);
+				target.ReceiveDamage(base._damage);
 			}
 			// Damage is dealt once, on the first tick, then the object is removed.
 			PutToDeath();

@@ -172,7 +172,7 @@ namespace Assets.Scripts.Logic.Component
 
         public void ApplyBuff(LogicBuffType mask, FixedPoint modifier, int interval)
         {
-            var flag = false;
+            var isHardFreeze = false;
             // Only a freeze with modifier zero is a hard freeze; it sets the timer and returns
             // without filling any slot. A freeze flag with a nonzero modifier falls through as a
             // slowdown.
@@ -180,7 +180,7 @@ namespace Assets.Scripts.Logic.Component
             {
                 _remainingFreezeInterval = interval;
                 AnimateFreeze();
-                flag = true;
+                isHardFreeze = true;
             }
             else if (mask == LogicBuffType.RageSpell)
             {
@@ -192,18 +192,18 @@ namespace Assets.Scripts.Logic.Component
                 AnimateCooling();
             }
 
-            if (flag)
+            if (isHardFreeze)
             {
                 return;
             }
 
             LogicBuffType logicBuffType;
-            var num = (int) mask;
-            // Walks the set bits of the mask, lowest first; num & -num isolates the lowest one, so
-            // a combined mask such as 0b0110 applies 0b0010, then 0b0100.
-            while (num != 0)
+            var remainingBits = (int) mask;
+            // Walks the set bits of the mask, lowest first; remainingBits & -remainingBits isolates
+            // the lowest one, so a combined mask such as 0b0110 applies 0b0010, then 0b0100.
+            while (remainingBits != 0)
             {
-                logicBuffType = (LogicBuffType) (num & -num);
+                logicBuffType = (LogicBuffType) (remainingBits & -remainingBits);
                 // Inverse flags store 1/modifier, so 0.5 becomes 2. The inverted value applies
                 // only to that bit, and a zero modifier divides by zero.
                 var slotModifier = modifier;
@@ -215,7 +215,7 @@ namespace Assets.Scripts.Logic.Component
                 // Reapplying a buff replaces its modifier and restarts its count rather than
                 // stacking.
                 _buffs[logicBuffType].Setup(slotModifier, interval);
-                num ^= (int) logicBuffType;
+                remainingBits ^= (int) logicBuffType;
             }
         }
 

@@ -163,8 +163,8 @@ namespace Assets.Scripts.Logic.Component
 
             var currentOrLastTargetPosition = _parent.GetCurrentOrLastTargetPosition();
             var position = _parent.GetPosition();
-            var fixedPointVector = currentOrLastTargetPosition - position;
-            _parent.SetRotation(FixedPoint.Atan2(fixedPointVector.Y, fixedPointVector.X));
+            var toTarget = currentOrLastTargetPosition - position;
+            _parent.SetRotation(FixedPoint.Atan2(toTarget.Y, toTarget.X));
         }
 
         public override void Activate()

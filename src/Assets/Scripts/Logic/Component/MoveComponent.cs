@@ -59,10 +59,10 @@ namespace Assets.Scripts.Logic.Component
         {
             // Push length falls as weight rises: weight 64 gives (1 - 0.5) * 16 - 1 = 7 ticks,
             // clamped to 2..10.
-            var fixedPoint = _parent.GetWeight() >> 7;
-            fixedPoint = FixedPoint.One - fixedPoint;
-            fixedPoint <<= 4;
-            _maxPushInterval = FixedPoint.Clamp(fixedPoint - (FixedPoint) 1, FixedPoint.Two,
+            var pushTicks = _parent.GetWeight() >> 7;
+            pushTicks = FixedPoint.One - pushTicks;
+            pushTicks <<= 4;
+            _maxPushInterval = FixedPoint.Clamp(pushTicks - (FixedPoint) 1, FixedPoint.Two,
                 ((FixedPoint) 10)).ToInt();
             _pushImpulse = FixedPointVector2.Zero;
             _pushInterval = 0;
@@ -112,36 +112,36 @@ namespace Assets.Scripts.Logic.Component
             var iteration = 2;
             while (iteration > 0)
             {
-                var fixedPointVector = waypoint - parent.GetPosition();
-                var magnitude = fixedPointVector.Magnitude;
+                var direction = waypoint - parent.GetPosition();
+                var magnitude = direction.Magnitude;
                 // A waypoint on the unit's position gives a magnitude of zero and a division by
                 // zero.
-                fixedPointVector /= magnitude;
+                direction /= magnitude;
                 var position = parent.GetPosition();
-                var fixedPointVector2 =
-                    position + fixedPointVector * parent.GetRadius() *
+                var ahead =
+                    position + direction * parent.GetRadius() *
                     MIN_AHEAD_MULTIPLIER;
                 var position2 = parent.GetPosition();
-                var fixedPointVector3 =
-                    position2 + fixedPointVector * parent.GetRadius() *
+                var ahead2 =
+                    position2 + direction * parent.GetRadius() *
                     MAX_AHEAD_MULTIPLIER;
                 // Probe points are clamped to the waypoint when it is closer than the look-ahead
                 // distance.
                 if (parent.GetRadius() * MIN_AHEAD_MULTIPLIER > magnitude)
                 {
-                    fixedPointVector2 = waypoint;
+                    ahead = waypoint;
                 }
 
                 if (parent.GetRadius() * MAX_AHEAD_MULTIPLIER > magnitude)
                 {
-                    fixedPointVector3 = waypoint;
+                    ahead2 = waypoint;
                 }
 
-                parent.Ahead = fixedPointVector2;
-                parent.Ahead2 = fixedPointVector3;
+                parent.Ahead = ahead;
+                parent.Ahead2 = ahead2;
                 var mostThreatingObstacle =
                     GameCore.Instance.BattleManager.CollisionHandler.GetMostThreatingObstacle(parent,
-                        fixedPointVector2, fixedPointVector3);
+                        ahead, ahead2);
                 if (mostThreatingObstacle == null)
                 {
                     break;
@@ -150,23 +150,23 @@ namespace Assets.Scripts.Logic.Component
                 isAvoidDirection = false;
                 // Perpendicular to the heading; its sign picks the side the unit passes the
                 // obstacle on.
-                var fixedPointVector4 = new FixedPointVector2(fixedPointVector.Y, -fixedPointVector.X);
+                var side = new FixedPointVector2(direction.Y, -direction.X);
                 // Direction is kept once chosen so the unit does not swing between sides;
                 // ProcessMove clears it 40 ticks after the last obstacle.
                 if (currentTurnDirection == 0)
                 {
-                    sbyte b;
+                    sbyte cellX;
                     var position3 = parent.GetPosition();
-                    b = (sbyte) position3.X.Floor();
-                    sbyte b2;
+                    cellX = (sbyte) position3.X.Floor();
+                    sbyte cellY;
                     var position4 = parent.GetPosition();
-                    b2 = (sbyte) position4.Y.Floor();
-                    if (!parent.IsSoaring() && b2 >= 11 && b2 <= 21)
+                    cellY = (sbyte) position4.Y.Floor();
+                    if (!parent.IsSoaring() && cellY >= 11 && cellY <= 21)
                     {
-                        currentTurnDirection = turnDirectionHackFromX[(int) b];
+                        currentTurnDirection = turnDirectionHackFromX[cellX];
                         // The upper half of the band (Y 16 to 21) mirrors the table so both sides
                         // turn the opposite way.
-                        if (b2 >= 16)
+                        if (cellY >= 16)
                         {
                             currentTurnDirection = -currentTurnDirection;
                         }
@@ -175,9 +175,9 @@ namespace Assets.Scripts.Logic.Component
                     {
                         // Outside the band the side comes from the cross product, turning away
                         // from the obstacle's side.
-                        var fixedPointVector5 = mostThreatingObstacle.GetPosition() - _parent.GetPosition();
+                        var toObstacle = mostThreatingObstacle.GetPosition() - _parent.GetPosition();
                         currentTurnDirection =
-                            !(FixedPointVector2.Cross3D(fixedPointVector5, fixedPointVector) > (FixedPoint) 0)
+                            !(FixedPointVector2.Cross3D(toObstacle, direction) > (FixedPoint) 0)
                                 ? 1
                                 : -1;
                     }
@@ -185,12 +185,12 @@ namespace Assets.Scripts.Logic.Component
 
                 if (currentTurnDirection == -1)
                 {
-                    fixedPointVector4 = -fixedPointVector4;
+                    side = -side;
                 }
 
                 // The detour point sits on the obstacle's edge, one combined radius out along the
                 // chosen side.
-                waypoint = fixedPointVector4 * (GetParent().GetRadius() + mostThreatingObstacle.GetRadius()) +
+                waypoint = side * (GetParent().GetRadius() + mostThreatingObstacle.GetRadius()) +
                            mostThreatingObstacle.GetPosition();
                 iteration--;
             }
@@ -210,9 +210,9 @@ namespace Assets.Scripts.Logic.Component
             // Moves along the current direction before the steering test, so the new rotation
             // applies from the next tick.
             _parent.Move(_parent.GetDirection() * _parent.GetMoveSpeed(), false);
-            if (!TestDirection(waypoint, out FixedPointVector2 fixedPointVector))
+            if (!TestDirection(waypoint, out FixedPointVector2 avoidWaypoint))
             {
-                currentDestination = fixedPointVector;
+                currentDestination = avoidWaypoint;
             }
 
             var fixedPointVector2 = waypoint - _parent.GetPosition();
@@ -252,8 +252,8 @@ namespace Assets.Scripts.Logic.Component
             {
                 // Push falls off linearly: with a max of 4 it moves 4/4, 3/4, 2/4, 1/4 of the
                 // impulse, then goes Idle.
-                FixedPoint fixedPoint = _pushInterval / (FixedPoint) _maxPushInterval;
-                _parent.Move(_pushImpulse * fixedPoint, true);
+                FixedPoint falloff = _pushInterval / (FixedPoint) _maxPushInterval;
+                _parent.Move(_pushImpulse * falloff, true);
                 _pushInterval--;
                 if (_pushInterval == 0)
                 {
@@ -279,9 +279,9 @@ namespace Assets.Scripts.Logic.Component
             {
                 currentDestination = GameCore.Instance.BattleManager.BattleMapHandler.FindWaypoint(_parent,
                     _parent.GetTarget());
-                if (!TestDirection(currentDestination, out FixedPointVector2 fixedPointVector))
+                if (!TestDirection(currentDestination, out FixedPointVector2 avoidWaypoint))
                 {
-                    currentDestination = fixedPointVector;
+                    currentDestination = avoidWaypoint;
                     lastObstacleTick = GameCore.Instance.BattleManager.CurrentTick;
                 }
 
@@ -331,24 +331,24 @@ namespace Assets.Scripts.Logic.Component
             y1 -= yC;
             x2 -= xC;
             y2 -= yC;
-            var fixedPoint = x2 - x1;
-            var fixedPoint2 = y2 - y1;
-            var fixedPoint3 = fixedPoint * fixedPoint + fixedPoint2 * fixedPoint2;
-            var fixedPoint4 = FixedPoint.Two * (x1 * fixedPoint + y1 * fixedPoint2);
-            var fixedPoint5 = x1 * x1 + y1 * y1 - R * R;
+            var dx = x2 - x1;
+            var dy = y2 - y1;
+            var a = dx * dx + dy * dy;
+            var b = FixedPoint.Two * (x1 * dx + y1 * dy);
+            var c = x1 * x1 + y1 * y1 - R * R;
             // The nearest point lies before the start, so only the start distance counts.
-            if (-fixedPoint4 < (FixedPoint) 0)
+            if (-b < (FixedPoint) 0)
             {
-                return fixedPoint5 < (FixedPoint) 0;
+                return c < (FixedPoint) 0;
             }
 
             // The nearest point is inside the segment; the sign of the discriminant decides.
-            if (-fixedPoint4 < FixedPoint.Two * fixedPoint3)
+            if (-b < FixedPoint.Two * a)
             {
-                return FixedPoint.Four * fixedPoint3 * fixedPoint5 - fixedPoint4 * fixedPoint4 < (FixedPoint) 0;
+                return FixedPoint.Four * a * c - b * b < (FixedPoint) 0;
             }
 
-            return fixedPoint3 + fixedPoint4 + fixedPoint5 < (FixedPoint) 0;
+            return a + b + c < (FixedPoint) 0;
         }
     }
 }
