@@ -391,7 +391,7 @@ namespace Assets.Scripts.BattleSystem
             if(cardList.Count == 0)
                 return;
 
-            var rnd = new Random((uint)GameCore.Instance.BattleManager.Seed);
+            var rnd = new Random(GameCore.Instance.BattleManager.Seed);
 
             for (var i = cardList.Count - 1; i > 0; i--)
             {

@@ -241,7 +241,7 @@ namespace Assets.Scripts.BattleSystem
             {
                 // Training battles route the drop to the local trainer after a short delay instead
                 // of sending it to the server.
-                GameCore.Instance.StartCoroutine(DropCardWithDelay((CardIdEnum)cardData.Id, posX, posY, result.DropId));
+                GameCore.Instance.StartCoroutine(DropCardWithDelay(cardData.Id, posX, posY, result.DropId));
             }
             else
             {
