@@ -336,18 +336,11 @@ namespace Tests.Game
         [Fact]
         public void SoundManagerKeepsOneSetOfSourcesWhenDisabledAndEnabledAgain()
         {
-            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
-            cam.AddComponent<Camera>();
-            cam.AddComponent<AudioListener>();
-            new GameObject("AATime").AddComponent<AATime>();
-            var sounds = new GameObject("SoundManager").AddComponent<SoundManager>();
+            var sounds = SystemBootScene.SoundManager();
             sounds.enabled = false;
             sounds.enabled = true;
             EngineLoop.Step();
-            Assert.Equal(sounds.MaxAudioSources, cam.GetComponents<AudioSource>().Length);
-            Object.Destroy(sounds.gameObject);
-            Object.Destroy(cam);
-            EngineLoop.Step();
+            Assert.Equal(sounds.MaxAudioSources, Camera.main.GetComponents<AudioSource>().Length);
         }
     }
 
