@@ -18,6 +18,7 @@ public class CoinCollectEffectController : MonoBehaviour
     private Transform tr;
     private Vector3 sourcePos;
     private Vector3 destPos;
+    private int scatters;
     public float coinQueueWaitTime = 0.2f;
     public float flightDuration = 0.6f;
     public float dropWaitDuration = 0.2f;
@@ -43,6 +44,7 @@ public class CoinCollectEffectController : MonoBehaviour
         }
         destBlink.transform.position = destPos;
         sourceBlink.transform.position = sourcePos;
+        scatters++;
         StartCoroutine(Scatter(coinsToScatter));
     }
 
@@ -57,9 +59,10 @@ public class CoinCollectEffectController : MonoBehaviour
         // Fixed wait lets the last coin finish its arc, drop wait and flight before the component
         // goes. At the defaults that is 0.6 + 0.2 + 0.6 seconds, well under 3.
         yield return new WaitForSeconds(3);
-        // Only this component is destroyed, not its GameObject; coins are its children and stay
-        // until their own delayed Destroy.
-        Destroy(this);
+        // Only this component is destroyed, not its GameObject, and only once no later Init's
+        // scatter still runs; coins are its children and stay until their own delayed Destroy.
+        if (--scatters == 0)
+            Destroy(this);
     }
 
 

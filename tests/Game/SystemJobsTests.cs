@@ -386,7 +386,8 @@ namespace Tests.Game
             (effect.coinPrefab, effect.tailPrefab) = (Prefab("Coin", typeof(SpriteRenderer)), Prefab("Tail", null));
             (effect.sourceBlinkPrefab, effect.destBlinkPrefab) = (Prefab("Blink", typeof(ParticleSystem)), Prefab("Blink", typeof(ParticleSystem)));
             int collected = 0;
-            effect.Init(source, gold, Enumerable.Range(0, 3).Select(_ => new CoinItem { onCollectCallback = () => collected++ }).ToList());
+            List<CoinItem> Coins() => Enumerable.Range(0, 3).Select(_ => new CoinItem { onCollectCallback = () => collected++ }).ToList();
+            effect.Init(source, gold, Coins());
             EngineLoop.RunFor(1f);
             Assert.Equal(0, collected); // each flies its arc, waits, then goes to the icon
             EngineLoop.RunFor(0.9f);
@@ -394,8 +395,13 @@ namespace Tests.Game
             var coins = effect.GetComponentsInChildren<SpriteRenderer>().Select(r => r.transform.position).ToList();
             Assert.Equal(3, coins.Count);
             Assert.All(coins, p => Assert.True(Vector2.Distance(p, gold.position) < 0.001f));
+            // Init again on the same instance just before the first run would end: all of its coins arrive too.
+            EngineLoop.RunFor(1.6f);
+            effect.Init(source, gold, Coins());
+            EngineLoop.RunFor(2f);
+            Assert.Equal(6, collected);
             EngineLoop.RunFor(3f);
-            Assert.Equal(3, collected);
+            Assert.Equal(6, collected);
             Assert.True(effect == null);
             Assert.Empty(EngineLoop.Exceptions);
         }
