@@ -414,7 +414,10 @@ namespace Assets.Scripts.System.Cards
         private void SetActiveDeckData(MessageBackendUserData message)
         {
             _currentDeckIndex = message.ActiveDeck;
-            GameCore.Instance.IslandManager.SetCurrentIslandByIslandId(CurrentDeck.Islandid);
+            if (CurrentDeck != null)
+            {
+                GameCore.Instance.IslandManager.SetCurrentIslandByIslandId(CurrentDeck.Islandid);
+            }
         }
 
         /// <summary>
