@@ -21,6 +21,7 @@ using Assets.Scripts.System.Purchases.Products.Internal;
 using Assets.Scripts.System.Purchases.Products.ProductParts;
 using Assets.Scripts.System.Purchases.PurchasedProducts;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules;
+using Assets.Scripts.UI_new.MenuMain;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Coins;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Oil;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Premium;
@@ -467,11 +468,19 @@ namespace Tests.Game
             // A pick left unfinalized as the game goes down: the next login offers it as a prepared action, which
             // CheckPreparedAction hands to the manager before it opens the popup, whose exit finalizes it.
             (picked, finalized) = (null, false);
+            var paid = manager.GetCurrentTryCost();
             using (manager.LoyaltyManagerEvents.loyaltyPicked.Listen(r => picked = r))
             using (manager.LoyaltyManagerEvents.rewardFinalized.Listen(() => finalized = true))
             {
                 manager.PickLoyalty();
                 GameSession.Until(() => picked != null);
+                // A finalize that the server refuses gives the reward back and refunds what its try cost.
+                var before = (user.Coins, user.Premium);
+                MessageManager.Instance.ProcessMessage(new MessageFinalizePreparedAction(new Header(Header.MsgMagic, OpcodeTypeEnum.BackendFinalizePreparedActionBe2Fe, 1), 1));
+                Assert.True(picked.IsAvailable);
+                Assert.Equal(paid.TryNumber, manager.GetCurrentTryCost().TryNumber);
+                Assert.Equal(paid.ResourceType == ResourceTypeEnum.Premium ? (before.Coins, before.Premium + paid.Cost) : (before.Coins + paid.Cost, before.Premium), (user.Coins, user.Premium));
+                finalized = false;
                 var offer = GameSession.Reply<MessageBackendPreparedActionData>(ReceivedMessageTypeEnum.PreparedActionData, _session.LogIn);
                 var action = new PreparedActionLoyalty();
                 Assert.True(action.Init(new JSONObject(offer.Data)));
@@ -490,6 +499,33 @@ namespace Tests.Game
     {
         readonly GameSession _session;
         public EconomyDailyTaskTests(GameSession session) { _session = session; }
+
+        [Fact]
+        public void ATaskThatProgressesAsTheLastNotificationFadesOutIsShownOnce()
+        {
+            // The Menu scene's part, blank: its MenuController once initialized, and the notification strip.
+            var menu = new GameObject("MenuController");
+            menu.SetActive(false);
+            MenuController.current = menu.AddComponent<MenuController>();
+            MenuController.current.initialized = true;
+            try
+            {
+                var view = new GameObject("Notification", typeof(RectTransform), typeof(CanvasGroup)).AddComponent<DailyTaskNotificationView>();
+                (view.group, view.taskName) = (view.GetComponent<CanvasGroup>(), view.gameObject.AddComponent<TextMeshProUGUI>());
+                var strip = new GameObject("DailyTaskNotifications").AddComponent<DailyTaskNotifications>();
+                (strip.notificationRoot, strip.normalNotificationPrefab) = (new GameObject("Root", typeof(RectTransform), typeof(CanvasGroup)).GetComponent<RectTransform>(), view);
+                EngineLoop.Run(1);
+                // A task's progress, then another's as the first notification fades out (after 0.5 + 0.6 + 4 s).
+                var enqueue = typeof(DailyTaskNotifications).GetMethod("EnqueueNotification", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                DailyTaskUIWrapper Progressed() => new DailyTaskUIWrapper { task = new DailyTask { type = DailyTaskType.LaunchFactory, targetValue = 3 }, progress = new ZergRush.Cell<int> { value = 1 }, goal = 3 };
+                enqueue.Invoke(strip, new object[] { Progressed(), 0 });
+                EngineLoop.RunFor(5.2f);
+                enqueue.Invoke(strip, new object[] { Progressed(), 0 });
+                EngineLoop.RunFor(1f);
+                Assert.Equal(1, strip.notificationRoot.childCount);
+            }
+            finally { MenuController.current = null; }
+        }
 
         [Fact]
         public void ADailyTaskIsSwappedAndCollectedThroughItsPopupsAndKeptByTheRefreshAndTheServer()

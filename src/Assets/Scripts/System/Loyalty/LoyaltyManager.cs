@@ -283,10 +283,11 @@ namespace Assets.Scripts.System.Loyalty
             }
             else
             {
-                // Each removal is paired with a refund; RevertTryCost runs while the reward is
-                // still disabled, so the try number is one past the picks made.
+                // Each removal is paired with a refund; the reward is available again before
+                // RevertTryCost, so each refund is the price of a try that was paid.
                 while (_rewardsInProgress.Count > 0)
                 {
+                    _rewardsInProgress[0].Enable();
                     _rewardsInProgress.RemoveAt(0);
                     RevertTryCost();
                 }

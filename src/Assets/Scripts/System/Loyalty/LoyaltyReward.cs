@@ -52,6 +52,11 @@ namespace Assets.Scripts.System.Loyalty
         {
             IsAvailable = false;
         }
+
+        public void Enable()
+        {
+            IsAvailable = true;
+        }
         
         public void FinalizePick()
         {
