@@ -23,6 +23,7 @@ class DailyTaskNotifications : ConnectableObject
     public Vector2 posFinish;
 
     List<Tuple<DailyTaskUIWrapper, int>> notificationQueue = new List<Tuple<DailyTaskUIWrapper, int>>();
+    bool showingTasks;
 
     void Start()
     {
@@ -56,9 +57,9 @@ class DailyTaskNotifications : ConnectableObject
         if (notificationQueue.FirstOrDefault(v => ReferenceEquals(v.Item1, task)).Item1 != null) return;
 
         notificationQueue.Add(Tuple.Create(task, prevVal));
-        // Only the first enqueue starts the coroutine; while it runs the queue is non-empty and
-        // later items are picked up by its loop.
-        if (notificationQueue.Count == 1)
+        // Only an enqueue while no coroutine runs starts one; while it runs, even during its last
+        // fade, later items are picked up by its loop.
+        if (!showingTasks)
         {
             StartCoroutine(ShowTasks());
         }
@@ -66,6 +67,7 @@ class DailyTaskNotifications : ConnectableObject
 
     IEnumerator ShowTasks()
     {
+        showingTasks = true;
         while (notificationQueue.Count > 0)
         {
             // Display waits until the app is initialized and in the menu, polling every half
@@ -139,14 +141,14 @@ class DailyTaskNotifications : ConnectableObject
             SoundManager.PlaySound(SoundTypes.UI, UIConstants.instance.cardMoveOutSound);
             view.group.blocksRaycasts = false;
             view.group.DOFade(0, 0.3f);
-            // Removal happens before the fade wait, so an enqueue during the fade can see an empty
-            // queue and start a second coroutine.
+            // Removal happens before the fade wait; an enqueue during the fade is left to this loop.
             notificationQueue.RemoveAt(0);
 
             yield return new WaitForSeconds(0.3f);
             Destroy(view.gameObject);
             progressConnection.Dispose();
         }
+        showingTasks = false;
     }
 
 
