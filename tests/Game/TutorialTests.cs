@@ -76,6 +76,14 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void ATrainingWaveWithNoRepeatIntervalDropsOnItsFirstTickOnly()
+        {
+            var wave = new Wave(); // as the inspector adds one: interval 0
+            typeof(Wave).GetField("_firstDropTick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(wave, (ushort)40);
+            Assert.Equal(new[] { 40 }, Enumerable.Range(0, 100).Where(tick => wave.CanDrop((ushort)tick)));
+        }
+
+        [Fact]
         public void TutorialRunsItsTrainingBattleOfflineAtTheFirstStartOnly()
         {
             var dataPath = GameSession.NewDataPath();

@@ -284,8 +284,7 @@ namespace Assets.Scripts.Tutor.Addons
 
         /// <summary>
         /// Due on _firstDropTick and every _repeatInterval ticks after. With first tick 10 and
-        /// interval 5, it is due at 10, 15, 20. An interval of 0 throws DivideByZeroException once
-        /// the first tick is reached.
+        /// interval 5, it is due at 10, 15, 20. An interval of 0 makes it due on the first tick only.
         /// </summary>
         public bool CanDrop(ushort currentTick)
         {
@@ -293,7 +292,7 @@ namespace Assets.Scripts.Tutor.Addons
             // of wrapping.
             int intTick = currentTick - _firstDropTick;
 
-            return intTick >= 0 &&  intTick % _repeatInterval == 0;
+            return intTick >= 0 && (_repeatInterval == 0 ? intTick == 0 : intTick % _repeatInterval == 0);
         }
     }
     
