@@ -328,13 +328,11 @@ namespace Tests.Game
             ushort rank = user.Rank;
             byte league = (byte)(user.League + 1);
             int wins = PlayerRankConst.GetMinimumRankOfLeague(league) - rank;
-            // The Menu scene's MenuController (its Awake, the menu start, needs the whole scene) and popup root as the scene loads.
+            // The Menu scene's MenuController and popup root as the scene loads.
             Action<Scene, Scene> menuScene = (from, to) =>
             {
                 if (to.name != "Menu") return;
-                var go = new GameObject("MenuController");
-                go.SetActive(false);
-                MenuController.current = go.AddComponent<MenuController>();
+                GameSession.PlayMenuController();
                 GameSession.PlayMenuScene();
             };
             SceneManager.activeSceneChanged += menuScene;

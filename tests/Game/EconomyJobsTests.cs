@@ -21,10 +21,10 @@ using Assets.Scripts.System.Purchases.Products.Internal;
 using Assets.Scripts.System.Purchases.Products.ProductParts;
 using Assets.Scripts.System.Purchases.PurchasedProducts;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules;
-using Assets.Scripts.UI_new.MenuMain;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Coins;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Oil;
 using Assets.Scripts.UI_new.ChildMenus.Shop.Modules.Premium;
+using Assets.Scripts.UI_new.MenuMain;
 using Assets.Scripts.UI_new.Popups;
 using Assets.Scripts.UI_new.Popups.BuyBooster;
 using Assets.Scripts.UI_new.Popups.BuyResources;
@@ -504,10 +504,7 @@ namespace Tests.Game
         public void ATaskThatProgressesAsTheLastNotificationFadesOutIsShownOnce()
         {
             // The Menu scene's part, blank: its MenuController once initialized, and the notification strip.
-            var menu = new GameObject("MenuController");
-            menu.SetActive(false);
-            MenuController.current = menu.AddComponent<MenuController>();
-            MenuController.current.initialized = true;
+            GameSession.PlayMenuController().initialized = true;
             try
             {
                 var view = new GameObject("Notification", typeof(RectTransform), typeof(CanvasGroup)).AddComponent<DailyTaskNotificationView>();

@@ -3,6 +3,7 @@ using System.IO;
 using Assets.Scripts.Boot;
 using Assets.Scripts.Network;
 using Assets.Scripts.Network.Messages;
+using Assets.Scripts.UI_new.MenuMain;
 using Assets.Scripts.UI_new.Popups.BuyBooster;
 using Assets.Scripts.UI_new.Popups.Loading;
 using StandInServer;
@@ -66,6 +67,14 @@ namespace Tests.Game
                 var constants = new GameObject("UIConstants").AddComponent<UIConstants>(); // the Menu scene's UI constants, blank
                 (constants.boosterBacks, constants.cardTopsByRarity) = (new BoosterBacks[0], new Sprite[4]);
             }
+        }
+
+        /// <summary>The Menu scene's MenuController, blank and inactive (its Awake, the menu start, needs the whole scene).</summary>
+        public static MenuController PlayMenuController()
+        {
+            var go = new GameObject("MenuController");
+            go.SetActive(false);
+            return MenuController.current = go.AddComponent<MenuController>();
         }
 
         /// <summary>Opens the loading popup as MenuController does and steps frames until it reports the init data in.</summary>
